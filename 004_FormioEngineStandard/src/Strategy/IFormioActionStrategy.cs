@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace FormioEngineStandard.Strategy
+{
+    public interface IFormioActionStrategy
+    {
+        Task<string> Exec(FormioActionStrategyParams formioActionStrategyParams);
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Belralio.Model
+{
+    /// <summary>
+    /// Exposes only a getter; implementers decide whether the time can change.
+    /// </summary>
+    public interface ITimeEntity
+    {
+        DateTime Time { get; }
+    }
+}

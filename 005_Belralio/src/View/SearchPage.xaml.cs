@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Belralio.View
+{
+    [XamlFilePath("View\\Search\\SearchPage.xaml")]
+    public partial class SearchPage : SearchPageXaml
+    {
+        public SearchPage()
+        {
+            InitializeComponent();
+
+            // Add order sets tab order.
+            Children.Add(DependencyService.Get<SearchChannelsPage>());
+            // Tab icon on iOS only; null elsewhere.
+            Children.Add(new SearchHubPage() { Icon = (Device.RuntimePlatform == "iOS" ? "hubs.png" : null) });
+        }
+    }
+}

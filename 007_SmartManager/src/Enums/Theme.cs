@@ -1,0 +1,10 @@
+namespace SmartManager.Enums
+{
+    public enum Theme
+    {
+        /// <summary>
+        /// Light is the first member, so it is the default value.
+        /// </summary>
+        Light,Dark
+    }
+}

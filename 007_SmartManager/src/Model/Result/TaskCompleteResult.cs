@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace SmartManager.Model.Result
+{
+    public class TaskCompleteResult : ResultBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SmartManager.View
+{
+    public partial class EditCasePage : global::SmartManager.View.EditCasePageXaml
+    {
+    }
+}

@@ -1,0 +1,666 @@
+using System;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using System.Linq;
+using SmartManager.Model.Result;
+using Newtonsoft.Json;
+using Common.CoreStandard.Controls;
+using Plugin.CustomFilePicker;
+using SmartManager.Model;
+using SmartManager.ViewModel;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Plugin.Media.Abstractions;
+using System.Collections.Generic;
+using FormioEngineStandard.Model;
+using Common.CoreStandard;
+using Common.CoreStandard.Tools;
+using Common.CoreStandard.View;
+using SmartManager.Helpers;
+using SmartManager.Services;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using FormioPage = FormioEngineStandard.View.FormioPage;
+using FormioViewModel = FormioEngineStandard.ViewModel.FormioViewModel;
+using Syncfusion.ListView.XForms;
+using Common.CoreStandard.Helpers;
+
+namespace SmartManager.View
+{
+	[XamlFilePath("View\\ForceBPMTaskEditPage.xaml")]
+    public partial class ForceBPMTaskEditPage : ForceBPMTaskEditPageXaml
+    {
+        DocumentViewModel _docVM;
+
+        ToolbarItem _doneBtn;
+        ToolbarItem addSubtaskBtn;
+        ToolbarItem _signatureBtn;
+
+        #region Constructors
+
+        public ForceBPMTaskEditPage()
+		{
+			InitializeComponent();
+            On<iOS>().SetLargeTitleDisplay(LargeTitleDisplayMode.Never);
+            On<iOS>().SetUseSafeArea(true);
+            _signatureBtn = new ToolbarItem() { Text = "Подпись", Icon = "signature.png" };
+            _signatureBtn.Clicked += _signatureBtn_Clicked;
+
+            _doneBtn = new ToolbarItem() { Text = Properties.Resources.Perform, Icon = "sm_done_toolbar.png" };
+            _doneBtn.Clicked += onApproveTapped;
+
+            var moreBtn = new ToolbarItem() { Text = Properties.Resources.More, Icon = "sm_more.png" };
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                _signatureBtn.Priority = -1;
+                moreBtn.Priority = -1;
+                _doneBtn.Priority = -1;
+            }
+
+            moreBtn.Clicked += onMoreTapped;
+
+            ToolbarItems.Add(_doneBtn);
+            ToolbarItems.Add(moreBtn);
+
+            // The list scrolls to the newest comment with animation. LastOrDefault yields null
+            // when there are no comments.
+            ViewModel.CommentAdded += (sender, args) => {
+                detailsListView.ScrollTo(ViewModel.Comments.LastOrDefault(), ScrollToPosition.End, true);
+            };
+
+            ViewModel.CoExecutorClicked += (sender, args) => { onCoExecutorsTapped(sender, args); };
+            ViewModel.ObserverClicked += (sender, args) => { onObserversTapped(sender, args); };
+
+        }
+
+        private async void _signatureBtn_Clicked(object sender, EventArgs e)
+        {
+            // The check result is shown to the user through its "MESSAGE" entry.
+            var vmCheckRes = await ViewModel.TaskSignCheck();
+
+            var vmCheckResDict = vmCheckRes;
+            await DisplayAlert(Properties.Resources.Message, vmCheckResDict["MESSAGE"].ToString(), "OK");
+        }
+
+        public ForceBPMTaskEditPage(DocumentViewModel vm, bool isSubTask = false) : this()
+        {
+            _docVM = vm;
+            ViewModel.IsDocSubTask = isSubTask;
+            ViewModel.Fill(vm);
+            if (ViewModel.HasSignature)
+            {
+                // The signature button goes first in the toolbar, and only for tasks that have a
+                // signature.
+                ToolbarItems.Insert(0, _signatureBtn);
+            }
+            refreshDoneBtn(ViewModel.Status);
+        }
+
+        public ForceBPMTaskEditPage(int id) : this()
+        {
+            ViewModel.FillSavedDetails(id);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            Xamarin.Forms.MessagingCenter.Subscribe<ApplicationBase>(SmartManager.Helpers.Settings.MessagingSubscriber, "UnfocusCommentAction", (sender) => {
+                commentEditor.Unfocus();
+            });
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // Unsaved changes are saved when the page is left, but only when no other operation is
+            // busy. The save is posted to the main thread so it runs after OnDisappearing returns.
+            if (ViewModel.IsChanged && ViewModel.IsNotBusy)
+                Device.BeginInvokeOnMainThread(async () => { await ViewModel.Save(); });
+
+            // This pairs with the subscription in OnAppearing, so each appearance holds exactly
+            // one "UnfocusCommentAction" handler.
+            Xamarin.Forms.MessagingCenter.Unsubscribe<ApplicationBase>(SmartManager.Helpers.Settings.MessagingSubscriber, "UnfocusCommentAction");
+        }
+
+        protected override void OnLoaded()
+        {
+            base.OnLoaded();
+
+            // The add-subtask button is offered only for a top-level task, meaning no parent or a
+            // parent id of 0 or less. The null check keeps repeated loads from inserting it twice.
+            if(ViewModel.ParentTask == null || ViewModel.ParentTask.Id <= 0)
+            {
+                if (addSubtaskBtn == null)
+                {
+                    addSubtaskBtn = new ToolbarItem() { Text = Properties.Resources.AddSubtask, Icon = "subtasks.png" };
+                    if (Device.RuntimePlatform == Device.iOS)
+                    {
+                        addSubtaskBtn.Priority = -1;
+                    }
+
+                    addSubtaskBtn.Clicked += onAddSubtaskTapped;
+
+                    ToolbarItems.Insert(1, addSubtaskBtn);
+                }
+            }
+
+            var ciApp = (App)App.Current;
+            ciApp.AuthenticationCompleted += (sender, args) => {
+                loadDetails();
+                loadAttacmentsTypes();
+            };
+
+            // Details load here only when authentication and properties are both ready. Otherwise
+            // the AuthenticationCompleted handler above triggers the load.
+            if (Common.CoreStandard.Helpers.Settings.IsAutenticated && Common.CoreStandard.Helpers.Settings.IsPropertiesLoaded)
+            {
+                Device.BeginInvokeOnMainThread(async () => {
+                    await loadDetails();
+                    loadAttacmentsTypes();
+
+                    // The list is sized to two rows per key. For example, 3 keys on iOS give 3 * 2
+                    // * 42 = 252.
+                    var businessObjectItemHeightRequest = Device.RuntimePlatform == Device.iOS ? 42 : 46;
+                    if (ViewModel.BusinessObjectKeys != null && ViewModel.BusinessObjectKeys.Any())
+                    {
+                        businessObjectsListView.HeightRequest = ViewModel.BusinessObjectKeys.Count * 2 * businessObjectItemHeightRequest;
+                    }
+                });
+            }
+        }
+
+        void refreshDoneBtn(string status)
+        {
+            // Both handlers are detached before one is attached again, so repeated refreshes never
+            // stack onApproveTapped on the button. Detaching a handler that is not attached does
+            // nothing.
+            _doneBtn.Clicked -= onApproveTapped;
+            _doneBtn.Clicked -= onReturnToWorkTapped;
+
+            // A status of "+" takes the done button off the toolbar. Any other status resets its
+            // text, icon and handler to the approve action.
+            if (status == "+")
+            {
+                ToolbarItems.Remove(_doneBtn);
+            }
+            else
+            {
+                _doneBtn.Text = Properties.Resources.Perform;
+                _doneBtn.Icon = "sm_done_toolbar.png";
+                _doneBtn.Clicked += onApproveTapped;
+            }
+        }
+
+
+        #endregion
+
+        #region Methods
+
+        async Task loadDetails()
+        {
+            await ViewModel.LoadDetails();
+
+            // The view model load can finish after the page has been torn down, so an
+            // ObjectDisposedException from touching the toolbar is swallowed.
+            try
+            {
+                refreshDoneBtn(ViewModel.Status);
+            }
+            catch (ObjectDisposedException)
+            { }
+        }
+
+        async void loadAttacmentsTypes()
+        {
+            await ViewModel.LoadAttachmentsTypes();
+        }
+
+        #endregion
+
+        #region Event Handlers
+
+        public async void onAddImageClicked(object sender, EventArgs e)
+        {
+            // Adding attachments needs a network connection. Offline, the user is told and nothing
+            // is picked.
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode,
+                    Properties.Resources.ToAddAttachmentYouNeedNetworkConn, Properties.Resources.Ok);
+                return;
+            }
+            var mediaFile = await AttachmentHelper.PickMediaFileAsync(this);
+            attachMediaFile(mediaFile);
+        }
+
+        void attachMediaFile(MediaFile mediaFile)
+        {
+            // A null file or empty path means nothing was picked, so nothing is attached.
+            if (string.IsNullOrEmpty(mediaFile?.Path)) return;
+
+            ViewModel.AddAttachment(mediaFile.Path);
+        }
+
+        public async void onAddContentClicked(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode,
+                    Properties.Resources.ToAddAttachmentYouNeedNetworkConn, Properties.Resources.Ok);
+                return;
+            }
+
+            var file = await AttachmentHelper.PickFileAsync();
+            if (file == null)
+                return;
+
+            ViewModel.AddAttachment(file);
+        }
+
+        async void onAttachmentTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+        {
+            if (!Common.CoreStandard.Helpers.Settings.IsAutenticated)
+                return;
+
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToOpenAttachmentYouNeedNetworkConn, Properties.Resources.Ok);
+                return;
+            }
+
+            // This guards against a tap with no item. The cast assumes every item in this list is
+            // an AttachmentViewModel.
+            if (e.ItemData == null) return;
+            var attachment = (AttachmentViewModel)e.ItemData;
+
+            // Related attachments skip the action sheet and open their own page with the relation
+            // keys.
+            if (attachment.IsRelated)
+            {
+                await Navigation.PushAsync(new EditDocumentTaskAttachmentPage(ViewModel.RelArso, ViewModel.RelKeyValue,
+                    ViewModel.RelKidCopy));
+                return;
+            }
+
+            var review = Properties.Resources.Review;
+            var openWith = Properties.Resources.OpenWith;
+            var delete = Properties.Resources.Delete;
+
+            var action = await DisplayActionSheet(Properties.Resources.AttachMediaFile, Properties.Resources.Cancel, null, review, openWith, delete);
+            if (action == review)
+            {
+                // The extension is matched case-insensitively. Images and PDFs are downloaded and
+                // shown in-app. Office and text files go through OpenAttachmentPdf and are shown
+                // from LocalPdfFilePath. Every other type is handed to the OS.
+                switch (attachment.FileExt.ToUpper())
+                {
+                    case "JPG":
+                    case "JPEG":
+                    case "PNG":
+                        await ViewModel.OpenAttachment(attachment);
+                        var imagePage =
+                            new ImageViewerPage(attachment.FileName, attachment.TempName, attachment.LocalFilePath);
+                        Device.BeginInvokeOnMainThread(async () => {
+                            await Navigation.PushModalAsync(imagePage.WithinNavigationPage(false));
+                        });
+
+                        break;
+                    case "PDF":
+                        await ViewModel.OpenAttachment(attachment);
+                        var pdfPage = new PdfViewerPage(attachment.FileName, attachment.TempName,
+                            attachment.LocalFilePath);
+                        Device.BeginInvokeOnMainThread(async () => {
+                            await Navigation.PushModalAsync(pdfPage.WithinNavigationPage(false));
+                        });
+
+                        break;
+                    case "DOCX":
+                    case "DOC":
+                    case "TXT":
+                    case "RTF":
+                        await ViewModel.OpenAttachmentPdf(attachment);
+                        var pdfDocPage = new PdfViewerPage(attachment.FileName, attachment.TempName,
+                            attachment.LocalPdfFilePath);
+                        Device.BeginInvokeOnMainThread(async () => {
+                            await Navigation.PushModalAsync(pdfDocPage.WithinNavigationPage(false));
+                        });
+
+                        break;
+                    default:
+                        await ViewModel.OpenAttachment(attachment);
+                        if (Device.RuntimePlatform == Device.iOS)
+                        {
+                            // On iOS the file is opened through the file picker plugin, which
+                            // takes a JSON object holding the local path and display name.
+                            var keepFileProperties =
+                                new Dictionary<string, string>
+                                {
+                                    {"FILEPATH", attachment.LocalFilePath}, {"FILENAME", attachment.FileName}
+                                };
+                            CrossFilePicker.Current.OpenFile(JsonConvert.SerializeObject(keepFileProperties));
+                        }
+                        else
+                        {
+                            await Launcher.OpenAsync(new OpenFileRequest
+                            {
+                                File = new ReadOnlyFile(attachment.LocalFilePath)
+                            });
+                        }
+
+                        break;
+                }
+            }
+            else if (action == openWith)
+            {
+                await ViewModel.OpenAttachment(attachment);
+                await Launcher.OpenAsync(new OpenFileRequest
+                {
+                    File = new ReadOnlyFile(attachment.LocalFilePath)
+                });
+            }
+            else if (action == delete)
+            {
+                // Deletion needs an explicit yes. Cancel leaves the attachment in place.
+                var question = await UserDialogs.Instance.ConfirmAsync(Properties.Resources.AreYouSureYouWantToDeleteTheFile, null, Properties.Resources.Yes, Properties.Resources.Cancel);
+                if (question)
+                {
+                    ViewModel.RemoveAttachment(attachment);
+                }
+            }
+        }
+
+        async void onChooseUserClick(object sender, EventArgs e)
+        {
+            var chooseUserPage = new ChooseUserPage(ViewModel.AllUsers, Properties.Resources.SpecifyResponsible, Properties.Resources.ResponsibleEllipsis);
+            // Only a non-null choice replaces the performer. Backing out leaves the current one.
+            chooseUserPage.OnUserChoosed += (o, args) => {
+                if (args.CurrentUser != null)
+                    ViewModel.Performer = args.CurrentUser;
+            };
+            await Navigation.PushAsync(chooseUserPage);
+        }
+
+        void onChooseDateClick(object sender, EventArgs e)
+        {
+            // Tapping toggles the picker. When it opens, an unset plan date (DateTime.MinValue)
+            // defaults to this time tomorrow.
+            if (dateTimePicker.IsOpen == false)
+            {
+                var date = ViewModel.DatePlan != DateTime.MinValue ? ViewModel.DatePlan : DateTime.Now.AddDays(1);
+                dateTimePicker.Date = date;
+                dateTimePicker.IsOpen = true;
+            }
+            else
+                dateTimePicker.IsOpen = false;
+        }
+
+        private void onDateSelected(object sender, DateSelectedEventArgs e)
+        {
+            ViewModel.DatePlan = e.Date;
+        }
+
+        void onSpecifyCoExecutorsTapped(object sender, EventArgs e)
+        {
+            openCoExecutorsPage();
+        }
+
+        void onCoExecutorsTapped(object sender, EventArgs eventArgs)
+        {
+            openCoExecutorsPage();
+        }
+
+        async void openCoExecutorsPage()
+        {
+            var chooseUsersPage = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.CoExecutors, Properties.Resources.SpecifyCoExecutors, Properties.Resources.CoExecutorEllipsis);
+            chooseUsersPage.OnUsersChoosed += (o, args) => {
+                if (args.SelectedItems != null)
+                {
+                    // The selection is copied into a new collection, and HasCoExecutors is kept in
+                    // step with its count.
+                    ViewModel.CoExecutors = new ObservableCollectionFast<Common.CoreStandard.Model.User>(args.SelectedItems);
+                    ViewModel.HasCoExecutors = ViewModel.CoExecutors.Count > 0;
+                }
+            };
+            await Navigation.PushAsync(chooseUsersPage);
+        }
+
+
+        void onSpecifyObserversTapped(object sender, EventArgs e)
+        {
+            openObserversPage();
+        }
+
+        void onObserversTapped(object sender, EventArgs eventArgs)
+        {
+            openObserversPage();
+        }
+
+        async void openObserversPage()
+        {
+            var chooseUsersPage = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.Observers, Properties.Resources.Notify, Properties.Resources.NotifyEllipsis);
+            chooseUsersPage.OnUsersChoosed += (o, args) => {
+                if (args.SelectedItems != null)
+                {
+                    // HasObservers follows the new selection. A null selection leaves observers
+                    // unchanged.
+                    ViewModel.Observers = args.SelectedItems;
+                    ViewModel.HasObservers = ViewModel.Observers.Count > 0;
+                }
+            };
+            await Navigation.PushAsync(chooseUsersPage);
+        }
+
+        async void onReturnToWorkTapped(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode,
+                    Properties.Resources.ToReturnTaskToWorkYouNeedNetwork,
+                    Properties.Resources.Ok);
+                return;
+            }
+            // Returning to work needs a network connection and shows a loading indicator while it
+            // runs.
+            var moveResult = await ViewModel.TaskToWork().ExecuteWithLoading(Properties.Resources.ToWork);
+            onDocumentMoved(moveResult);
+        }
+
+
+
+        async void onApproveTapped(object sender, EventArgs e)
+        {
+            // This polls every 10 ms until the view model stops being busy, so the decision form
+            // below is read only after any load in progress has finished.
+            while (ViewModel.IsBusy)
+                await Task.Delay(10);
+            var form = ViewModel.Form;
+            // Without a decision form, the task is approved directly with no submission data.
+            if (form == null)
+                approveTask(null);
+            else
+            {
+                // The subscription is made before the form is pushed so the "FormioApproved"
+                // message is not missed. Approval runs on the main thread with the submission
+                // string. The cancel button below removes the subscription.
+                Xamarin.Forms.MessagingCenter.Subscribe<ApplicationBase, string>(SmartManager.Helpers.Settings.MessagingSubscriber, "FormioApproved", async (messageSender, submissions) => {
+                    Device.BeginInvokeOnMainThread(() => {
+                        approveTask(submissions);
+                    });
+                });
+
+                var formsPage = new FormioPage(new FormioViewModel()
+                {
+                    Title = Properties.Resources.MakeDesicion,
+                    FormInitializationResult = new FormioEngineStandard.Model.FormInitializationResult()
+                    {
+                        Components = form.Components,
+                        FormCode = form.FormCode,
+                        Properties = form.Properties,
+                        Submission = form.Submission,
+                        CustomStyles = form.CustomStyles
+                    },
+                    AfterFormSubmitSuccessAction = (FormioEngineStandard.Model.FormioSubmitResult res) => {
+                        // A successful submit closes the modal form. The approval itself arrives
+                        // through the "FormioApproved" message.
+                        Device.BeginInvokeOnMainThread(async () => { await Navigation.PopModalAsync(); });
+                    }
+                });
+
+                formsPage.AddCancelButton(null, null, async (objectSender, eventArgs) =>
+                {
+                    Xamarin.Forms.MessagingCenter.Unsubscribe<ApplicationBase, string>(SmartManager.Helpers.Settings.MessagingSubscriber, "FormioApproved");
+                });
+
+                await Navigation.PushModalAsync(formsPage.WithinNavigationPage(false));
+            }
+        }
+
+        async void approveDocument(object comment, string submissions = null)
+        {
+            var cmnt = (string)comment;
+            var loading = UserDialogs.Instance.Loading(Properties.Resources.TaskExecuting);
+            var moveResult = await ViewModel.ApproveDocument(loading, cmnt, submissions);
+            loading.Hide();
+
+            onDocumentMoved(moveResult);
+        }
+
+        async void onDocumentMoved(DocumentMoveResult moveResult)
+        {
+            // A successful move raises the executed event first. HideDoc then leaves the page
+            // whether or not the move succeeded. A failure with a non-blank log shows the log
+            // modally. A success that keeps the page reloads details and attachment types.
+            if (moveResult.Success)
+                RaiseTaskExecutedEvent();
+
+            if (moveResult.HideDoc)
+                await Navigation.PopAsync();
+            else if (!moveResult.Success)
+            {
+                if (!string.IsNullOrWhiteSpace(moveResult.Log))
+                {
+                    var messagePage = new MessagePage("", moveResult.Log);
+                    messagePage.AddCancelButton(null, null, null);
+                    await Navigation.PushModalAsync(messagePage.WithinNavigationPage(false));
+                }
+            }
+            else
+            {
+                loadDetails();
+                loadAttacmentsTypes();
+            }
+        }
+
+        async void onAddCommentTapped(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToAddCommentYouNeedNetworkConnect, Properties.Resources.Ok);
+                return;
+            }
+            ViewModel.AddComment();
+        }
+
+        void chooseCaseTapped(object sender, EventArgs e)
+        {
+            chooseCase();
+        }
+
+        async void chooseCase()
+        {
+            var chooseCasePage = new ChooseCasePage();
+            chooseCasePage.OnCaseChoosed += (o, args) => { if (args.SelectedCase != null) ViewModel.BindToCase(args.SelectedCase); };
+            await Navigation.PushAsync(chooseCasePage);
+        }
+
+        async void onMoreTapped(object sender, EventArgs e)
+        {
+            var actions = new List<string>();
+
+            // Each action is listed only when it applies: no case yet, no co-executors, no
+            // observers, editing allowed, or initiator signature needed.
+            if (ViewModel.Case == null)
+                actions.Add(Properties.Resources.SpecifyCase);
+            if (ViewModel.CoExecutors == null || ViewModel.CoExecutors.Count == 0)
+                actions.Add(Properties.Resources.AddCoexecutors);
+            if (ViewModel.Observers == null || ViewModel.Observers.Count == 0)
+                actions.Add(Properties.Resources.NotifyMore);
+            if (ViewModel.AllowEdit)
+                actions.Add(Properties.Resources.DeleteTask);
+            if (ViewModel.NeedInitiatorSignature)
+                actions.Add(Properties.Resources.SignTask);
+            
+            var action = await DisplayActionSheet(Properties.Resources.AdditionalActions,
+                Properties.Resources.Cancel, null, actions.ToArray());
+            // The chosen text is compared with the resource strings. Cancel or dismissal matches
+            // none of them, so nothing happens.
+            if (action == Properties.Resources.SpecifyCase)
+                chooseCase();
+            else if (action == Properties.Resources.AddCoexecutors)
+                openCoExecutorsPage();
+            else if (action == Properties.Resources.NotifyMore)
+                openObserversPage();
+            else if (action == Properties.Resources.DeleteTask)
+                deleteTask();
+            else if (action == Properties.Resources.SignTask)
+                signTask();
+        }
+
+        async void signTask()
+        {
+            await SignHelper.CheckAndSignTask(ViewModel.Id);
+            // The page is left after the sign check whatever its outcome.
+            await Navigation.PopAsync();
+        }
+
+        async void returnTask()
+        {
+            var reasonPage = new ReasonPage(Properties.Resources.IndicateTheReasonForTheReturn,
+                Properties.Resources.IndicateTheReasonForTheReturn);
+            reasonPage.OnReasonAdded += async (o, args) =>
+            {
+                var res = await ViewModel.ReturnToExecutor(args.Reason);
+
+                if (res.Success)
+                {
+                    OnLoaded();
+                    await Navigation.PopAsync();
+                }
+            };
+
+            await Navigation.PushModalAsync(reasonPage.WithinNavigationPage(false));
+        }
+
+        async void onAddSubtaskTapped(object sender, EventArgs e)
+        {
+            var newTaskVM = new AddTaskViewModel(ViewModel.Id);
+            // A subtask inherits this task's case and cannot pick another.
+            if (ViewModel.Case != null)
+            {
+                newTaskVM.AllowAddCase = false;
+                newTaskVM.Case = ViewModel.Case;
+            }
+            var addTaskPage = new AddTaskPage(newTaskVM);
+            addTaskPage.AddCancelButton(null, null, null);
+            addTaskPage.TaskAdded += async (o, args) => {
+                ViewModel.AddSubtask(args.ViewModel);
+                // The view model gets 200 ms before the list is asked to refresh. UpdateView may
+                // be unset, hence the null-conditional call.
+                await Task.Delay(200);
+                detailsListView.UpdateView?.Invoke();
+            };
+            await Navigation.PushModalAsync(addTaskPage.WithinNavigationPage(false));
+        }
+        #endregion
+
+        void onDetailTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e)
+        {
+            // Only subtask rows react to taps. Other detail items are ignored.
+            var detail = e.Item as SubtaskViewModel;
+            if (detail != null)
+                onSubTaskTapped(detail);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace WmsStandard.Model
+{
+    /// <summary>
+    /// Document type as sent by the server, with the settings for its documents and positions.
+    /// </summary>
+    public class ProcessType
+    {
+        [JsonProperty("ID")]
+        public string Id { get; set; }
+        [JsonProperty("NAME")]
+        public string Name { get; set; }
+        [JsonProperty("PROCESSPROPERTIES")]
+        public ProcessProperties ProcessProperties { get; set; }
+        [JsonProperty("OPENTYPE")]
+        public int OpenType { get; set; }
+        [JsonProperty("MENUGROUP")]
+        public string MenuGroup { get; set; }
+        [JsonProperty("CELLARRULELIST")]
+        public List<CellarRule> CellarRuleList { get; set; }
+        [JsonProperty("MENUIMAGE")]
+        public string MenuImage { get; set; }
+
+        /// <summary>
+        /// Position settings keyed by position type, matching ProcessPositionType Id values.
+        /// </summary>
+        [JsonProperty("PROCESSITEMPROPERTIES")]
+        public Dictionary<string, ProcessItemProperties> ProcessItemProperties { get; set; }
+    }
+}

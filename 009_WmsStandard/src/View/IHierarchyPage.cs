@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace WmsStandard.View
+{
+    public interface IHierarchyPage
+    {
+        HierarchyNavigation HierarchyNavigation { set; get; }
+    }
+}

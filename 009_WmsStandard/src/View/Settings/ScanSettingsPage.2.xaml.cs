@@ -1,0 +1,20 @@
+using System.ComponentModel;
+
+namespace WmsStandard.View.Settings
+{
+    [DesignTimeVisible(false)]
+    public partial class ScanSettingsPage : ScanSettingsPageXaml
+    {
+        public ScanSettingsPage()
+        {
+            InitializeComponent();
+
+        }
+    }
+
+    /// <summary>
+    /// Closes the generic base page over SettingsViewModel so this XAML page can derive from a
+    /// non-generic type.
+    /// </summary>
+    public class ScanSettingsPageXaml : Common.CoreStandard.ViewModel.BaseContentPage<WmsStandard.ViewModel.SettingsViewModel> { }
+}

@@ -1,0 +1,6 @@
+namespace WmsStandard.View.Settings
+{
+    public partial class ScanSettingsPage : ScanSettingsPageXaml
+    {
+    }
+}
