@@ -13,11 +13,9 @@ using Common.CoreStandard.View;
 using Common.CoreStandard.ViewModel;
 using Belralio;
 using Belralio.Model;
-using Belralio.Request;
 using Newtonsoft.Json;
 using SignalR.Core.Model;
 using SignalR.Core.Services;
-using WMS.Services.Interfaces;
 using Wms.ViewModel;
 using WmsStandard.Helpers;
 using WmsStandard.Model;
@@ -29,7 +27,6 @@ using WmsStandard.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DocumentTypeInfo = Belralio.Model.DocumentTypeInfo;
 using Settings = WmsStandard.Helpers.Settings;
 
 namespace WmsStandard

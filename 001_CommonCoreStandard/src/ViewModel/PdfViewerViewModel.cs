@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using System.Security.Cryptography.X509Certificates;
-using Org.BouncyCastle.X509;
 using Common.CoreStandard.Helpers;
 
 namespace Common.CoreStandard.ViewModel

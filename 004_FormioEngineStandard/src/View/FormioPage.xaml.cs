@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FormioEngineStandard.View
 {
-    [XamlFilePath("View\\FormioPage.xaml")]
     public partial class FormioPage : FormioPageXaml
     {
         private Strategy.FormioActionStrategyActivator _formioActionStrategyActivator;

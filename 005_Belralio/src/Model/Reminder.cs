@@ -1,6 +1,4 @@
 using System;
-using Plugin.Calendars.Abstractions;
-using Plugin.LocalNotifications;
 
 namespace Belralio.Model
 {

@@ -4,12 +4,8 @@ using Belralio.ViewModel;
 using Belralio.Factory;
 using Belralio.Resources;
 using Belralio.Controls;
-using Belralio.Services;
-using Common.CoreStandard.Services;
 using Belralio.Model;
-using Common.CoreStandard.Impl;
 using System.Linq;
-using Belralio.View.Templates;
 
 namespace Belralio.View
 {

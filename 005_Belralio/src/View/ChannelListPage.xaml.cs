@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FFImageLoading.Forms;
 using Belralio.Controls;
 using Belralio.Model;
 using Belralio.ViewModel;
@@ -15,11 +14,9 @@ using Common.CoreStandard.Controls;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.ViewModel;
 using Belralio.ViewModel.ContextHelp;
-using CollectionExtension = Common.CoreStandard.Tools.CollectionExtension;
 
 namespace Belralio.View
 {
-	[XamlFilePath("View\\Channel\\ChannelListPage.xaml")]
 	public partial class ChannelListPage : ChannelListPageXaml
 	{
 		public StackLayout Main => MainStack;

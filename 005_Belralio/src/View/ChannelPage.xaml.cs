@@ -9,6 +9,7 @@ namespace Belralio.View
     using Belralio.Repository;
     using Belralio.ViewModel;
     using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
 
     public partial class ChannelPage : ChannelPageXaml
     {
@@ -132,6 +133,20 @@ namespace Belralio.View
                     });
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Closes the generic base over ChannelViewModel so XAML can name it.
+    /// </summary>
+    public class ChannelPageXaml: BelralioContentPageBase<ChannelViewModel>
+    {
+        public ChannelPageXaml()
+        {
+        }
+
+        public ChannelPageXaml(ChannelViewModel viewModel) : base(viewModel)
+        {
         }
     }
 }

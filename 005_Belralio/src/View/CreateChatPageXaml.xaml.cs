@@ -2,15 +2,10 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Belralio.Enums;
 using Belralio.Helpers;
 using Belralio.Resources;
-using Belralio.State;
 using Belralio.ViewModel;
-using Belralio.Services;
 using Acr.UserDialogs;
-using Belralio.Models;
-using Belralio.Resources.Themes;
 
 namespace Belralio.View
  {

@@ -1,4 +1,3 @@
-using Common.CoreStandard.Logging;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,7 +18,6 @@ namespace Belralio.View
         }
     }
 
-    [XamlFilePath("View/Lists/EditListPage.xaml")]
     public partial class EditListPage : EditListPageXaml
     {
         private readonly bool _newList;

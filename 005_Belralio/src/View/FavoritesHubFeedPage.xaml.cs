@@ -1,5 +1,4 @@
 using System;
-using Belralio.BusinessLogic;
 using Belralio.Helpers;
 using Belralio.Model;
 using Belralio.ViewModel;

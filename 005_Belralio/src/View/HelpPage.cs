@@ -1,6 +1,5 @@
 using Common.CoreStandard.Controls;
 using Belralio.Resources;
-using Settings;
 using System.CodeDom.Compiler;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -22,7 +21,7 @@ namespace Belralio.View
         {
             this.InitializeComponent();
 			this.Title = BelralioResources.Help;
-			this.HelpBrowser.Link = Properties.HelpLink;
+			this.HelpBrowser.Link = Settings.Properties.HelpLink;
         }
 
 		[GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Belralio.ViewModel;
 using Belralio.ViewModel.ContextHelp;
 using Belralio.Model;
-using Belralio.Helper;
 using Common.CoreStandard.Tools;
 
 namespace Belralio.View
@@ -76,6 +75,17 @@ namespace Belralio.View
             var viewList = ViewModel.Channels.ToList();
             viewList.RemoveAll(tag => Text.CompareEx(tag.ChannelCode, code));
             ViewModel.Channels = new System.Collections.ObjectModel.ObservableCollection<ListTag>(viewList);
+        }
+    }
+
+    /// <summary>
+    /// Fixes the generic page base to HubListViewModel so pages can derive from a non-generic type.
+    /// </summary>
+    public class HubListChannelsEditPageXaml: BelralioContentPageBase<HubListViewModel>
+    {
+        public HubListChannelsEditPageXaml(HubListViewModel viewModel)
+            : base(viewModel)
+        {
         }
     }
 }

@@ -15,7 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Belralio.View
 {
-	[XamlFilePath("View\\Lists\\HubListHashTagsEditPage.xaml")]
 	public partial class HubListHashTagsEditPage : HubListHashTagsEditPageXaml
 	{
 		private readonly bool _newList;
@@ -132,5 +131,17 @@ namespace Belralio.View
 			
 			ViewModel.Tags = new System.Collections.ObjectModel.ObservableCollection<ListTag>(listTags);
 		}
+	}
+
+	/// <summary>
+	/// Non-generic base that fixes the view-model type to HubListViewModel, so the page takes
+	/// its view model through the constructor.
+	/// </summary>
+	public class HubListHashTagsEditPageXaml : BelralioContentPageBase<HubListViewModel>
+	{
+		public HubListHashTagsEditPageXaml(HubListViewModel viewModel) : base(viewModel)
+		{
+		}
+
 	}
 }

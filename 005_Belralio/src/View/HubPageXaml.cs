@@ -1,4 +1,3 @@
-using Common.CoreStandard.Logging;
 using Belralio.ViewModel;
 using Xamarin.Forms;
 

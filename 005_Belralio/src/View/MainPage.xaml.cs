@@ -1,9 +1,11 @@
 using System;
 using System.Threading.Tasks;
+using Common.CoreStandard.ViewModel;
 using Belralio.Factory;
 using Belralio.Helpers;
 using Belralio.ViewModel;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Belralio.View
 {
@@ -99,6 +101,17 @@ namespace Belralio.View
             {
                 await ReminderService.SyncReminders();
             });
+        }
+    }
+
+    /// <summary>
+    /// Non-generic, non-partial subclass that gives the main page a concrete base type for its
+    /// XAML.
+    /// </summary>
+    public class MainPageXaml : MainPageBase
+    {
+        public MainPageXaml()
+        {
         }
     }
 }

@@ -7,7 +7,6 @@ using Belralio.Factory;
 using Belralio.Model;
 using Belralio.Resources;
 using Belralio.ViewModel;
-using Belralio.ViewModel.Factory;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Device = Xamarin.Forms.Device;

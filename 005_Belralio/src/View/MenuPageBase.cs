@@ -4,14 +4,11 @@ using Common.CoreStandard;
 using Common.CoreStandard.ViewModel;
 using Belralio.Model;
 using Belralio.Resources;
-using Belralio.Service;
 using Belralio.ViewModel;
 using Xamarin.Forms;
 using Belralio.Factory;
-using Belralio.ViewModel.Factory;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using Common.CoreStandard.Service;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace Belralio.View

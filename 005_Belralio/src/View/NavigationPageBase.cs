@@ -5,7 +5,6 @@ using Acr.UserDialogs;
 using Common.CoreStandard;
 using Common.CoreStandard.Factory;
 using Common.CoreStandard.Interfaces;
-using Common.CoreStandard.Resources;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.View;
 using Belralio.Factory;

@@ -7,10 +7,7 @@ using System;
 using System.Collections.Generic;
 using Common.CoreStandard;
 using Common.CoreStandard.ViewModel;
-using Plugin.Calendars.Abstractions;
 using Xamarin.Essentials;
-using CalendarInformation = Common.CoreStandard.ViewModel.CalendarInformation;
-using ReminderState = Common.CoreStandard.ViewModel.ReminderState;
 using Xamarin.Forms;
 #endregion
 

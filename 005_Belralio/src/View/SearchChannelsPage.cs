@@ -1,6 +1,5 @@
 using Common;
 using Belralio;
-using Belralio.Control;
 using Belralio.ViewModel;
 using MR.Gestures;
 using Plugin.LocalNotifications;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Belralio.View
 {
-    [XamlFilePath("View\\Search\\SearchPage.xaml")]
     public partial class SearchPage : SearchPageXaml
     {
         public SearchPage()

@@ -7,7 +7,6 @@ using Common.CoreStandard.Interfaces;
 using Common.CoreStandard.Model;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.Tools.RequestHandling;
-using Common.CoreStandard.ViewModel.Helpers;
 using Belralio.Model;
 using Belralio.Repository;
 using Belralio.Resources;

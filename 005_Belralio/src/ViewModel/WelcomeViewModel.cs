@@ -2,11 +2,7 @@ using Common.CoreStandard.Controls;
 using Common.CoreStandard.ViewModel;
 using Xamarin.Forms;
 using Belralio.Resources;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
-using Belralio.Services;
 using Belralio.Repository;
-using Common.CoreStandard.Controls.ValidatableEntry;
 using Belralio.View;
 using Belralio.Factory;
 

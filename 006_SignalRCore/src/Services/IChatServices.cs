@@ -1,4 +1,3 @@
-using Common.CoreStandard.Model;
 using SignalR.Core.Model;
 using System.Threading.Tasks;
 

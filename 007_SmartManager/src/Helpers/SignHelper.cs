@@ -1,7 +1,6 @@
 using SmartManager.Model.Result;
 using SmartManager.Properties;
 using SmartManager.Repository;
-using SmartManager.Repository.ExceptionHandler;
 using SmartManager.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -11,11 +10,9 @@ using Acr.UserDialogs;
 using EUSignStandardCommon;
 using Common.CoreStandard.Helpers;
 using Xamarin.Forms;
-using SmartManager.Helpers.Exceptions;
 using Common.CoreStandard.Model;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.View;
-using Common.CoreStandard.Tools.Exceptions;
 using Common.CoreStandard.ViewModel;
 using Common.CoreStandard.Repository;
 

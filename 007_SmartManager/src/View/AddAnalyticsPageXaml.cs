@@ -1,5 +1,4 @@
 using Common.CoreStandard.Controls;
-using Common.CoreStandard.Controls.Navigation;
 using Common.CoreStandard.View;
 using Common.CoreStandard.ViewModel;
 using SmartManager.ViewModel;

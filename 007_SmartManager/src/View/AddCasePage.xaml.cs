@@ -5,6 +5,7 @@ using Common.CoreStandard;
 using Common.CoreStandard.Controls;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.View;
+using Common.CoreStandard.ViewModel;
 using MimeTypes;
 using Newtonsoft.Json;
 using Plugin.CustomFilePicker.Abstractions;
@@ -15,6 +16,7 @@ using SmartManager.ViewModel;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -256,5 +258,15 @@ namespace SmartManager.View
 
             await Navigation.PushAsync(caseFolderPage);
         }
+    }
+
+    /// <summary>
+    /// XAML is compiled at build time; all behaviour comes from BaseContentPage bound to
+    /// AddCaseViewModel.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public class AddCasePageXaml : BaseContentPage<AddCaseViewModel>
+    {
+       
     }
 }

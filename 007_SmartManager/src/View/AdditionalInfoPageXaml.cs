@@ -1,4 +1,3 @@
-using SmartManager.Util;
 using SmartManager.ViewModel;
 using Common.CoreStandard.ViewModel;
 

@@ -2,14 +2,12 @@ using System;
 using Common.CoreStandard;
 using SmartManager.Model;
 using SmartManager.Properties;
-using SmartManager.Services;
 using SmartManager.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace SmartManager.View
 {
-	[XamlFilePath("View\\ChooseCasePage.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ChooseCasePage : ChooseCasePageXaml
 	{

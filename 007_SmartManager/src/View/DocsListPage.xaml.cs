@@ -19,8 +19,6 @@ using Acr.UserDialogs;
 using SmartManager.Model.Result;
 using Common.CoreStandard;
 using Syncfusion.SfKanban.XForms;
-using SmartManager.DAL;
-using SmartManager.Logging;
 using System.Reflection;
 using Xamarin.Essentials;
 using Task = System.Threading.Tasks.Task;

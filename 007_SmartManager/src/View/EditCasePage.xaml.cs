@@ -7,7 +7,30 @@ using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TabView;
 using Xamarin.Forms;
+using Common.CoreStandard;
+using Common.CoreStandard.Helpers;
+using Common.CoreStandard.Tools;
+using Common.CoreStandard.View;
+using Newtonsoft.Json;
+using Plugin.FilePicker;
+using Plugin.FilePicker.Abstractions;
+using Plugin.Media.Abstractions;
+using Plugin.Permissions.Abstractions;
+using SmartManager.Helpers;
+using SmartManager.Model;
+using SmartManager.Properties;
+using SmartManager.View.Base;
+using SmartManager.ViewModel;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using Xamarin.Essentials;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.Xaml;
 using AppResources = SmartManager.Properties.Resources;
+using ListView = Xamarin.Forms.ListView;
+using VisualElement = Xamarin.Forms.VisualElement;
 
 namespace SmartManager.View
 {
@@ -486,5 +509,545 @@ namespace SmartManager.View
 
             Content = tabView;
         }
+
+		ToolbarItem _addTaskBtn;
+		ToolbarItem _overflowBtn;
+
+		public EditCasePage(CaseViewModel vm)
+		{
+			InitializeComponent();
+
+			Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetLargeTitleDisplay(On<Xamarin.Forms.PlatformConfiguration.iOS>(), LargeTitleDisplayMode.Never);
+			Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+
+			Title = Resources.Case;
+
+			tabView.SelectionChanged += tabView_SelectionChanged;
+			tabView.Items.CollectionChanged += tabView_ItemsChanged;
+
+			_addTaskBtn = new ToolbarItem() { Text = Resources.NewTask, Icon = "sm_plus_toolbar.png" };
+			if (Device.RuntimePlatform == Device.iOS)
+			{
+				_addTaskBtn.Priority = -1;
+			}
+
+			_addTaskBtn.Clicked += onAddTaskTapped;
+
+			ToolbarItems.Add(_addTaskBtn);
+
+			_overflowBtn = new ToolbarItem() { Text = Resources.More, Icon = "sm_more.png" };
+			if (Device.RuntimePlatform == Device.iOS)
+			{
+				_overflowBtn.Priority = -1;
+			}
+			_overflowBtn.Clicked += onMoreTapped;
+			ViewModel.CommentAdded += (sender, args) =>
+			{
+				detailsListView.ScrollTo(ViewModel.Comments.LastOrDefault(), ScrollToPosition.End, true);
+			};
+
+			ViewModel.NeedRefreshOverflow += onNeedRefreshOverflow;
+
+			// A new case opens on the second tab. The flag is then reset so that rebuilding the
+			// page does not jump to that tab again.
+			if (vm.IsNew)
+			{
+				tabView.SelectedIndex = 1;
+				vm.IsNew = false;
+			}
+
+			// The event handlers above are attached before Fill, so any comment or overflow
+			// notification raised while filling is still handled.
+			this.ViewModel.Fill(vm);
+		}
+
+		void onNeedRefreshOverflow(object sender, EventArgs e)
+		{
+			// This assumes a tab is always selected. A SelectedIndex of -1 would throw here.
+			var item = tabView.Items[tabView.SelectedIndex];
+
+			onTabSelected(item.Title);
+		}
+
+		protected override void OnLoaded()
+		{
+			base.OnLoaded();
+			RefreshCaseDetails();
+		}
+
+		public async void RefreshCaseDetails()
+		{
+			await ViewModel.RefreshCaseDetails();
+		}
+
+		void onChooseDateFromClick(object sender, EventArgs e)
+		{
+			onChooseDate(ViewModel.DateFrom, dateTimeFromPicker);
+		}
+
+		void onChooseDateToClick(object sender, EventArgs e)
+		{
+			onChooseDate(ViewModel.DateTo, dateTimeToPicker);
+		}
+
+		void onChooseDate(DateTime date, DateTimePickerView dateTimePicker)
+		{
+			if (!dateTimePicker.IsOpen)
+			{
+				// An unset date, which is MinValue, starts the picker on tomorrow instead of year
+				// 1. A second tap while the picker is open closes it.
+				var defaultDate = (date == DateTime.MinValue) ? DateTime.Now.AddDays(1) : date;
+				dateTimePicker.Date = defaultDate;
+				dateTimePicker.IsOpen = true;
+			}
+			else
+			{
+				dateTimePicker.IsOpen = false;
+			}
+		}
+
+		void onDateFromSelected(object sender, DateSelectedEventArgs e)
+		{
+			ViewModel.DateFrom = e.Date;
+		}
+
+		void onDateToSelected(object sender, DateSelectedEventArgs e)
+		{
+			ViewModel.DateTo = e.Date;
+		}
+
+		void onItemSelected(object sender, SelectedItemChangedEventArgs e)
+		{
+			var viewModel = e.SelectedItem as SubtaskViewModel;
+
+			if (viewModel == null)
+				return;
+
+			var documentInfo = new DocumentViewModel(viewModel.AllInfo);
+
+			// A negative Id marks a task that has not yet been saved to the server, so it cannot
+			// be opened for editing.
+			if (documentInfo.Id < 0)
+			{
+				ApplicationBase.Current.ShowToast(Resources.TaskInProcessOfAdding);
+				return;
+			}
+
+			EditTaskPageBase page;
+
+			// Tasks that are not generated and have no Arso value, or whose status is "?", open a
+			// plain task editor; every other task opens the attachment-based document editor.
+			if ((!documentInfo.IsGenerate && string.IsNullOrEmpty(documentInfo.Arso)) || documentInfo.Status == "?")
+			{
+				// When the external source is "C", the plain task goes to the BPM editor instead
+				// of the generic one.
+				if (!string.IsNullOrEmpty(documentInfo.ExternalSource) && Common.CoreStandard.Tools.Text.CompareEx(documentInfo.ExternalSource, "C"))
+				{
+					page = new ForceBPMTaskEditPage(documentInfo, false);
+				}
+				else
+				{
+					page = new EditTaskPage(documentInfo, false);
+				}
+			}
+			else
+			{
+				page = new EditDocumentTaskAttachmentPage(documentInfo, false);
+			}
+
+			page.ViewModel.TaskChanged += async (obj, args) =>
+			{
+				ViewModel.UpdateTask((EditTaskViewModel)obj);
+				// The short delay lets the view model's collection change settle before the list
+				// is told to redraw; without it the refresh can show the old row.
+				await System.Threading.Tasks.Task.Delay(200);
+				tasksListView.UpdateView?.Invoke();
+			};
+
+			page.ViewModel.TaskDeleted += async (o, args) =>
+			{
+				ViewModel.DeleteTask(args.Data);
+				await System.Threading.Tasks.Task.Delay(200);
+				tasksListView.UpdateView?.Invoke();
+			};
+
+			page.TaskExecuted += async (obj, args) =>
+			{
+				ViewModel.UpdateTask((EditTaskViewModel)obj);
+				await System.Threading.Tasks.Task.Delay(200);
+				tasksListView.UpdateView?.Invoke();
+			};
+
+			Navigation.PushAsync(page);
+
+			// Clearing the selection lets the same task be tapped again after returning from the
+			// editor.
+			tasksListView.SelectedItem = null;
+			// This runs once per unread task. The flag is cleared first, so a second tap does not
+			// decrement the unread count again.
+			if (documentInfo.IsNotRead)
+			{
+				documentInfo.IsNotRead = false;
+
+				// The shared unread counter, the app badge, the folder counts and the Realm record
+				// are all kept in step. Changing only one of them leaves the others showing a
+				// stale count.
+				--DocumentFilter.GetInstance().AllUnreadedCount;
+
+				DependencyService.Get<Common.CoreStandard.Interfaces.IBadgeProvider>()?.UpdateCount(DocumentFilter.GetInstance().AllUnreadedCount);
+
+				MessagingCenter.Send(ApplicationBase.Current, "UpdateAllFolderCountAction");
+
+				var _realm = RealmHelper.GetInstance();
+
+				// Realm objects can only be modified inside a write transaction. Every stored row
+				// with this Id is marked read, so duplicates stay consistent.
+				_realm.Write(() =>
+				{
+					var tasksInfo = _realm.All<TaskInfo>().Where(t => t.Id == documentInfo.Id);
+					foreach (var task in tasksInfo)
+					{
+						task.IsRead = 1;
+					}
+				});
+			}
+		}
+		async void onAddTaskTapped(object sender, EventArgs e)
+		{
+			if (!ApplicationBase.IsNetworkReachable)
+			{
+				await DisplayAlert(Resources.OfflineMode, Resources.ToAddTask + " " + Resources.YouNeedNetworkConnectionLower, Resources.Ok);
+				return;
+			}
+
+			var vm = new AddTaskViewModel();
+			// The case is reloaded from Realm by Id. FirstOrDefault gives null when the case is
+			// not stored locally.
+			vm.Case = RealmHelper.GetInstance().All<Case>().Where(c => c.Id == ViewModel.Id).FirstOrDefault();
+			vm.ForCase = true;
+
+			var page = new AddTaskPage(vm);
+			page.AddCancelButton();
+			// After a task is added, the page switches to the first tab so the new task is
+			// visible.
+			page.TaskAdded += (o, args) =>
+			{
+				ViewModel.AddTask(args.ViewModel);
+				tabView.SelectedIndex = 0;	
+			};
+
+			await Navigation.PushModalAsync(page.WithinNavigationPage(true));
+		}
+
+		void tabView_SelectionChanged(object sender, Syncfusion.XForms.TabView.SelectionChangedEventArgs e)
+		{
+			onTabSelected(e.Name);
+		}
+
+		/// <summary>
+		/// Tab items can change after construction. Re-evaluating on each change keeps the toolbar
+		/// in line with the tab that is actually shown.
+		/// </summary>
+		void tabView_ItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			var item = tabView.Items[tabView.SelectedIndex];
+
+			onTabSelected(item.Title);
+		}
+
+		/// <summary>
+		/// The overflow button is offered only on the Description tab, and only while the folder or
+		/// the participants are still missing. These are exactly the actions that onMoreTapped can
+		/// list, so the button never opens an empty menu.
+		/// </summary>
+		void onTabSelected(string name)
+		{
+			if (name == Resources.Description)
+			{
+				if (!ToolbarItems.Contains(_overflowBtn))
+				{
+					// Add the button only when at least one of its actions is still available.
+					if (ViewModel.Participants.Count == 0 || string.IsNullOrEmpty(ViewModel.Folder.Name))
+					{
+						ToolbarItems.Add(_overflowBtn);
+
+						return;
+					}
+				}
+				else
+				{
+					// Once both folder and participants are set, the menu would have nothing to
+					// offer, so the button is removed.
+					if (ViewModel.Participants.Count > 0 && !string.IsNullOrEmpty(ViewModel.Folder.Name))
+					{
+						ToolbarItems.Remove(_overflowBtn);
+						return;
+					}
+				}
+			}
+			else
+			{
+				if (ToolbarItems.Contains(_overflowBtn))
+				{
+					ToolbarItems.Remove(_overflowBtn);
+				}
+			}
+		}
+
+		async void onAddImageClicked(object sender, EventArgs e)
+		{
+			if (!ApplicationBase.IsNetworkReachable)
+			{
+				await DisplayAlert(Resources.OfflineMode, Resources.ToAddAttachmentYouNeedNetworkConn, Resources.Ok);
+				return;
+			}
+
+			var Photo = Resources.TakePhoto;
+			var Gallery = Resources.PickPhoto;
+			var TakeVideo = Resources.TakeVideo;
+			var SelectVideo = Resources.PickVideo;
+
+			var description = await DisplayActionSheet(Resources.AttachMediaFile, Resources.Cancel, null, Photo, TakeVideo, Gallery, SelectVideo);
+
+			// Both taking and picking photos request a large image at 90 percent compression,
+			// which keeps attachment size down without a visible loss. Videos use the plugin
+			// defaults.
+			PhotoSize photoSize = PhotoSize.Large;
+			int compressionQuality = 90;
+			MediaFile mediaFile = null;
+
+			if (description == Gallery)
+			{
+				mediaFile = await CameraService.PickPhotoAsync(new PickMediaOptions { PhotoSize = photoSize, CompressionQuality = compressionQuality });
+			}
+			else if (description == Photo)
+			{
+				mediaFile = await CameraService.TakePhotoAsync(new StoreCameraMediaOptions
+				{
+					AllowCropping = true,
+					DefaultCamera = CameraDevice.Rear,
+					PhotoSize = photoSize,
+					CompressionQuality = compressionQuality
+				});
+			}
+			else if (description == SelectVideo)
+			{
+				mediaFile = await CameraService.PickVideoAsync();
+			}
+			else if (description == TakeVideo)
+			{
+				mediaFile = await CameraService.TakeVideoAsync(new StoreVideoOptions());
+			}
+
+			// Cancelling the sheet or the picker leaves mediaFile null or without a path, and
+			// attachMediaFile then does nothing.
+			attachMediaFile(mediaFile);
+		}
+
+		void attachMediaFile(MediaFile mediaFile)
+		{
+			if (string.IsNullOrEmpty(mediaFile?.Path))
+				return;
+
+			ViewModel.AddAttachment(mediaFile.Path);
+		}
+
+		public async void onAddContentClicked(object sender, EventArgs e)
+		{
+			if (!ApplicationBase.IsNetworkReachable)
+			{
+				await DisplayAlert(Resources.OfflineMode, Resources.ToAddAttachmentYouNeedNetworkConn, Resources.Ok);
+				return;
+			}
+
+			// File picking needs storage permission. If the user denies it, the action stops
+			// without a message.
+			var permStatus = await PermissionsHelper.CheckAndSetPermission(Permission.Storage);
+
+			if (!permStatus)
+				return;
+
+			var selectedFile = await CrossFilePicker.Current.PickFile();
+
+			// A cancelled pick returns null or an empty name and adds nothing.
+			if (string.IsNullOrEmpty(selectedFile?.FileName))
+				return;
+
+			ViewModel.AddAttachment(selectedFile);
+		}
+
+		#region MyRegion
+
+		async void onAttachmentTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+		{
+			// Opening an attachment is ignored for a user who is not signed in, before any network
+			// check or prompt is shown.
+			if(!Settings.IsAutenticated)
+			{
+				return;
+			}
+
+			if (!ApplicationBase.IsNetworkReachable)
+			{
+				await DisplayAlert(Resources.OfflineMode, Resources.ToOpenAttachmentYouNeedNetworkConn, Resources.Ok);
+				return;
+			}
+
+			if (e.ItemData == null)
+			{
+				return;
+			}
+
+			var attachment = (AttachmentViewModel)e.ItemData;
+
+			var Overlook = Resources.Review;
+			var Delete = Resources.Delete;
+
+			string action = await DisplayActionSheet(Resources.AttachMediaFile, Resources.Cancel, null, Overlook, Delete);
+			
+			if (action == Overlook)
+			{
+				// The file is fetched first so that LocalFilePath is available to the viewers
+				// below. The extension is compared case-insensitively.
+				await ViewModel.OpenAttachment(attachment);
+
+				switch (attachment.FileExt.ToUpper())
+				{
+					case "JPG":
+					case "JPEG":
+					case "PNG":
+						var registerImageView = new ImageViewerPage(attachment.FileName, attachment.TempName, attachment.LocalFilePath);
+						await Navigation.PushModalAsync(registerImageView.WithinNavigationPage(false));
+
+						break;
+
+					case "PDF":
+						var registerPdfView = new PdfViewerPage(attachment.FileName, attachment.TempName, attachment.LocalFilePath);
+						await Navigation.PushModalAsync(registerPdfView.WithinNavigationPage(false));
+						break;
+
+					default:
+
+						// Other file types are handed to the platform opener as a JSON object
+						// holding the path and name under the keys FILEPATH and FILENAME.
+						var dicFile = new Dictionary<string, string>();
+						dicFile.Add("FILEPATH", attachment.LocalFilePath);
+						dicFile.Add("FILENAME", attachment.FileName);
+						CrossFilePicker.Current.OpenFile(JsonConvert.SerializeObject(dicFile));
+
+						break;
+				}
+
+
+			}
+			else if (action == Delete)
+			{
+				ViewModel.RemoveAttachment(attachment);
+			}
+		}
+
+		async void onAddCommentTapped(object sender, EventArgs e)
+		{
+			if (!ApplicationBase.IsNetworkReachable)
+			{
+				await DisplayAlert(Resources.OfflineMode, Resources.ToAddCommentYouNeedNetworkConnect, Resources.Ok);
+				return;
+			}
+
+			ViewModel.AddComment();
+		}
+
+		async void onStatusTapped(object sender, EventArgs e)
+		{
+			string inWork = Resources.InWork;
+			string done = Resources.DoneCase;
+
+			string status = null;
+
+			string description = await DisplayActionSheet(Resources.Status, Resources.Cancel, null, inWork, done);
+
+			if (description == inWork)
+			{
+				// "In work" is stored as an empty status and "done" as "+". A null status means
+				// the sheet was cancelled and nothing changes.
+				status = string.Empty;
+			}
+			else if (description == done)
+			{
+				status = "+";
+			}
+
+			if (status == null)
+				return;
+
+			ViewModel.ChangeStatus(status);
+		}
+
+		void onFolderTapped(object sender, EventArgs e)
+		{
+			chooseFolder();
+		}
+
+		async void chooseFolder()
+		{
+			var page = new ChooseCaseFolderPage(ViewModel.Folder);
+
+			page.OnFolderChoosed += (o, args) =>
+			{
+				// Going back without choosing a folder gives a null selection, and the current
+				// folder is kept.
+				if (args.SelectedFolder != null)
+					ViewModel.ChangeFolder(args.SelectedFolder);
+			};
+
+			await Navigation.PushAsync(page);
+		}
+
+		void onParticipantsTapped(object sender, EventArgs e)
+		{
+			chooseParticipants();
+		}
+
+		async void chooseParticipants()
+		{
+			var page = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.Participants, Resources.SpecifyParticipants, Resources.ParticipantEllipsis);
+
+			page.OnUsersChoosed += onParticipantsChoosed;
+
+			await Navigation.PushAsync(page);
+		}
+
+		void onParticipantsChoosed(object sender, UsersChooseEventArgs e)
+		{
+			ViewModel.ChangeParticipants(e.SelectedItems);
+		}
+
+		async void onMoreTapped(object sender, EventArgs e)
+		{
+			var actions = new List<string>();
+
+			// Only missing properties are offered. If a returned text matches neither action, for
+			// example Cancel, nothing happens.
+			if (string.IsNullOrEmpty(ViewModel.Folder.Name))
+			{
+				actions.Add(Resources.SpecifyFolder);
+			}
+			if (ViewModel.Participants.Count == 0)
+			{
+				actions.Add(Resources.AddParticipants);
+			}
+
+			var description = await DisplayActionSheet(Resources.AdditionalActions, Resources.Cancel, null, actions.ToArray());
+
+			if (description == Resources.SpecifyFolder)
+			{
+				chooseFolder();
+			}
+			else if (description == Resources.AddParticipants)
+			{
+				chooseParticipants();
+			}
+		}
+		#endregion
     }
 }

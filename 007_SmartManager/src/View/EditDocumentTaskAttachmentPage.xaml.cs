@@ -3,6 +3,36 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
+
+using Acr.UserDialogs;
+using Common;
+using Common.CoreStandard.Converters;
+using Common.CoreStandard.Model;
+using Common.CoreStandard.Tools;
+using Common.CoreStandard.View;
+using Common.CoreStandard.ViewModel;
+using EUSignStandardCommon;
+using MimeTypes;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Plugin.CustomFilePicker;
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Pages;
+using SmartManager;
+using SmartManager.Controls;
+using SmartManager.Enums;
+using SmartManager.Model;
+using SmartManager.Model.Result;
+using SmartManager.Tools;
+using SmartManager.View.Base;
+using Syncfusion.SfKanban.XForms;
+using Syncfusion.SfPdfViewer.XForms;
+using Xamarin.Essentials;
+using Xamarin.Forms.Xaml;
+using static Common.CoreStandard.Helpers.Extensions;
+
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 
 namespace SmartManager.View
 {
@@ -19,7 +49,9 @@ namespace SmartManager.View
     using Xamarin.Forms.PlatformConfiguration;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
     using Device = Xamarin.Forms.Device;
+    using VisualElement = Xamarin.Forms.VisualElement;
 
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditDocumentTaskAttachmentPage : EditDocumentTaskAttachmentPageXaml
     {
         ToolbarItem _doneBtn;
@@ -549,6 +581,958 @@ namespace SmartManager.View
         private void onCoExecutorsTapped(object sender, System.EventArgs e)
         {
             openCoExecutorsPage();
+        }
+
+        private async void openCoExecutorsPage()
+        {
+            var page = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.CoExecutors, Properties.Resources.SpecifyCoExecutors, Properties.Resources.CoExecutorEllipsis);
+
+            page.OnUsersChoosed += (o, args) =>
+            {
+                // A null selection keeps the current co-executors. An empty one clears them and
+                // sets HasCoExecutors to false.
+                if (args.SelectedItems != null)
+                {
+                    ViewModel.CoExecutors = new ObservableCollectionFast<User>(args.SelectedItems);
+                    ViewModel.HasCoExecutors = ViewModel.CoExecutors.Count > 0;
+                }
+            };
+
+            await Navigation.PushAsync(page);
+        }
+
+        private void onSpecifyObserversTapped(object sender, EventArgs e)
+        {
+            openObserversPage();
+        }
+
+        private void onObserversTapped(object sender, EventArgs e)
+        {
+            openObserversPage();
+        }
+
+        private async void openObserversPage()
+        {
+            var page = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.Observers, Properties.Resources.Notify, Properties.Resources.NotifyEllipsis);
+
+            page.OnUsersChoosed += (o, args) =>
+            {
+                // A null selection keeps the current observers. An empty one clears them and sets
+                // HasObservers to false.
+                if (args.SelectedItems != null)
+                {
+                    ViewModel.Observers = args.SelectedItems;
+                    ViewModel.HasObservers = ViewModel.Observers.Count > 0;
+                }
+            };
+
+            await Navigation.PushAsync(page);
+        }
+
+        private void onSubTaskTapped(object sender, ItemTappedEventArgs e)
+        {
+            var subtask = ((SubtaskViewModel)e.Item).AllInfo;
+            var documentViewModel = new DocumentViewModel(subtask);
+            ContentPage page;
+
+            // Routing rule: a non-generated item without Arso, or any item with status "?", opens
+            // a task editor. Of those, ExternalSource "C" gets the BPM editor. Everything else
+            // opens this document page again.
+            if ((!documentViewModel.IsGenerate && string.IsNullOrEmpty(documentViewModel.Arso)) || documentViewModel.Status == "?") {
+                
+                if(!string.IsNullOrEmpty(documentViewModel.ExternalSource) && documentViewModel.ExternalSource.CompareEx("C")){
+
+                    page = new ForceBPMTaskEditPage(documentViewModel, true);
+
+                } else {
+
+                    page = new EditTaskPage(documentViewModel, true);
+                }
+               
+            }
+            else {
+                page = new EditDocumentTaskAttachmentPage(documentViewModel, true);
+            }
+            
+
+            // Only pages deriving from EditTaskPageBase get these handlers. Changes made on any
+            // other kind of page do not update this subtask list.
+            if (page is EditTaskPageBase editPage) {
+                editPage.ViewModel.TaskChanged += async (obj, args) => {
+                    var subtaskData = (EditTaskViewModel)obj;
+                    ViewModel.UpdateSubtask(subtaskData);
+                    await Task.Delay(200); //Время на анимацию клавиатуры, чтобы при обновлении списка задач она не заезжала за списоок
+                    tasksListView.UpdateView?.Invoke();
+                };
+
+                editPage.ViewModel.TaskDeleted += async (o, args) => {
+                    ViewModel.DeleteSubtask(args.Data);
+                    await Task.Delay(200); //Время на анимацию клавиатуры, чтобы при обновлении списка задач она не заезжала за списоок
+                    tasksListView.UpdateView?.Invoke();
+                };
+                editPage.TaskExecuted += async (s, args) => {
+                    var subtaskData = (EditTaskViewModel)s;
+                    ViewModel.UpdateSubtask(subtaskData);
+                    await Task.Delay(200); //Время на анимацию клавиатуры, чтобы при обновлении списка задач она не заезжала за списоок
+                    tasksListView.UpdateView?.Invoke();
+                };
+            }
+
+            Navigation.PushAsync(page);
+        }
+
+        private async void onReturnToWorkTapped(object sender, EventArgs e)
+        {
+            // The offline check comes before selectButton, so no button gets highlighted when the
+            // action cannot run.
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToReturnTaskToWorkYouNeedNetwork, Properties.Resources.Ok);
+                return;
+            }
+
+            var moveResult = await ViewModel.TaskToWork().ExecuteWithLoading(SmartManager.Properties.Resources.ToWork);
+            onDocumentMoved(moveResult);
+        }
+
+        private async void onRejectTapped(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToRejectTaskYouNeedNetworkConnect, Properties.Resources.Ok);
+                return;
+            }
+
+            // The tapped button stays highlighted while the reason page is open. Cancelling clears
+            // it, and a failed move clears it in onDocumentMoved.
+            selectButton(sender);
+
+            var page = new ReasonPage(Properties.Resources.EnterReasonForDocumentRejection, SmartManager.Properties.Resources.SpecifyReason);
+            page.AddCancelButton(null, null, (o, args) => {
+                selectButton(null);
+            });
+
+            page.OnReasonAdded += (o, args) => rejectDocument(args.Reason);
+
+            await Navigation.PushModalAsync(page.WithinNavigationPage(false));
+        }
+
+        private async void rejectDocument(object reason)
+        {
+            // The reason arrives untyped, and the cast expects ReasonPage to pass a string.
+            string rejectReason = (string)reason;
+
+            UserDialogs.Instance.ShowLoading(Properties.Resources.DocumentRejecting);
+            var moveResult = await ViewModel.RejectDocument(rejectReason);
+            UserDialogs.Instance.HideLoading();
+
+            onDocumentMoved(moveResult);
+        }
+
+        private async void onApproveTapped(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToApproveTaskYouNeedNetworkConnect, Properties.Resources.Ok);
+                return;
+            }
+
+            selectButton(sender);
+
+            // When no comment is required, approval runs at once with an empty comment and no
+            // reason page is shown.
+            if (ViewModel.NeedComment)
+            {
+                var page = new ReasonPage(Properties.Resources.Result, SmartManager.Properties.Resources.SpecifyResult);
+                page.AddCancelButton(null, null, (o, args) => {
+                    selectButton(null);
+                });
+                page.OnReasonAdded += (o, args) => approveDocument(args.Reason);
+
+                await Navigation.PushModalAsync(page.WithinNavigationPage(false));
+            }
+            else
+                approveDocument(string.Empty);
+        }
+
+        private async void onApproveWithCommentTapped(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToApproveTaskYouNeedNetworkConnect, Properties.Resources.Ok);
+                return;
+            }
+
+            selectButton(sender);
+
+            var page = new ReasonPage(Properties.Resources.Remark, SmartManager.Properties.Resources.SpecifyRemark);
+            page.AddCancelButton(null, null, (o, args) => {
+                selectButton(null);
+            });
+            page.OnReasonAdded += (o, args) => approveDocument(args.Reason);
+
+            await Navigation.PushModalAsync(page.WithinNavigationPage(false));
+        }
+
+        private async void approveDocument(object comment)
+        {
+            string moveComment = (string)comment;
+            // Generated documents show the approving message, and tasks show the executing
+            // message. The loading handle is passed into the call.
+            var loading = UserDialogs.Instance.Loading(ViewModel.IsGenerate ? Properties.Resources.DocumentApproving : Properties.Resources.TaskExecuting);
+            var moveResult = await ViewModel.ApproveDocument(loading, moveComment, null);
+            loading.Hide();
+
+            onDocumentMoved(moveResult);
+        }
+
+        /// <summary>
+        /// Outcome handling runs in a fixed order: success always raises the executed event first,
+        /// even when the page is then closed. HideDoc closes the page whatever Success says, so a
+        /// failed move with HideDoc set shows no log. A failure without HideDoc clears the button
+        /// highlight and shows Log only when it is not blank. A success without HideDoc reloads the
+        /// details.
+        /// </summary>
+        private async void onDocumentMoved(DocumentMoveResult moveResult)
+        {
+            if (moveResult.Success) {
+                RaiseTaskExecutedEvent();
+            }
+
+            if (moveResult.HideDoc)
+            {
+                await Navigation.PopAsync();
+            }
+            else if (!moveResult.Success)
+            {
+                selectButton(null);
+
+                if (!string.IsNullOrWhiteSpace(moveResult.Log))
+                {
+                    var page = new MessagePage(string.Empty, moveResult.Log);
+                    page.AddCancelButton();
+
+                    await Navigation.PushModalAsync(page.WithinNavigationPage(false));
+                }
+            }
+            else
+            {
+                loadDetails();
+            }
+        }
+
+
+        private void selectButton(object sender)
+        {
+            // MainColor must be defined in the application resources, because the direct cast
+            // throws if the key is missing or holds a non-Color value.
+            var mainColor = (Color)ApplicationBase.Current.Resources["MainColor"];
+            // Phones and larger screens use separate button sets, and only the set for the current
+            // idiom is reset.
+            if (Device.Idiom == TargetIdiom.Phone) {
+                rejectPhoneButton.BackgroundColor = Color.Transparent;
+                rejectPhoneButton.TextColor = mainColor;
+                rejectPhoneButton.FontAttributes = FontAttributes.None;
+                approvePhoneButton.BackgroundColor = Color.Transparent;
+                approvePhoneButton.TextColor = mainColor;
+                approvePhoneButton.FontAttributes = FontAttributes.None;
+                rejectAttachmentPhoneButton.BackgroundColor = Color.Transparent;
+                rejectAttachmentPhoneButton.TextColor = mainColor;
+                rejectAttachmentPhoneButton.FontAttributes = FontAttributes.None;
+                approveAttachmentPhoneButton.BackgroundColor = Color.Transparent;
+                approveAttachmentPhoneButton.TextColor = mainColor;
+                approveAttachmentPhoneButton.FontAttributes = FontAttributes.None;
+            }
+            else {
+                rejectButton.BackgroundColor = Color.Transparent;
+                rejectButton.TextColor = mainColor;
+                rejectButton.FontAttributes = FontAttributes.None;
+                approveWithCommentButton.BackgroundColor = Color.Transparent;
+                approveWithCommentButton.TextColor = mainColor;
+                approveWithCommentButton.FontAttributes = FontAttributes.None;
+                approveButton.BackgroundColor = Color.Transparent;
+                approveButton.TextColor = mainColor;
+                approveButton.FontAttributes = FontAttributes.None;
+                rejectAttachmentButton.BackgroundColor = Color.Transparent;
+                rejectAttachmentButton.TextColor = mainColor;
+                rejectAttachmentButton.FontAttributes = FontAttributes.None;
+                approveWithCommentAttachmentButton.BackgroundColor = Color.Transparent;
+                approveWithCommentAttachmentButton.TextColor = mainColor;
+                approveWithCommentAttachmentButton.FontAttributes = FontAttributes.None;
+                approveAttachmentButton.BackgroundColor = Color.Transparent;
+                approveAttachmentButton.TextColor = mainColor;
+                approveAttachmentButton.FontAttributes = FontAttributes.None;
+            }
+
+
+            // Every button of the current idiom is reset above, so a null or non-Button sender
+            // leaves nothing highlighted and a Button sender ends up as the only highlighted one.
+            if (!(sender is Button buttonSelected)) return;
+
+            buttonSelected.BackgroundColor = mainColor;
+            buttonSelected.TextColor = Color.White;
+            buttonSelected.FontAttributes = FontAttributes.Bold;
+        }
+
+        private void fillStatusButtons(string status)
+        {
+            // A status of "-" maps to the reject buttons and "+" maps to the approve buttons. Any
+            // other status, including empty, clears the highlight.
+            switch (status)
+            {
+                case "-":
+                    selectButton(Device.Idiom == TargetIdiom.Phone ? rejectPhoneButton : rejectButton);
+                    selectButton(Device.Idiom == TargetIdiom.Phone ? rejectAttachmentPhoneButton : rejectAttachmentButton);
+                    break;
+                case "+":
+                    selectButton(Device.Idiom == TargetIdiom.Phone ? approvePhoneButton : approveButton);
+                    selectButton(Device.Idiom == TargetIdiom.Phone ? approveAttachmentPhoneButton : approveAttachmentButton);
+                    break;
+                default:
+                    selectButton(null);
+                    break;
+            }
+        }
+
+        private async void onMoreActionsTapped(object sender, EventArgs e)
+        {
+            string actionResult = await DisplayActionSheet(Properties.Resources.AdditionalActions, Properties.Resources.Cancel, null, Properties.Resources.WithComment);
+
+            // The null sender makes selectButton(null) run inside the handler, so every status
+            // button is cleared here instead of one being highlighted.
+            if (actionResult == Properties.Resources.WithComment)
+                onApproveWithCommentTapped(null, null);
+
+        }
+
+        private async void onAddCommentTapped(object sender, EventArgs e)
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Properties.Resources.OfflineMode, Properties.Resources.ToAddCommentYouNeedNetworkConnect, Properties.Resources.Ok);
+                return;
+            }
+            
+            ViewModel.AddComment();
+        }
+
+        private async void chooseCaseTapped(object sender, EventArgs e)
+        {
+            var chooseCaseView = new ChooseCasePage();
+            chooseCaseView.OnCaseChoosed += (o, args) =>
+            {
+                if (args.SelectedCase != null) {
+                    ViewModel.BindToCase(args.SelectedCase);
+                }
+            };
+
+            await Navigation.PushAsync(chooseCaseView);
+        }
+
+        private void tabView_SelectionChanged(object sender, Syncfusion.XForms.TabView.SelectionChangedEventArgs e)
+        {
+            onTabSelected(e.Name);
+        }
+
+        private void tabView_ItemsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            // This uses the currently selected index, not necessarily index 0.
+            var firstTab = tabView.Items[tabView.SelectedIndex];
+            onTabSelected(firstTab.Title);
+        }
+
+        /// <summary>
+        /// Tab headers are matched by Title, so exactly one header is selected when the name
+        /// matches one of them.
+        /// </summary>
+        private void setTabSelected(string name)
+        {
+            attachmentTabHeader.IsSelected = attachmentTabHeader.Title == name;
+            descriptionTabHeader.IsSelected = descriptionTabHeader.Title == name;
+            if (discussionTabHeader.Title == name)
+            {
+                discussionTabHeader.IsSelected = true;
+                // The new-comments flag is cleared and the view date is saved only the first time
+                // the discussion tab is opened while the flag is set.
+                if (ViewModel.HasNewComments) {
+                    ViewModel.HasNewComments = false;
+                    
+                    ViewModel.SaveViewDate("COMMENTS");
+                }
+            }
+            else
+            {
+                discussionTabHeader.IsSelected = false;
+            }
+        }
+
+        /// <summary>
+        /// Toolbar items are chosen by comparing the tab name with localized resource strings, so
+        /// tab titles must match those resources exactly.
+        /// </summary>
+        private void onTabSelected(string name)
+        {
+            setTabSelected(name);
+
+            // Once added, the details button stays for every tab.
+            if (ViewModel.IsDocTextHtml && !ToolbarItems.Contains(_detailsBtn))
+                ToolbarItems.Add(_detailsBtn);
+
+            if (name == SmartManager.Properties.Resources.Attachment || name == SmartManager.Properties.Resources.Details)
+            {
+                // The done button is shown only on the Attachment and Details tabs, and only for
+                // non-generated tasks.
+                if (!ToolbarItems.Contains(_doneBtn) && !ViewModel.IsGenerate)
+                    ToolbarItems.Add(_doneBtn);
+            }
+            else
+            {
+                if (ToolbarItems.Contains(_doneBtn))
+                    ToolbarItems.Remove(_doneBtn);
+            }
+
+            if (name == SmartManager.Properties.Resources.Attachment)
+            {
+                ToolbarItems.Add(_attachmentMoreBtn);
+            }
+            else
+            {
+                ToolbarItems.Remove(_attachmentMoreBtn);
+            }
+
+            if (name == SmartManager.Properties.Resources.Details)
+            {
+                // The add-subtask button needs a ParentTask whose Id is zero or negative. A null
+                // ParentTask hides it.
+                if (!ToolbarItems.Contains(_addSubtaskBtn) && ViewModel.ParentTask != null && ViewModel.ParentTask.Id <=0)
+                    ToolbarItems.Add(_addSubtaskBtn);
+
+                if (needShowDetailsMore())
+                    ToolbarItems.Add(_taskMoreBtn);
+            }
+            else
+            {
+                if (ToolbarItems.Contains(_addSubtaskBtn))
+                    ToolbarItems.Remove(_addSubtaskBtn);
+                if (ToolbarItems.Contains(_taskMoreBtn))
+                    ToolbarItems.Remove(_taskMoreBtn);
+            }
+
+            if(ViewModel.HasSignature && !ToolbarItems.Contains(_signatureBtn))
+            {
+                // The signature button is inserted at index 0 so it comes first, and tab changes
+                // never remove it.
+                ToolbarItems.Insert(0, _signatureBtn);
+            }
+
+        }
+
+        private async void onAttachmentMoreTapped(object sender, EventArgs e)
+        {
+            // Signing is always offered. With no current attachment, signAttachment returns
+            // without doing anything.
+            List<string> buttons = new List<string> { Properties.Resources.SignAttachment };
+            if (ViewModel.CurrentAttachment != null) {
+                if (ViewModel.CurrentAttachment.IsSign) {
+                    buttons.Add(Properties.Resources.AttachmentSignatures);
+                }
+                if (ViewModel.CurrentAttachment.IsMy) {
+                    buttons.Add(Properties.Resources.DeleteAttachment);
+                }
+            }
+
+            // Return to executor is offered only for the user's own task with an empty status that
+            // is not generated. The task sheet uses the same rule.
+            if (ViewModel.IsMy && ViewModel.Status == string.Empty && !ViewModel.IsGenerate) {
+                buttons.Add(Properties.Resources.ReturnToExecutor);
+            }
+
+            string actionResult = await DisplayActionSheet(Properties.Resources.AdditionalActions, Properties.Resources.Cancel, null, buttons.ToArray());
+
+            if (actionResult == Properties.Resources.SignAttachment) 
+            {
+                signAttachment();
+            }
+            else if (actionResult == Properties.Resources.AttachmentSignatures)
+            {
+                openAttachmentSignatures();
+            }
+            else if (actionResult == Properties.Resources.DeleteAttachment)
+            {
+                deleteAttachment();
+            }
+            else if (actionResult == Properties.Resources.ReturnToExecutor)
+            {
+                returnToExecutor();
+            }
+            else if (actionResult == Properties.Resources.SignTask) {
+                signTask();
+            }
+        }
+
+        private async void signTask()
+        {
+            // The page is closed once the check-and-sign call finishes, whatever it did.
+            await SignHelper.CheckAndSignTask(ViewModel.Id);
+            await Navigation.PopAsync();
+        }
+
+        private async void returnToExecutor()
+        {
+            var page = new ReasonPage(SmartManager.Properties.Resources.IndicateTheReasonForTheReturn, SmartManager.Properties.Resources.IndicateTheReasonForTheReturn);
+            page.OnReasonAdded += async (o, args) =>
+            {
+                // Details are reloaded and the page is closed only on success. A failure leaves
+                // this page as it is.
+                ResultBase result = await ViewModel.ReturnToExecutor(args.Reason);
+                if (result.Success)
+                {
+                    OnLoaded();
+                    await Navigation.PopAsync();
+                }
+            };
+
+            await Navigation.PushModalAsync(page.WithinNavigationPage(false));
+        }
+
+        private async void signAttachment()
+        {
+            if (ViewModel.CurrentAttachment == null) return;
+
+            var loading = UserDialogs.Instance.Loading(Properties.Resources.SignatureCreating);
+
+            var result = await ViewModel.SignAttachment(ViewModel.CurrentAttachment, loading);
+
+            loading.Hide();
+
+            // On failure the toast shows result.Error text in place of the success message.
+            ApplicationBase.Current.ShowToast(result.Success ? Properties.Resources.SignatureCreated : (result.Error));
+
+            // Details are reloaded only after a successful signature, so the new signature state
+            // is shown.
+            if (result.Success) loadDetails();
+        }
+
+        private async void openAttachmentSignatures()
+        {
+            // The order matters: TempName is ensured first, then LocalFilePath, because
+            // SignaturesPage is built from the local file path.
+            if (string.IsNullOrEmpty(ViewModel.CurrentAttachment.TempName))
+            {
+                await ViewModel.OpenAttachmentPdf(ViewModel.CurrentAttachment);
+            }
+
+            if (string.IsNullOrEmpty(ViewModel.CurrentAttachment.LocalFilePath))
+            {
+                await ViewModel.LoadAttachment(ViewModel.CurrentAttachment);
+            }
+
+            var page = new SignaturesPage(ViewModel.CurrentAttachment.Id, ViewModel.CurrentAttachment.LocalFilePath);
+
+            await Navigation.PushAsync(page);
+        }
+
+        private void deleteAttachment()
+        {
+            ViewModel.RemoveAttachment(ViewModel.CurrentAttachment);
+        }
+
+        private async void onTaskMoreTapped(object sender, EventArgs e)
+        {
+            List<string> buttons = new List<string>();
+
+
+            // Attaching is offered only while the task has no attachments.
+            if (ViewModel.Attachments.Count == 0)
+            {
+                buttons.Add(Properties.Resources.AddAttachment);
+                buttons.Add(Properties.Resources.AttachMediaFile);
+            }
+
+            if (!ViewModel.IsGenerate)
+            {
+
+                // Co-executors and observers are offered here only while none are set and the task
+                // is not generated. Once set, they are changed by tapping their own rows.
+                if (ViewModel.CoExecutors == null || ViewModel.CoExecutors.Count == 0)
+                {
+                    buttons.Add(Properties.Resources.AddCoexecutors);
+                }
+
+                if (ViewModel.Observers == null || ViewModel.Observers.Count == 0)
+                {
+                    buttons.Add(Properties.Resources.NotifyMore);
+                }
+            }
+
+            
+            if (ViewModel.IsMy && ViewModel.Status == string.Empty && !ViewModel.IsGenerate) {
+                buttons.Add(Properties.Resources.ReturnToExecutor);
+            }
+
+            if (ViewModel.AllowEdit) {
+                buttons.Add(Properties.Resources.DeleteTask);
+            }
+
+            if (ViewModel.NeedInitiatorSignature) {
+                buttons.Add(Properties.Resources.SignTask);
+            }
+
+            string actionResult = await DisplayActionSheet(Properties.Resources.AdditionalActions, Properties.Resources.Cancel, null, buttons.ToArray());
+
+            if (actionResult == Properties.Resources.AddAttachment)
+            {
+                addContent();
+            }
+            else if (actionResult == Properties.Resources.AttachMediaFile)
+            {
+                addMedia();
+            }
+            else if (actionResult == Properties.Resources.AddCoexecutors)
+            {
+                openCoExecutorsPage();
+            }
+            else if (actionResult == Properties.Resources.NotifyMore)
+            {
+                openObserversPage();
+            }
+            else if (actionResult == Properties.Resources.DeleteTask)
+            {
+                deleteTask();
+            }
+            else if (actionResult == Properties.Resources.ReturnToExecutor)
+            {
+                returnToExecutor();
+            }
+            else if (actionResult == Properties.Resources.SignTask) {
+                signTask();
+            }
+        }
+        /// <summary>
+        /// True when any of these holds: there are no attachments, the task is not generated, or
+        /// the task can be edited.
+        /// </summary>
+        private bool needShowDetailsMore() {
+            return ViewModel.Attachments.Count == 0 || !ViewModel.IsGenerate || ViewModel.AllowEdit;
+        }
+
+        private async void deleteTask()
+        {
+            // Nothing is deleted unless the user confirms.
+            if (!await DisplayAlert(Common.CoreStandard.Properties.Resources.Confirmation, Properties.Resources.DeleteTaskSure, Properties.Resources.Yes, Properties.Resources.No))
+            {
+                return;
+            }
+
+            var result = await ViewModel.DeleteTask().ExecuteWithLoading(Properties.Resources.DeletingTask);
+
+            if (result.Success)
+            {
+                await Navigation.PopAsync();
+            }
+            else
+            {
+                // An empty ErrorMessage falls back to the generic deletion error text.
+                var mes = string.IsNullOrEmpty(result.ErrorMessage) ? Properties.Resources.ErrorWhileDeletingTask : result.ErrorMessage;
+                ApplicationBase.Current.ShowToast(mes);
+            }
+
+        }
+
+        private async void onDetailTapped(object sender, EventArgs e)
+        {
+            var page = new HtmlDescriptionPage(ViewModel.HtmlDescription);
+
+            await Navigation.PushAsync(page);
+        }
+
+        private async void onAddSubtaskTapped(object sender, EventArgs e)
+        {
+            // Subtasks of generated documents are keyed by Arso, KeyValue and KidCopy. Plain tasks
+            // are keyed by their Id.
+            var addPage = new AddTaskPage(ViewModel.IsGenerate ? new AddTaskViewModel(ViewModel.Arso, ViewModel.KeyValue, ViewModel.KidCopy) : new AddTaskViewModel(ViewModel.Id));
+            addPage.AddCancelButton();
+            addPage.TaskAdded += async (o, args) => {
+                ViewModel.AddSubtask(args.ViewModel);
+                await Task.Delay(200); //Время на анимацию клавиатуры, чтобы при обновлении списка задач она не заезжала за списоок
+                tasksListView.UpdateView?.Invoke();
+            };
+            await Navigation.PushModalAsync(addPage.WithinNavigationPage(false));
+        }
+
+        private void drawerToogleTapped(object sender, EventArgs e)
+        {
+            navigationDrawer.ToggleDrawer();
+        }
+
+        private void OnBaseTaskTapped(object sender, EventArgs e)
+        {
+            ContentPage page;
+            var documentViewModel = new DocumentViewModel(ViewModel.ParentTask);
+            // This is the same routing rule as for subtasks, but the parent is opened with false
+            // where subtasks pass true.
+            if ((!documentViewModel.IsGenerate && string.IsNullOrEmpty(documentViewModel.Arso)) || documentViewModel.Status == "?")
+            {
+
+                if(!string.IsNullOrEmpty(documentViewModel.ExternalSource) && documentViewModel.ExternalSource.CompareEx("C")){
+
+                    page = new ForceBPMTaskEditPage(documentViewModel, false);
+
+                } else {
+
+                    page = new EditTaskPage(documentViewModel, false);
+                }
+                
+            }
+            else
+            {
+                page = new EditDocumentTaskAttachmentPage(documentViewModel, false);
+            }
+            
+            Navigation.PushAsync(page);
+        }
+
+        private async void downloadAttachment(object sender, EventArgs e)
+        {
+            var attachment = this.ViewModel.CurrentAttachment;
+
+            // A download already running for this attachment is not started again.
+            if (attachment.IsLoading) return;
+
+            var filePath = await ViewModel.DownloadAttachment(attachment);
+
+            // An empty path means the download failed, and the user is told the file could not be
+            // opened.
+            if (string.IsNullOrEmpty(filePath)) {
+                await UserDialogs.Instance.AlertAsync(Properties.Resources.ErrorWhileFileOpening);
+                return;
+            }
+
+            string fileTarget;
+            switch (Device.RuntimePlatform)
+            {
+                // On iOS a fixed location label is shown in place of the path. Android and every
+                // other platform show the full file path.
+                case Device.iOS:
+                    fileTarget = "Documents (iTunes)";
+                    break;
+                case Device.Android:
+                default:
+                    fileTarget = filePath;
+                    break;
+            }
+
+            // The confirm dialog runs on the main thread. The file is opened with the system
+            // launcher only if the user chooses to open it.
+            Device.BeginInvokeOnMainThread(async () =>
+           {
+               if (await UserDialogs.Instance.ConfirmAsync(Properties.Resources.FileSavedIn + " " + fileTarget, null, Properties.Resources.OpenWith, Properties.Resources.Cancel))
+               {
+                   await Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(filePath) });
+               }
+           });
+        }
+
+		private async void OnReturnToExecutor(object sender, EventArgs eventArgs)
+		{
+			ReasonPage returnReasonPage = new ReasonPage(
+				Resources.IndicateTheReasonForTheReturn,
+				Resources.IndicateTheReasonForTheReturn);
+			
+			// The handler is attached on every tap because each tap builds a fresh ReasonPage.
+			returnReasonPage.OnReasonAdded += Ctp_OnReasonAdded;
+
+			// Shown modally inside its own navigation page.
+			await Navigation.PushModalAsync(returnReasonPage.WithinNavigationPage(false));
+		}
+
+		/// <summary>
+		/// Runs only when the reason page raises OnReasonAdded. If the return fails, nothing is
+		/// reloaded and this page stays open.
+		/// </summary>
+		private async void Ctp_OnReasonAdded(object o, ReasonEventArgs args)
+        {
+            ResultBase result = await ViewModel.ReturnToExecutor(args.Reason);
+            if (result.Success)
+            {
+                // Reload before popping so the task's new state is applied first; the page is then
+                // closed.
+                OnLoaded();
+                await Navigation.PopAsync();
+            }
+        }
+
+        /// <summary>
+        /// Builds the tile template for one DocumentTaskAttachmentDto; each call of the factory
+        /// creates a fresh view tree, so no view is shared between items.
+        /// </summary>
+        DataTemplate LoadDataTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                StackLayout mainStackLayout = new StackLayout { HorizontalOptions = LayoutOptions.Fill };
+                mainStackLayout.SetBinding(BackgroundColorProperty, new Binding(nameof(DocumentTaskAttachmentDto.BackgroundColor)));
+                // A tile whose DocImageName is null or empty is hidden, so attachments without an
+                // icon take no visible place in the list.
+                mainStackLayout.SetBinding(IsVisibleProperty, new Binding(nameof(DocumentTaskAttachmentDto.DocImageName), converter: new GenericConverter(Converter.StringNotNullOrEmpty), converterParameter:null));
+                mainStackLayout.Padding = new Thickness(3, 6);
+                mainStackLayout.Spacing = 0;
+                mainStackLayout.Orientation = StackOrientation.Vertical;
+
+                TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
+                // Every tile routes its tap to the same handler on root; the handler must tell
+                // items apart from the tapped view's binding context.
+                tapGestureRecognizer.Tapped += root.onRelatedDocumentClicked;
+                mainStackLayout.GestureRecognizers.Add(tapGestureRecognizer);
+
+                RelativeLayout filePathRelativeLayout = new RelativeLayout();
+
+                IconView fileImage = new IconView
+                {
+                    WidthRequest = 36,
+                    HeightRequest = 36,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.Center
+                };
+                fileImage.SetBinding(IconView.SourceProperty, new Binding(nameof(DocumentTaskAttachmentDto.DocImageName)));
+                fileImage.SetDynamicResource(IconView.ForegroundProperty, nameof(Properties.AppSettings.MainColor));
+                // Centres the 36-wide icon horizontally: in a 100-wide parent X is 50 - 18 = 32.
+                // The 36 here must match WidthRequest above.
+                fileImage.SetValue(RelativeLayout.XConstraintProperty, Constraint.RelativeToParent(p => (p.Width / 2) - (36 / 2)));
+                fileImage.SetValue(RelativeLayout.YConstraintProperty, Constraint.RelativeToParent(p => 0));
+
+
+                IconView additionalImage = new IconView
+                {
+                    WidthRequest = 16,
+                    HeightRequest = 16,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.Center
+                };
+                // Bound by a literal name, so renaming the property on the item type silently
+                // leaves this icon empty.
+                additionalImage.SetBinding(IconView.SourceProperty, new Binding("AdditionalImageName"));
+                additionalImage.SetDynamicResource(IconView.ForegroundProperty, nameof(Properties.AppSettings.MainColor));
+                additionalImage.SetValue(RelativeLayout.XConstraintProperty, Constraint.RelativeToParent(p => 0));
+                // The status icon sits on the left edge, 5 below the parent's Y, so it overlaps
+                // the corner of the file icon.
+                additionalImage.SetValue(RelativeLayout.YConstraintProperty, Constraint.RelativeToParent(p => p.Y + 5));
+
+                filePathRelativeLayout.Children.Add(fileImage);
+                // Added after fileImage so it is drawn on top of the file icon where the two
+                // overlap.
+                filePathRelativeLayout.Children.Add(additionalImage);
+                mainStackLayout.Children.Add(filePathRelativeLayout);
+
+                TwoLineLabel TwoLineLabelFileName = new TwoLineLabel();
+                TwoLineLabelFileName.SetBinding(Label.TextProperty, new Binding(nameof(DocumentTaskAttachmentDto.FileName)));
+                TwoLineLabelFileName.FontSize = 10;
+                TwoLineLabelFileName.SetBinding(Label.FontAttributesProperty, new Binding(nameof(DocumentTaskAttachmentDto.TextAttribute)));
+                TwoLineLabelFileName.VerticalOptions = LayoutOptions.FillAndExpand;
+                TwoLineLabelFileName.HorizontalOptions = LayoutOptions.Fill;
+                TwoLineLabelFileName.HorizontalTextAlignment = TextAlignment.Center;
+                mainStackLayout.Children.Add(TwoLineLabelFileName);
+
+                return mainStackLayout;
+            });
+        }
+
+        public EditDocumentTaskAttachmentPage(bool isDocument)
+        {
+            InitializeComponent();
+            IsDocument = isDocument;
+        }
+
+        private static DataTemplate CreateAttachmentItemTemplate()
+        {
+            // The factory runs once per realized cell, so every row gets its own views and
+            // bindings; the binding paths must match property names on the item model.
+            return new DataTemplate(() =>
+            {
+                bool isIos = Device.RuntimePlatform == Device.iOS;
+
+                var itemLayout = new StackLayout
+                {
+                    HorizontalOptions = LayoutOptions.Fill,
+                    Padding = new Thickness(3, 6),
+                    Spacing = 0,
+                    Orientation = StackOrientation.Vertical
+                };
+                itemLayout.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
+
+                var iconLayout = new RelativeLayout();
+
+                var documentIcon = new IconView
+                {
+                    HeightRequest = 36,
+                    WidthRequest = 36,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.Center
+                };
+                documentIcon.SetBinding(IconView.SourceProperty, "DocImageName");
+                documentIcon.SetDynamicResource(IconView.ForegroundProperty, "MainColor");
+                // The x of 36 * 0.5 = 18 matches the icon's 36-unit width, which keeps the icon
+                // centred; change both together.
+                iconLayout.Children.Add(documentIcon,
+                    Constraint.RelativeToParent(parent => parent.Width * 0.5 - 18),
+                    Constraint.RelativeToParent(parent => 0));
+
+                // Sits at the left edge, over the document icon's row, as a small status badge.
+                var additionalIcon = new IconView
+                {
+                    HeightRequest = 16,
+                    WidthRequest = 16,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.Center
+                };
+                additionalIcon.SetBinding(IconView.SourceProperty, "AdditionalImageName");
+                additionalIcon.SetDynamicResource(IconView.ForegroundProperty, "MainColor");
+                iconLayout.Children.Add(additionalIcon,
+                    Constraint.RelativeToParent(parent => 0),
+                    Constraint.RelativeToParent(parent => parent.Y + 5));
+
+                // iOS gets a 30-unit spinner and other platforms a 20-unit one; the offsets below
+                // depend on these sizes.
+                var loadingIndicator = new ActivityIndicator
+                {
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0),
+                    HeightRequest = isIos ? 30 : 20,
+                    WidthRequest = isIos ? 30 : 20
+                };
+                loadingIndicator.SetDynamicResource(ActivityIndicator.ColorProperty, "MainColor");
+                // The same IsLoading value drives visibility and animation, so a hidden spinner
+                // never keeps running.
+                loadingIndicator.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
+                loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
+                // Each x offset is minus half the spinner width (30 gives -15, 20 gives -10), so
+                // the spinner is centred on the same axis as the document icon.
+                double indicatorOffsetX = isIos ? -15 : -10;
+                // Each y offset is (36 - spinner size) / 2: (36 - 30) / 2 = 3 and (36 - 20) / 2 =
+                // 8, which centres the spinner vertically over the 36-unit icon.
+                double indicatorOffsetY = isIos ? 3 : 8;
+                iconLayout.Children.Add(loadingIndicator,
+                    Constraint.RelativeToParent(parent => parent.Width * 0.5 + indicatorOffsetX),
+                    Constraint.RelativeToParent(parent => indicatorOffsetY));
+
+                itemLayout.Children.Add(iconLayout);
+
+                var fileNameLabel = new TwoLineLabel
+                {
+                    FontSize = 10,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.Fill,
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                fileNameLabel.SetBinding(Label.TextProperty, "FileName");
+                // TextAttribute comes from the item, so each row can set its own font style, such
+                // as bold.
+                fileNameLabel.SetBinding(Label.FontAttributesProperty, "TextAttribute");
+                itemLayout.Children.Add(fileNameLabel);
+
+                return new ViewCell { View = itemLayout };
+            });
         }
     }
 }

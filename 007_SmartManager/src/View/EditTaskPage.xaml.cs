@@ -2,7 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.ComponentModel.Design;
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
 using Syncfusion.ListView.XForms;
+using Syncfusion.XForms.PopupLayout;
+using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
@@ -10,7 +15,6 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 using Plugin.CustomFilePicker;
 using Plugin.CustomFilePicker.Abstractions;
-using Plugin.Media;
 using Plugin.Media.Abstractions;
 
 using Acr.UserDialogs;
@@ -26,14 +30,22 @@ using Common.CoreStandard.ViewModel;
 
 using Newtonsoft.Json;
 
+using Realms;
+
 using SmartManager.Helpers;
 using SmartManager.Model;
 using SmartManager.Model.Result;
 using SmartManager.ViewModel;
+using SmartManager.Controls;
+using SmartManager.Enums;
+using SmartManager.Properties;
 
 using SmartManager.View.Base;
+using SmartManager.View.Cell;
 
 using Settings = SmartManager.Helpers.Settings;
+using Path = System.IO.Path;
+using Page = Xamarin.Forms.Page;
 
 namespace SmartManager.View
 {
@@ -805,5 +817,85 @@ namespace SmartManager.View
 				ApplicationBase.Current.ShowToast(message);
 			}
 		}
+
+		private async void OnBaseTaskTapped(object sender, EventArgs e) {
+			var documentViewModel = new DocumentViewModel(ViewModel.ParentTask);
+
+			Page page;
+
+			// && binds tighter than ||, so a "?" status always takes this branch, whatever
+			// IsGenerate and Arso hold; otherwise it needs both IsGenerate false and Arso empty.
+			if (!documentViewModel.IsGenerate && string.IsNullOrEmpty(documentViewModel.Arso) || documentViewModel.Status == "?") {
+				// The null-or-empty check comes before CompareEx, so a missing ExternalSource
+				// falls through to EditTaskPage.
+				if (!string.IsNullOrEmpty(documentViewModel.ExternalSource) && Text.CompareEx(documentViewModel.ExternalSource, "C"))
+					page = new ForceBPMTaskEditPage(documentViewModel);
+				else
+					page = new EditTaskPage(documentViewModel);
+			} else {
+				page = new EditDocumentTaskAttachmentPage(documentViewModel);
+			}
+
+			// PushAsync is not awaited, so the handler returns before navigation completes.
+			Navigation.PushAsync(page);
+		}
+
+		private async void approveTask(string submissions = null) {
+			// Approval is refused offline before any result is asked for, so the user never enters
+			// a result that cannot be sent.
+			if (!ApplicationBase.IsNetworkReachable) {
+				await DisplayAlert(Resources.OfflineMode, Resources.ToApproveTaskYouNeedNetworkConnect, Resources.Ok);
+				return;
+			}
+
+			if (ViewModel.NeedComment) {
+				var reasonPage = new ReasonPage(Resources.Result, Resources.SpecifyResult);
+				reasonPage.AddCancelButton();
+				// Approval runs only if the reason page raises OnReasonAdded; cancelling that page
+				// approves nothing.
+				reasonPage.OnReasonAdded += (o, args) => { approveDocument(args.Reason, submissions); };
+				await Navigation.PushModalAsync(reasonPage.WithinNavigationPage());
+			} else
+				approveDocument(string.Empty, submissions);
+		}
+
+        /// <summary>
+        /// Drops the comment field's focus after login so the keyboard does not stay raised over
+        /// the page.
+        /// </summary>
+        private void OnLoginSuccess(Common.CoreStandard.ApplicationBase sender)
+        {
+            commentEditor.Unfocus();
+        }
+
+        /// <summary>
+        /// Asks for a return reason in a modal page; the task is returned only once a reason is
+        /// submitted, so cancelling the modal leaves the task unchanged.
+        /// </summary>
+        private async void BtnReturn_OnClicked(object o, EventArgs e)
+        {
+                var page = new ReasonPage(SmartManager.Properties.Resources.IndicateTheReasonForTheReturn, SmartManager.Properties.Resources.IndicateTheReasonForTheReturn);
+                page.OnReasonAdded += async (o2, args) =>
+                {
+                    // The handler is async, so the page stays open while the return request runs;
+                    // a failed result leaves the page as it is and the user can try again.
+                    var res = await ViewModel.ReturnToExecutor(args.Reason);
+
+                    if (res.Success)
+                    {
+                        // Reloads the page data before popping it, so the task shows its returned
+                        // state before the page closes.
+                        OnLoaded();
+
+                        await Navigation.PopAsync();
+                    }
+                };
+
+                await Navigation.PushModalAsync(page.WithinNavigationPage());
+        }
 	}
+
+    public class EditTaskPageXaml : EditTaskPageBase
+    {
+    }
 }

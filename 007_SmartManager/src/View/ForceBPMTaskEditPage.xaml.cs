@@ -17,17 +17,30 @@ using Common.CoreStandard;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.View;
 using SmartManager.Helpers;
-using SmartManager.Services;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using FormioPage = FormioEngineStandard.View.FormioPage;
 using FormioViewModel = FormioEngineStandard.ViewModel.FormioViewModel;
 using Syncfusion.ListView.XForms;
 using Common.CoreStandard.Helpers;
+using Common.CoreStandard.ViewModel;
+using MimeTypes;
+using Plugin.FilePicker;
+using Plugin.FilePicker.Abstractions;
+using Plugin.SimpleLogger;
+using SmartManager.Controls;
+using SmartManager.Properties;
+using SmartManager.Tools;
+using SmartManager.View.Base;
+using Xamarin.Forms.Xaml;
+using VisualElement = Xamarin.Forms.VisualElement;
 
 namespace SmartManager.View
 {
-	[XamlFilePath("View\\ForceBPMTaskEditPage.xaml")]
+    /// <summary>
+    /// Force BPM Task Edit Page
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ForceBPMTaskEditPage : ForceBPMTaskEditPageXaml
     {
         DocumentViewModel _docVM;
@@ -662,5 +675,405 @@ namespace SmartManager.View
             if (detail != null)
                 onSubTaskTapped(detail);
         }
+
+        #region Methods
+        private void onSubTaskTapped(SubtaskViewModel vm)
+        {
+            var subViewModel = new DocumentViewModel(vm.AllInfo);
+            // && binds tighter than ||, so a status of "?" always opens a task page, even for
+            // generated tasks or tasks with Arso set.
+            ContentPage page;
+            // Go to the Task page
+            if (!subViewModel.IsGenerate && string.IsNullOrEmpty(subViewModel.Arso) || subViewModel.Status == "?")
+            {
+                // Tasks whose external source matches "C" reopen in this same page type; other
+                // task pages use EditTaskPage.
+                if (!string.IsNullOrEmpty(subViewModel.ExternalSource) && subViewModel.ExternalSource.CompareEx("C"))
+                {
+                    page = new ForceBPMTaskEditPage(subViewModel, false);
+                }
+                else page = new EditTaskPage(subViewModel, false);
+            }
+            // Go to the Document Attachment page
+            else page = new EditDocumentTaskAttachmentPage(subViewModel, false);
+
+            // Only pages derived from EditTaskPageBase expose the change events; other pages are
+            // pushed without refreshing the subtask list on return.
+            var pageWithEvents = page as EditTaskPageBase;
+
+            if(pageWithEvents != null)
+            {
+                // Each handler updates the subtask model first, then waits 200 ms before redrawing
+                // the list, so the redraw always follows the data change.
+                pageWithEvents.ViewModel.TaskChanged += async (obj, args) =>
+                {
+                    ViewModel.UpdateSubtask((EditTaskViewModel)obj);
+                    await Task.Delay(200);
+                    detailsListView.UpdateView?.Invoke();
+                };
+
+                pageWithEvents.ViewModel.TaskDeleted += async (o, args) =>
+                {
+                    // The event data must be the deleted subtask's int identifier; any other type
+                    // makes this cast throw.
+                    ViewModel.DeleteSubtask((int)args.Data);
+                    await Task.Delay(200);
+                    detailsListView.UpdateView?.Invoke();
+                };
+
+                pageWithEvents.TaskExecuted += async (sender, args) =>
+                {
+                    ViewModel.UpdateSubtask((EditTaskViewModel)sender);
+                    await Task.Delay(200);
+                    detailsListView.UpdateView?.Invoke();
+                };
+            }
+
+            Navigation.PushAsync(page);
+
+        }
+
+        private async void deleteTask()
+        {
+            // Are we sure
+            if (!await DisplayAlert(Common.CoreStandard.Properties.Resources.Confirmation, Resources.DeleteTaskSure, Resources.Yes, Resources.No))
+                return;
+
+            // The loading overlay stays up until the delete call finishes.
+            var result = await ViewModel.DeleteTask().ExecuteWithLoading(Resources.DeletingTask);
+
+            if (result.Success)
+            {
+                await Navigation.PopAsync();
+            }
+            else
+            {
+                // Falls back to a generic message when the server returns no error text.
+                var msg = string.IsNullOrEmpty(result.ErrorMessage) ? Resources.ErrorWhileDeletingTask : result.ErrorMessage;
+                ApplicationBase.Current.ShowToast(msg, Acr.UserDialogs.ToastPosition.Top);
+            }
+        }
+
+        private void OnBaseTaskTapped(object sender, EventArgs e)
+        {
+            var viewModel = new DocumentViewModel(ViewModel.ParentTask);
+
+            ContentPage page;
+            // Go to the Task page
+            if (!viewModel.IsGenerate && string.IsNullOrEmpty(viewModel.Arso) || viewModel.Status == "?")
+            {
+                if (!string.IsNullOrEmpty(viewModel.ExternalSource) && viewModel.ExternalSource.CompareEx("C"))
+                {
+                    page = new ForceBPMTaskEditPage(viewModel, false);
+                }
+                else page = new EditTaskPage(viewModel, false);
+            }
+            // Go to the Document Attachment page
+            else page = new EditDocumentTaskAttachmentPage(viewModel, false);
+
+
+            Navigation.PushAsync(page);
+        }
+
+        private async void approveTask(string submissions = null)
+        {
+            // Approval needs a connection; offline, the user is told and nothing is sent.
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Resources.OfflineMode, Resources.ToApproveTaskYouNeedNetworkConnect, Resources.Ok);
+                return;
+            }
+
+
+            if (ViewModel.NeedComment)
+            {
+                var reasonPage = new ReasonPage(Resources.Result, Resources.SpecifyResult);
+                reasonPage.AddCancelButton();
+
+                // Approval runs only when a reason is entered; cancelling the reason page leaves
+                // the task unapproved.
+                reasonPage.OnReasonAdded += (o, args) => approveDocument(args.Reason, submissions);
+
+                await Navigation.PushModalAsync(reasonPage.WithinNavigationPage(false));
+            }
+            else
+            {
+                approveDocument(string.Empty, submissions);
+            }
+        }
+
+        public async void onAddAttachmentClicked(object sender, EventArgs e)
+        {
+            var view = sender as StackLayout;
+            // The sender must be a StackLayout whose first three children are Labels holding the
+            // key, definition code and key type, in that order; otherwise this throws.
+            var key = (view.Children[0] as Label).Text.ToInt32();
+            var definitionCode = (view.Children[1] as Label).Text;
+            var businessObjectKeyType = (view.Children[2] as Label).Text.ToInt32();
+            var selectedTypeName = string.Empty;
+
+            // If we have different file types. Ask which one the user wants to upload
+            if (ViewModel.AttachmentsTypesByBusinessObjectKey.TryGetValue(key, out List<AttachmentType> allowedTypes) && allowedTypes != null && allowedTypes.Count > 0)
+            {
+                if (allowedTypes.Count > 1)
+                {
+                    var availableTypes = allowedTypes.Select((type) => type.Name).ToList();
+                    // If the user cancels, the Cancel button text comes back, which normally
+                    // matches no type name, so the later lookup returns.
+                    var selected = await DisplayActionSheet(Resources.AttachMediaFile, Resources.Cancel, null, availableTypes.ToArray());
+
+                    selectedTypeName = selected;
+                }
+                // Take the only option available
+                else selectedTypeName = allowedTypes.First().Name;
+
+
+            }
+
+            // An empty name also covers keys with no allowed types, so allowedTypes is never null
+            // below this check.
+            if (string.IsNullOrEmpty(selectedTypeName))
+                return;
+
+            var sourceType = allowedTypes.FirstOrDefault((type) => type.Name.CompareEx(selectedTypeName));
+            if (sourceType == null)
+                return;
+
+            var availableMemeTypes = new List<string>();
+            // Add the extensions based on the selection
+            var extensions = sourceType.FileExtensions?.Split(',');
+
+            if(extensions != null)
+            {
+                foreach (var extension in extensions)
+                {
+                    if (string.IsNullOrEmpty(extension)) 
+                        continue;
+                    // iOS pickers filter by type identifiers and Android by MIME types. For
+                    // example, "pdf" becomes "application/pdf" on Android.
+                    var extensionType = Device.RuntimePlatform == Device.iOS ? FileExtensionService.GetExtensionType(extension) : MimeTypeMap.GetMimeType(extension);
+
+                    availableMemeTypes.Add(extensionType);
+                }
+            }
+
+            // Nothing checked. Allow all
+            if (!availableMemeTypes.Any())
+            {
+                // Allow all
+                string allMimeTypes = Device.RuntimePlatform == Device.iOS ? "public.content" : "*/*";
+
+                availableMemeTypes.Add(allMimeTypes);
+            }
+
+            try
+            {
+                FileData fileData;
+
+                // The busy state only covers the picker, not the upload that follows.
+                using(new Busy(ViewModel))
+                {
+                    fileData = await CrossFilePicker.Current.PickFile(availableMemeTypes.ToArray());
+                }
+
+
+                if (fileData == null)
+                    return;
+
+                await ViewModel.AddAttachment(fileData, definitionCode, key, businessObjectKeyType);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+        }
+
+        private async void addContent()
+        {
+            if (!ApplicationBase.IsNetworkReachable)
+            {
+                await DisplayAlert(Resources.OfflineMode, Resources.ToAddAttachmentYouNeedNetworkConn, Resources.Ok);
+                return;
+            }
+
+            var fileData = await AttachmentHelper.PickFileAsync();
+
+            if (fileData == null) 
+                return;
+
+            // The returned task is not awaited, so the method returns before the attachment is
+            // added.
+            ViewModel.AddAttachment(fileData);
+        }
+        #endregion
+
+		private void OnViewEvent(ApplicationBase sender)
+		{
+			// Unfocusing on any view event hides the keyboard for the comment field.
+			commentEditor.Unfocus();
+		}
+
+		private async void Save()
+		{
+			await ViewModel.Save();
+		}
+
+		private async void returnToExecutor_Handler(object sender, EventArgs e)
+		{
+			var page = new ReasonPage(Resources.IndicateTheReasonForTheReturn, Resources.IndicateTheReasonForTheReturn);
+			page.OnReasonAdded += async (o, args) =>
+			{
+				var result = await ViewModel.ReturnToExecutor(args.Reason);
+				// On failure nothing reloads and this page stays open.
+				if (result.Success)
+				{
+					OnLoaded();
+					await Navigation.PopAsync();
+				}
+
+			};
+			// The handler is subscribed before the modal is pushed, so a reason entered on that
+			// page always reaches ReturnToExecutor.
+			await Navigation.PushModalAsync(page.WithinNavigationPage());
+		}
+
+		#region attachments
+
+		#region loading
+		/// <summary>
+		/// Builds the attachments section: a header row (icon, definition name, add target) stacked
+		/// above a horizontal list of attachments. All bindings resolve against the inherited
+		/// BindingContext, so the context must expose DefinitionName, Key, DefinitionCode,
+		/// BusinessObjectKeyType, HasAttachments and Attachments.
+		/// </summary>
+		protected Xamarin.Forms.View LoadDataTemplate()
+		{
+			// Header height matches the list height below, 42 on iOS and 46 elsewhere.
+			var grid = new Grid() { HeightRequest = Device.RuntimePlatform == Device.iOS ? 42 : 46 };
+			grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+			grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+			grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+			grid.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+
+			// attachment icon
+			grid.Children.Add(new ImageButton
+			{
+				Padding = new Thickness(5),
+				Source = "attachement.png",
+				IsEnabled = false,
+				HeightRequest = 32,
+				WidthRequest = 32,
+				BackgroundColor = Color.Transparent,
+				HorizontalOptions = LayoutOptions.CenterAndExpand,
+				VerticalOptions = LayoutOptions.CenterAndExpand
+			}, 0, 0);
+
+			// TITLE
+			grid.Children.Add(new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand }, 1, 0);
+			(grid.Children[1] as Label).SetBinding(Label.TextProperty, new Binding("DefinitionName"));
+
+
+			// Only this right-hand stack is tappable, so taps on the icon or title do not start
+			// adding an attachment.
+			var stackLayoutTitle = new StackLayout() { Orientation = StackOrientation.Horizontal, BackgroundColor = Color.Transparent, Padding = new Thickness(0), Spacing = 0, HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
+			var tapGestureRecognizer = new TapGestureRecognizer();
+			tapGestureRecognizer.Tapped += onAddAttachmentClicked;
+			stackLayoutTitle.GestureRecognizers.Add(tapGestureRecognizer);
+
+			// hidden fields
+			var label1 = new Label();
+			// Hidden labels keep Key, DefinitionCode and BusinessObjectKeyType inside the tapped
+			// view's tree, where the add handler can read them from the sender.
+			label1.SetBinding(Label.TextProperty, new Binding("Key"));
+			label1.IsVisible = false;
+			stackLayoutTitle.Children.Add(label1);
+
+			var label2 = new Label();
+			label2.SetBinding(Label.TextProperty, new Binding("DefinitionCode"));
+			label2.IsVisible = false;
+			stackLayoutTitle.Children.Add(label2);
+
+			var label3 = new Label();
+			label3.SetBinding(Label.TextProperty, new Binding("BusinessObjectKeyType"));
+			label3.IsVisible = false;
+			stackLayoutTitle.Children.Add(label3);
+
+			// ADD legend
+			IconView legend = new IconView()
+			{
+
+				Margin = new Thickness(19,4),
+				HorizontalOptions = LayoutOptions.CenterAndExpand,
+				VerticalOptions = LayoutOptions.CenterAndExpand,
+				HeightRequest = 32,
+				WidthRequest = 32,
+				BackgroundColor = Color.Transparent,
+				Source = "sm_plus.png"
+			};
+			// Dynamic resource, so the plus icon follows MainColor if the theme changes at
+			// runtime.
+			legend.SetDynamicResource(IconView.ForegroundProperty, "MainColor");
+			stackLayoutTitle.Children.Add(legend);
+
+			grid.Children.Add(stackLayoutTitle, 2, 0);
+
+
+			#endregion
+
+			#region attachement list
+			var stackLayout = new StackLayout
+			{
+				StyleId = "attachmetsLayout",
+				Spacing = 0
+			};
+
+			// The header goes in first so it always sits above the list.
+			stackLayout.Children.Add(grid);
+
+			var attachment_listview = new SfListView
+			{
+				Margin = new Thickness(0, 0, 0, 0),
+				SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple,
+				AutoFitMode = Syncfusion.ListView.XForms.AutoFitMode.DynamicHeight,
+				HeightRequest = Device.RuntimePlatform == Device.iOS ? 42 : 46,
+				StyleId = "attachmentsListView",
+				Orientation = Syncfusion.ListView.XForms.Orientation.Horizontal,
+				DataSource = new Syncfusion.DataSource.DataSource
+				{
+					SortDescriptors =
+					{
+						new Syncfusion.DataSource.SortDescriptor
+						{
+							// Newest attachments first; items lacking DateAddOffset cannot be
+							// ordered by this descriptor.
+							PropertyName = "DateAddOffset",
+							Direction = Syncfusion.DataSource.ListSortDirection.Descending,
+						},
+					},
+				}
+			};
+			// The list is hidden when there are no attachments, so the section shrinks to the
+			// header alone.
+			attachment_listview.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasAttachments"));
+			attachment_listview.SetBinding(SfListView.ItemsSourceProperty, new Binding("Attachments"));
+			attachment_listview.ItemTapped += onAttachmentTapped;
+			attachment_listview.ItemTemplate = new DataTemplate(LoadAttachmentItemTemplate);
+
+			stackLayout.Children.Add(attachment_listview);
+
+			#endregion
+
+			return stackLayout;
+		}
+
+		#endregion
+    }
+
+    /// <summary>
+    /// Empty non-generic subclass so the XAML root element can name a concrete base type.
+    /// </summary>
+    public class ForceBPMTaskEditPageXaml : EditTaskPageBase
+    {
+
     }
 }

@@ -1,11 +1,9 @@
 using System;
 
 using Xamarin.Forms;
-using Syncfusion.SfNavigationDrawer.XForms;
 using Common.CoreStandard.ViewModel;
 using Syncfusion.XForms.Buttons;
 using MR.Gestures;
-using EUSign.ViewModel.Standard;
 
 namespace SmartManager.View
 {

@@ -14,6 +14,7 @@ using Common.CoreStandard.Tools;
 using Common.CoreStandard.View;
 using Common.CoreStandard.ViewModel;
 using Common.CoreStandard.WebService;
+using SmartManager.ViewModel;
 using EUSignStandardCommon;
 using EUSignStandardCommon.Model;
 using Xamarin.Forms;
@@ -922,4 +923,14 @@ namespace SmartManager.View
 		}
 	}
 
+    /// <summary>
+    /// Names the generic base over SettingsViewModel as a non-generic type.
+    /// </summary>
+    public class SettingsPageXaml : BaseContentPage<SettingsViewModel>
+    {
+        public SettingsPageXaml()
+        {
+        }
+
+    }
 }

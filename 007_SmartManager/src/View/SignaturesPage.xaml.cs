@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SmartManager.View
 {
-    [XamlFilePath("View\\SignaturesPage.xaml")]
     public partial class SignaturesPage : SignaturesPageXaml
     {
         public SignaturesPage(long attachmentId, string attachmentFilePath)

@@ -4,14 +4,9 @@ using Syncfusion.SfKanban.XForms;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using SmartManager.ViewModel;
-using Common.CoreStandard.StaticClasses;
 using Plugin.SimpleLogger;
-using SmartManager.Models;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Contracts;
-using SmartManager.ViewModel.WorkTask;
 using System.Dynamic;
-using Common.CoreStandard.Enum;
 
 namespace SmartManager.View
 {

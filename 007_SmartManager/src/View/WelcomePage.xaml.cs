@@ -2,7 +2,6 @@ using System;
 using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.WebService;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
-using Common.CoreStandard.Helpers.Extensions;
 using Common.CoreStandard.Tools;
 using EUSignStandardCommon;
 using Realms;

@@ -15,11 +15,9 @@ using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Tools;
 
 using SmartManager.Helpers;
-using SmartManager.Helpers.Extensions;
 using SmartManager.Model;
 using SmartManager.Repository;
 using SmartManager.Tools;
-using SmartManager.Tools.Extensions;
 
 namespace SmartManager.ViewModel
 {

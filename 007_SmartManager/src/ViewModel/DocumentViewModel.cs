@@ -8,8 +8,6 @@ using Realms;
 using SmartManager.Helpers;
 using SmartManager.Model;
 using SmartManager.Model.Result;
-using SmartManager.Model.WmsTask;
-using SmartManager.Pages.Documents;
 using SmartManager.Properties;
 using SmartManager.Repository;
 using Xamarin.Forms;

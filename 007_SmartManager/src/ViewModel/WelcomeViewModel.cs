@@ -1,4 +1,3 @@
-using Config = Common.CoreStandard.Helpers;
 using Properties = SmartManager.Properties;
 
 namespace SmartManager.ViewModel

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.CoreStandard.Extensions;
 using Common.CoreStandard.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

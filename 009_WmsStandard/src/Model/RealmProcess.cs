@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Realms;
 using System;
-using Common.CoreStandard.Extensions;
 using Common.CoreStandard.Tools;
 
 namespace WmsStandard.Model

@@ -2,17 +2,13 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
-using Common.CoreStandard.BelralioPropertiesHelper;
-using Common.CoreStandard.ManagerHelpers;
 using Common.CoreStandard.Model;
-using Common.CoreStandard.Model.WebServices;
 using Common.CoreStandard.Tools;
 using Xamarin.Forms;
 using WmsStandard.Model;
 using System.IO;
 using System;
 using WmsStandard;
-using WmsStandard.Methods;
 
 namespace WmsStandard.Repository
 {

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.CoreStandard;
 using Common.CoreStandard.ViewModel;
-using Plugin.Connectivity.Abstractions;
 using Wms.ViewModel;
 using WmsStandard.Controls;
 using WmsStandard.Helpers;

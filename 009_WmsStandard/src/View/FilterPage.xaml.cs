@@ -7,7 +7,6 @@ using Common.CoreStandard.Tools;
 using Common.CoreStandard.Controls;
 using Common.CoreStandard.Controls.Bindings;
 using Common.CoreStandard.Converters.MultiValue;
-using Common.CoreStandard.Extensions;
 using Common.CoreStandard.ViewModel;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;

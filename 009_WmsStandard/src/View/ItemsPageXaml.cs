@@ -1,6 +1,5 @@
 using Common.CoreStandard.ViewModel;
 using WmsStandard.Controls;
-using WmsStandard.DataStructures.Json;
 using WmsStandard.ViewModel;
 using Xamarin.Forms;
 

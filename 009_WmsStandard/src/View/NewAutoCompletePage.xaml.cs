@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.CoreStandard;
-using Common.CoreStandard.Resources;
 using Common.CoreStandard.Tools;
 using WmsStandard.Controls;
 using WmsStandard.Model;

@@ -29,7 +29,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Application = Xamarin.Forms.Application;
-using Environment = Common.CoreStandard.Tools.Environment;
 using ImageButton = Common.CoreStandard.Controls.ImageButton;
 using ListView = Xamarin.Forms.ListView;
 using Settings = WmsStandard.Helpers.Settings;

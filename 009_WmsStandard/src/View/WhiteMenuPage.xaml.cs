@@ -9,7 +9,6 @@ using Common.CoreStandard.Repository;
 using Syncfusion.ListView.XForms;
 using WmsStandard.Helpers;
 using WmsStandard.Model;
-using WmsStandard.Services;
 using WmsStandard.Tools;
 using WmsStandard.ViewModel;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using Common.CoreStandard.ViewModel;
 
 using Common.CoreStandard.Tools;
-using FormioEngine.FormClasses;
 
 namespace WmsStandard.ViewModel
 {

@@ -1,14 +1,9 @@
 using WmsStandard.Helpers;
 using WmsStandard.Resources;
 using WmsStandard.ViewModel;
-using Common.CoreStandard.FormBuilder;
-using Common.CoreStandard.Helper.ExtServices;
 using Common.CoreStandard.ViewModel;
-using WmsStandard.Helpers.GridsAndLists;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Common.ZPLPrinting.Helpers;
-using WmsStandard.DropIn;
 
 namespace WmsStandard.View.Settings
 {

@@ -1,5 +1,4 @@
 using Common.CoreStandard.Helpers;
-using SmartManager.Service;
 using SmartManager.ViewModel;
 using Syncfusion.XForms.BadgeView;
 using System;

@@ -1,4 +1,3 @@
-using SmartManager.ViewModel.Task;
 using Xamarin.Forms;
 
 namespace SmartManager.View.Cell.Task

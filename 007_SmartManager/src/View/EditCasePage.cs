@@ -1,6 +1,0 @@
-namespace SmartManager.View
-{
-    public partial class EditCasePage : global::SmartManager.View.EditCasePageXaml
-    {
-    }
-}

@@ -1,0 +1,8 @@
+namespace WmsStandard.View.Settings
+{
+    /// <summary>
+    /// Closes the generic base page over SettingsViewModel so this XAML page can derive from a
+    /// non-generic type.
+    /// </summary>
+    public class ScanSettingsPageXaml : Common.CoreStandard.ViewModel.BaseContentPage<WmsStandard.ViewModel.SettingsViewModel> { }
+}

@@ -1,0 +1,74 @@
+// Stand-in for Zebra's LinkOS connection: a printer that appends its input to printer-<address>.out in the app's data folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using LinkOS.Plugin.Abstractions;
+
+namespace LinkOS.Plugin.Abstractions
+{
+    public interface IConnection
+    {
+        bool IsConnected { get; }
+        int MaxTimeoutForRead { get; set; }
+        void Open();
+        void Close();
+        void Write(byte[] data);
+        byte[] SendAndWaitForResponse(byte[] data, int initialResponseTimeout, int responseCompletionTimeout, string terminator);
+    }
+}
+
+namespace LinkOS.Plugin
+{
+    public class ConnectionBuilder
+    {
+        public static ConnectionBuilder Current { get; } = new ConnectionBuilder();
+
+        public IConnection Build(string address) => new PrinterConnection(address);
+
+        class PrinterConnection : IConnection
+        {
+            static readonly Dictionary<string, Dictionary<string, string>> variables = new Dictionary<string, Dictionary<string, string>>();
+            readonly string _path;
+
+            public PrinterConnection(string address)
+            {
+                var name = new string(address.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+                _path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "printer-" + name + ".out");
+            }
+
+            public bool IsConnected { get; private set; }
+            public int MaxTimeoutForRead { get; set; }
+            public void Open() => IsConnected = true;
+            public void Close() => IsConnected = false;
+
+            public void Write(byte[] data)
+            {
+                if (!IsConnected)
+                    throw new InvalidOperationException("The connection is not open.");
+                using (var file = new FileStream(_path, FileMode.Append))
+                    file.Write(data, 0, data.Length);
+                lock (variables)
+                    foreach (Match set in Regex.Matches(text(data), "! U1 setvar \"([^\"]+)\" \"([^\"]*)\""))
+                        state()[set.Groups[1].Value] = set.Groups[2].Value;
+            }
+
+            // A Zebra keeps the variables set with "! U1 setvar" and answers "! U1 getvar" with their quoted values.
+            public byte[] SendAndWaitForResponse(byte[] data, int initialResponseTimeout, int responseCompletionTimeout, string terminator)
+            {
+                Write(data);
+                lock (variables)
+                    return Encoding.UTF8.GetBytes(string.Concat(Regex.Matches(text(data), "! U1 getvar \"([^\"]+)\"").Cast<Match>()
+                        .Select(get => "\"" + (state().TryGetValue(get.Groups[1].Value, out var value) ? value : "?") + "\"")));
+            }
+
+            // A printer's variables outlive a connection to it.
+            Dictionary<string, string> state() => variables.TryGetValue(_path, out var found) ? found : variables[_path] = new Dictionary<string, string>();
+
+            // The callers send their commands as UTF-16; anything else is read as UTF-8.
+            static string text(byte[] data) => data.Length > 1 && data[1] == 0 ? Encoding.Unicode.GetString(data) : Encoding.UTF8.GetString(data);
+        }
+    }
+}
