@@ -1,0 +1,234 @@
+// Stand-in for Xamarin.Android (Mono.Android): the Android members that the heads call, answered from the head's AndroidManifest.xml, Resources/ and generated Resource class.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Android.App;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Runtime;
+
+namespace Android.Runtime
+{
+	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+}
+
+namespace Android.OS
+{
+	public class Bundle { }
+
+	public enum BuildVersionCodes { Lollipop = 21, Q = 29 }
+
+	public static class Build
+	{
+		public static class VERSION
+		{
+			/// <summary>Android 10, the platform whose framework resources aapt builds the heads against.</summary>
+			public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+		}
+	}
+}
+
+namespace Android.Graphics
+{
+	public struct Color
+	{
+		public Color(int argb) => Argb = argb;
+
+		public int Argb { get; }
+
+		public static Color White => new Color(-1);
+
+		/// <summary>Reads #RRGGBB or #AARRGGBB.</summary>
+		public static Color ParseColor(string colorString)
+		{
+			if (colorString == null || colorString.Length != 7 && colorString.Length != 9 || colorString[0] != '#'
+				|| !uint.TryParse(colorString.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var value))
+				throw new ArgumentException("Unknown color: " + colorString);
+			return new Color((int)(colorString.Length == 7 ? value | 0xFF000000 : value));
+		}
+	}
+}
+
+namespace Android.Views
+{
+	public class Window
+	{
+		readonly Android.Content.Context _context;
+
+		internal Window(Android.Content.Context context) => _context = context;
+
+		public Color StatusBarColor { get; private set; }
+		public int BackgroundResource { get; private set; }
+
+		public void SetStatusBarColor(Color color) => StatusBarColor = color;
+
+		public void SetBackgroundDrawableResource(int resid) => BackgroundResource = _context.Resources.Check(resid, "drawable");
+	}
+}
+
+namespace Android.Content.PM
+{
+	[Flags]
+	public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
+}
+
+namespace Android.Content.Res
+{
+	/// <summary>The resources of a package: ids from its generated Resource class, texts from the values files and the manifest that its build embeds.</summary>
+	public class Resources
+	{
+		readonly Assembly _package;
+		readonly Dictionary<int, (string Type, string Name)> _ids = new Dictionary<int, (string, string)>();
+
+		internal Resources(Assembly package)
+		{
+			_package = package;
+			var resource = package.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.GetNestedTypes().Length > 0);
+			foreach (var type in resource?.GetNestedTypes() ?? Type.EmptyTypes)
+				foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+					_ids[(int)field.GetValue(null)] = (type.Name.ToLowerInvariant(), field.Name);
+		}
+
+		internal string PackageName => (string)Xml("AndroidManifest.xml").Root.Attribute("package");
+
+		public int GetIdentifier(string name, string defType, string defPackage) =>
+			_ids.FirstOrDefault(i => i.Value == (defType, name.Replace('.', '_'))).Key;
+
+		public string GetString(int id)
+		{
+			var name = _ids[Check(id, "string")].Name;
+			return _package.GetManifestResourceNames().Where(n => n.StartsWith("Resources/values/")).SelectMany(n => Xml(n).Root.Elements("string"))
+				.Select(s => ((string)s.Attribute("name")).Replace('.', '_') == name ? s.Value : null).FirstOrDefault(s => s != null) ?? throw new NotFoundException(id);
+		}
+
+		internal int Check(int resid, string type) => _ids.TryGetValue(resid, out var id) && id.Type == type ? resid : throw new NotFoundException(resid);
+
+		XDocument Xml(string name)
+		{
+			using (var stream = _package.GetManifestResourceStream(name) ?? throw new InvalidOperationException(name + " is not packaged in " + _package.GetName().Name))
+				return XDocument.Load(stream);
+		}
+
+		public class NotFoundException : Exception
+		{
+			public NotFoundException(int resid) : base("Resource ID #0x" + resid.ToString("x")) { }
+		}
+	}
+}
+
+namespace Android.Content
+{
+	public abstract class Context
+	{
+		public const string ActivityService = "activity";
+
+		/// <summary>The started head, whose resources every context of the process reads.</summary>
+		internal static Assembly Package;
+
+		Resources _resources;
+
+		public Resources Resources => _resources ?? (_resources = new Resources(Package ?? GetType().Assembly));
+		public string PackageName => Resources.PackageName;
+
+		public string GetString(int resId) => Resources.GetString(resId);
+
+		public object GetSystemService(string name) => name == ActivityService ? new ActivityManager(this) : null;
+	}
+
+	public class Intent
+	{
+		public const string ActionView = "android.intent.action.VIEW";
+		public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+		public const string CategoryDefault = "android.intent.category.DEFAULT";
+	}
+}
+
+namespace Android.App
+{
+	using Android.Content;
+	using Android.OS;
+	using Android.Views;
+
+	public enum Importance { Foreground = 100, Background = 400 }
+
+	public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ActivityAttribute : Attribute
+	{
+		public string Label { get; set; }
+		public string Icon { get; set; }
+		public string Theme { get; set; }
+		public string Name { get; set; }
+		public bool MainLauncher { get; set; }
+		public ConfigChanges ConfigurationChanges { get; set; }
+		public LaunchMode LaunchMode { get; set; }
+		public bool AlwaysRetainTaskState { get; set; }
+		public bool StateNotNeeded { get; set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class IntentFilterAttribute : Attribute
+	{
+		public IntentFilterAttribute(string[] actions) => Actions = actions;
+
+		public string[] Actions { get; }
+		public string[] Categories { get; set; }
+		public string DataScheme { get; set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ApplicationAttribute : Attribute
+	{
+		public string Icon { get; set; }
+		public bool UsesCleartextTraffic { get; set; }
+	}
+
+	public class Application : Context
+	{
+		public Application(IntPtr javaReference, JniHandleOwnership transfer) => Context = this;
+
+		public static Context Context { get; private set; }
+
+		public virtual void OnCreate() { }
+	}
+
+	public class Activity : Context
+	{
+		public Activity() => Window = new Window(this);
+
+		public Window Window { get; }
+		public int ThemeResource { get; private set; }
+
+		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
+
+		public void SetTheme(int resid) => ThemeResource = Resources.Check(resid, "style");
+	}
+
+	public class ActivityManager
+	{
+		readonly Context _context;
+
+		internal ActivityManager(Context context) => _context = context;
+
+		/// <summary>This process alone: in the foreground while the console screen shows its application.</summary>
+		public IList<RunningAppProcessInfo> RunningAppProcesses => new List<RunningAppProcessInfo>
+		{
+			new RunningAppProcessInfo
+			{
+				ProcessName = _context.PackageName,
+				Importance = Xamarin.Forms.Platform.Android.ConsoleScreen.Current?.App != null ? Importance.Foreground : Importance.Background
+			}
+		};
+
+		public class RunningAppProcessInfo
+		{
+			public Importance Importance { get; set; }
+			public string ProcessName { get; set; }
+		}
+	}
+}

@@ -1,0 +1,708 @@
+// Stand-in for Xamarin.Forms' Android renderers: the console screen prints the current page as numbered lines and takes taps, typing and dialog answers as text commands.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.Runtime;
+using Xamarin.Forms.Internals;
+using AndroidApplication = Android.App.Application;
+using Kanban = Syncfusion.SfKanban.XForms.SfKanban;
+using Chart = Syncfusion.SfChart.XForms.SfChart;
+using PopupLayout = Syncfusion.XForms.PopupLayout.SfPopupLayout;
+using SfListView = Syncfusion.ListView.XForms.SfListView;
+using SfListViewItem = Syncfusion.ListView.XForms.ListViewItem;
+using SfHeaderItem = Syncfusion.ListView.XForms.HeaderItem;
+using SfToggleButton = Syncfusion.XForms.Buttons.ToggleButton;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public sealed class ConsoleScreen
+	{
+		const string Help = "commands: tap N, type N TEXT, done N, pick N ITEM, toggle N, row N K, tool NAME, back, menu, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
+
+		readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+		readonly TextWriter _output;
+		readonly Thread _main;
+		readonly List<object> _dialogs = new List<object>();
+		readonly List<(Element Element, Action Tap, List<Action> Rows)> _items = new List<(Element, Action, List<Action>)>();
+		readonly List<ToolbarItem> _tools = new List<ToolbarItem>();
+		readonly ConditionalWeakTable<PopupLayout, View> _popups = new ConditionalWeakTable<PopupLayout, View>();
+		readonly ConditionalWeakTable<ListView, HashSet<object>> _appeared = new ConditionalWeakTable<ListView, HashSet<object>>();
+		readonly List<(ListView List, Cell Cell)> _appearing = new List<(ListView, Cell)>();
+		HashSet<object> _watched = new HashSet<object>(), _seen;
+		List<Page> _shown = new List<Page>(), _path = new List<Page>();
+		StringBuilder _text;
+		int _pending, _ops;
+		long _active;
+		volatile bool _dirty, _quit;
+		bool _drawing, _printed;
+		string _last = "";
+
+		public ConsoleScreen(TextWriter output)
+		{
+			_output = output;
+			Current?.Quit();
+			Current = this;
+			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => Open(args));
+			MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => Open(args));
+			MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => Open(args));
+			_main = new Thread(Loop) { IsBackground = true, Name = "main" };
+			_main.Start();
+		}
+
+		public static ConsoleScreen Current { get; private set; }
+
+		public Application App { get; private set; }
+
+		/// <summary>The screen as last printed.</summary>
+		public string Text => _last;
+
+		public bool IsMainThread => Thread.CurrentThread == _main;
+
+		object Dialog { get { lock (_dialogs) return _dialogs.FirstOrDefault(); } }
+
+		/// <summary>Plays the phone: points HOME at the app's own folder (its data folder, SpecialFolder.Personal, is made under it), creates the head's
+		/// [Application] class and its MainLauncher activity on the main thread and calls their OnCreate.</summary>
+		public static ConsoleScreen Launch(Assembly head, string home, TextWriter output)
+		{
+			Directory.CreateDirectory(home);
+			Environment.SetEnvironmentVariable("HOME", home);
+			Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
+			global::Android.Content.Context.Package = head;
+			var screen = new ConsoleScreen(output);
+			var types = head.GetTypes();
+			var applicationType = types.FirstOrDefault(t => t.IsDefined(typeof(ApplicationAttribute), false));
+			var activityType = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+				?? throw new InvalidOperationException(head.GetName().Name + " has no MainLauncher activity");
+			screen.Invoke(() =>
+			{
+				var application = applicationType == null ? new AndroidApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+					: (AndroidApplication)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+				application.OnCreate();
+				var label = activityType.GetCustomAttribute<ActivityAttribute>().Label ?? "";
+				screen.Print("[launch] " + (label.StartsWith("@string/") ? application.GetString(application.Resources.GetIdentifier(label.Substring(8), "string", null)) : label));
+				((Activity)Activator.CreateInstance(activityType)).OnCreate(null);
+			});
+			return screen;
+		}
+
+		/// <summary>Shows the application (LoadApplication) and starts it once the activity's OnCreate is over.</summary>
+		public void Show(Application app)
+		{
+			App = app;
+			app.PropertyChanged += Changed;
+			app.DescendantAdded += Changed;
+			app.DescendantRemoved += Changed;
+			app.ModalPushed += Changed;
+			app.ModalPopped += Changed;
+			Post(app.SendStart);
+			Changed();
+		}
+
+		/// <summary>Runs commands from the input, one a line, each once the screen has settled, until the input ends or says quit.</summary>
+		public void Run(TextReader input, bool echo)
+		{
+			for (string line = null; ; )
+			{
+				try { Send(line); }
+				catch (Exception e) { Print("[crash] " + e); }
+				if (_quit || (line = input.ReadLine()) == null || line.Trim() == "quit")
+					return;
+				if (echo)
+					Print("> " + line);
+			}
+		}
+
+		/// <summary>Carries out one command (null: none) on the main thread, waits until the app has settled and returns the screen then.</summary>
+		public string Send(string command)
+		{
+			if (command != null)
+				Invoke(() =>
+				{
+					_printed = false;
+					Execute(command.Trim());
+				});
+			Settle();
+			Invoke(() => Render(!_printed));
+			return _last;
+		}
+
+		public void Post(Action action)
+		{
+			Interlocked.Increment(ref _pending);
+			_queue.Add(action);
+		}
+
+		public void Invoke(Action action)
+		{
+			if (IsMainThread)
+			{
+				action();
+				return;
+			}
+			ExceptionDispatchInfo error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				Post(() =>
+				{
+					try { action(); }
+					catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+					finally { done.Set(); }
+				});
+				done.Wait();
+			}
+			error?.Throw();
+		}
+
+		public void Print(string text)
+		{
+			lock (_output)
+			{
+				_output.WriteLine(text);
+				_output.Flush();
+			}
+		}
+
+		/// <summary>Ends the run and stops answering dialogs (a later screen takes over).</summary>
+		public void Quit()
+		{
+			_quit = true;
+			MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+			MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+		}
+
+		void Loop()
+		{
+			SynchronizationContext.SetSynchronizationContext(new MainContext(this));
+			foreach (var action in _queue.GetConsumingEnumerable())
+			{
+				_active = Environment.TickCount64;
+				Guard(action);
+				if (Volatile.Read(ref _pending) == 1 && _dirty)
+					Guard(() => Render(false));
+				Interlocked.Decrement(ref _pending);
+			}
+		}
+
+		void Guard(Action action)
+		{
+			try { action(); }
+			catch (Exception e) { Print("[crash] " + e); }
+		}
+
+		/// <summary>Settled: nothing queued or to reprint, and no async void work running, unless a dialog waits for an answer or nothing ran for 3 s.</summary>
+		void Settle()
+		{
+			for (var start = Environment.TickCount64; ; Thread.Sleep(10))
+			{
+				var now = Environment.TickCount64;
+				if (Volatile.Read(ref _pending) == 0 && !_dirty && (Volatile.Read(ref _ops) <= 0 || Dialog != null || now - _active > 3000 || now - start > 30000))
+					return;
+			}
+		}
+
+		void Changed(object sender, EventArgs e) => Changed();
+
+		void Changed()
+		{
+			if (_dirty || _drawing && IsMainThread)
+				return;
+			_dirty = true;
+			Post(() => { });
+		}
+
+		void Open(object dialog)
+		{
+			lock (_dialogs)
+				_dialogs.Add(dialog);
+			Changed();
+		}
+
+		void Execute(string line)
+		{
+			var words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+			var verb = words.Length == 0 ? "show" : words[0];
+			try
+			{
+				if (Dialog is object dialog && verb != "show")
+				{
+					Answer(dialog, line);
+					return;
+				}
+				switch (verb)
+				{
+					case "show": break;
+					case "tap": Tap(Item(words)); break;
+					case "type": Type(Item(words).Element, words.Length > 2 ? words[2] : ""); break;
+					case "done": Done(Item(words).Element); break;
+					case "pick": Pick(Item(words).Element, words.Length > 2 ? words[2] : ""); break;
+					case "toggle": Toggle(Item(words).Element); break;
+					case "row": Row(Item(words).Rows ?? throw new Refusal("no rows there"), words.Length > 2 ? words[2] : ""); break;
+					case "tool": Tool(line.Substring(4).Trim()); break;
+					case "back": Back(); break;
+					case "menu": Menu(); break;
+					default: throw new Refusal(Help);
+				}
+			}
+			catch (Refusal refusal)
+			{
+				Print("? " + refusal.Message);
+				_printed = true;
+			}
+		}
+
+		(Element Element, Action Tap, List<Action> Rows) Item(string[] words) =>
+			words.Length > 1 && int.TryParse(words[1], out var n) && n >= 1 && n <= _items.Count ? _items[n - 1] : throw new Refusal("no element " + (words.Length > 1 ? words[1] : "given"));
+
+		void Tap((Element Element, Action Tap, List<Action> Rows) item)
+		{
+			if (item.Element is VisualElement visual && !visual.IsEnabled)
+				throw new Refusal("it is disabled");
+			(item.Tap ?? throw new Refusal("nothing to tap there"))();
+		}
+
+		void Type(Element element, string text)
+		{
+			switch (element)
+			{
+				case InputView input: input.Text = text; break;
+				case EntryCell cell: cell.Text = text; break;
+				case DatePicker date: date.Date = DateTime.Parse(text, CultureInfo.InvariantCulture); break;
+				case TimePicker time: time.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture); break;
+				default: throw new Refusal("cannot type there");
+			}
+		}
+
+		void Done(Element element)
+		{
+			switch (element)
+			{
+				case Entry entry: entry.SendCompleted(); break;
+				case Editor editor: editor.SendCompleted(); break;
+				case SearchBar search: search.OnSearchButtonPressed(); break;
+				default: throw new Refusal("nothing to complete there");
+			}
+		}
+
+		void Pick(Element element, string text)
+		{
+			var picker = element as Picker ?? throw new Refusal("not a picker");
+			var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
+			if (index < 0 && int.TryParse(text, out var k) && k >= 1 && k <= picker.Items.Count)
+				index = k - 1;
+			picker.SelectedIndex = index >= 0 ? index : throw new Refusal("no item " + text);
+		}
+
+		void Toggle(Element element)
+		{
+			switch (element)
+			{
+				case Switch toggle: toggle.IsToggled = !toggle.IsToggled; break;
+				case CheckBox box: box.IsChecked = !box.IsChecked; break;
+				case SwitchCell cell: cell.On = !cell.On; break;
+				case SfToggleButton button: button.SendClicked(); break;
+				default: throw new Refusal("nothing to toggle there");
+			}
+		}
+
+		void Row(List<Action> rows, string k) => (int.TryParse(k, out var n) && n >= 1 && n <= rows.Count ? rows[n - 1] : throw new Refusal("no row " + k))();
+
+		void Tool(string name)
+		{
+			var item = _tools.FirstOrDefault(t => string.Equals(ToolName(t), name, StringComparison.OrdinalIgnoreCase)) ?? throw new Refusal("no toolbar item " + name);
+			((IMenuItemController)item).Activate();
+		}
+
+		/// <summary>The back key: the top modal page handles it or is popped; else the main page handles it (a navigation page pops).</summary>
+		void Back()
+		{
+			var modal = App?.NavigationProxy.ModalStack.LastOrDefault();
+			if (modal != null && !modal.SendBackButtonPressed())
+				App.MainPage.Navigation.PopModalAsync();
+			else if (modal == null && App?.MainPage?.SendBackButtonPressed() != true)
+				Print("(back: nothing to go back to, the app would close)");
+		}
+
+		void Menu()
+		{
+			var flyout = _path.OfType<FlyoutPage>().LastOrDefault() ?? throw new Refusal("no menu here");
+			flyout.IsPresented = !flyout.IsPresented;
+		}
+
+		void Answer(object dialog, string line)
+		{
+			bool Is(string text) => text != null && string.Equals(line, text, StringComparison.OrdinalIgnoreCase);
+			switch (dialog)
+			{
+				case AlertArguments alert:
+					if (!Is(alert.Accept) && !Is(alert.Cancel) && !Is("ok") && !Is("cancel"))
+						throw new Refusal("answer the alert: ok or cancel");
+					alert.SetResult(alert.Accept != null && (Is(alert.Accept) || Is("ok") && !Is(alert.Cancel)));
+					break;
+				case ActionSheetArguments sheet:
+					var choice = sheet.Buttons.Append(sheet.Destruction).Append(sheet.Cancel).FirstOrDefault(Is);
+					sheet.SetResult(choice != null || Is("cancel") ? choice ?? sheet.Cancel : throw new Refusal("answer with one of the buttons or cancel"));
+					break;
+				case PromptArguments prompt:
+					prompt.SetResult(Is(prompt.Cancel) || Is("cancel") ? null : Is(prompt.Accept) || Is("ok") ? prompt.InitialValue ?? "" : line);
+					break;
+			}
+			lock (_dialogs)
+				_dialogs.Remove(dialog);
+			Changed();
+		}
+
+		void Render(bool force)
+		{
+			_dirty = false;
+			Lifecycle();
+			var text = Draw();
+			if (force || text != _last)
+			{
+				_printed = true;
+				Print(_last = text);
+			}
+			_appearing.ForEach(a => a.List.SendCellAppearing(a.Cell));
+			_appearing.Clear();
+		}
+
+		Page Root => App == null ? null : App.NavigationProxy.ModalStack.LastOrDefault() ?? App.MainPage;
+
+		/// <summary>Pages that leave the screen disappear, pages that come on it (with both halves of a flyout page) appear and are platform-enabled, so their dialogs are sent.</summary>
+		void Lifecycle()
+		{
+			var shown = new List<Page>();
+			void Add(Page page)
+			{
+				if (page == null)
+					return;
+				shown.Add(page);
+				if (page is FlyoutPage flyout)
+				{
+					Add(flyout.Flyout);
+					Add(flyout.Detail);
+				}
+				else
+					Add((page as IPageContainer<Page>)?.CurrentPage);
+			}
+			Add(Root);
+			foreach (var page in _shown.Except(shown).Reverse())
+				page.SendDisappearing();
+			_shown = shown;
+			foreach (var page in shown)
+			{
+				page.IsPlatformEnabled = true;
+				page.SendAppearing();
+			}
+		}
+
+		string Draw()
+		{
+			_drawing = true;
+			_seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
+			_text = new StringBuilder();
+			_items.Clear();
+			_tools.Clear();
+			_path = new List<Page>();
+			try
+			{
+				for (var page = Root; page != null; page = page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail) : (page as IPageContainer<Page>)?.CurrentPage)
+					_path.Add(page);
+				if (_path.Count == 0)
+					return "== (no page) ==\n";
+				var marks = (_path.OfType<NavigationPage>().Any(n => ((INavigationPageController)n).StackDepth > 1) ? " [<]" : "")
+					+ (_path.OfType<FlyoutPage>().Any() ? " [menu]" : "") + (_path.Any(p => p.IsBusy) ? " (busy)" : "");
+				var title = _path.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrEmpty(t));
+				Line(0, $"== {(title == null ? "" : title + " ")}({_path.Last().GetType().Name}){marks} ==");
+				foreach (var page in _path)
+				{
+					Watch(page);
+					Watch(page.ToolbarItems);
+					_tools.AddRange(page.ToolbarItems);
+				}
+				_tools.ForEach(Watch);
+				if (_tools.Count > 0)
+					Line(0, "toolbar: " + string.Join(" | ", _tools.Select(t => ToolName(t) + (t.IsEnabled ? "" : " (off)"))));
+				foreach (var page in _path)
+					if (page is TabbedPage tabs)
+						Tabs(tabs.Children, tabs.CurrentPage, p => tabs.CurrentPage = p);
+					else if (page is CarouselPage carousel)
+						Tabs(carousel.Children, carousel.CurrentPage, p => carousel.CurrentPage = p);
+				View((_path.Last() as ContentPage)?.Content, 0, null);
+				if (Dialog is object dialog)
+					DrawDialog(dialog);
+				return _text.ToString();
+			}
+			finally
+			{
+				foreach (var o in _watched.Except(_seen))
+				{
+					if (o is INotifyPropertyChanged p)
+						p.PropertyChanged -= Changed;
+					if (o is INotifyCollectionChanged c)
+						c.CollectionChanged -= Changed;
+				}
+				_watched = _seen;
+				_drawing = false;
+			}
+		}
+
+		void Watch(object o)
+		{
+			if (o == null || !_seen.Add(o) || _watched.Contains(o))
+				return;
+			if (o is INotifyPropertyChanged p)
+				p.PropertyChanged += Changed;
+			if (o is INotifyCollectionChanged c)
+				c.CollectionChanged += Changed;
+		}
+
+		void Line(int depth, string text) => _text.Append(' ', depth * 2).AppendLine((text ?? "").Replace("\r", "").Replace("\n", " / "));
+
+		void Add(Element element, int depth, string text, Action tap, List<Action> rows = null)
+		{
+			_items.Add((element, tap, rows));
+			var off = element is VisualElement v && !v.IsEnabled || element is Cell c && !c.IsEnabled || element is MenuItem m && !m.IsEnabled;
+			Line(depth, $"{_items.Count}. {text}{(off ? " (off)" : "")}");
+		}
+
+		void Tabs<T>(IList<T> pages, T current, Action<T> select) where T : Page
+		{
+			foreach (var page in pages)
+			{
+				Watch(page);
+				Add(page, 0, "tab: " + page.Title + (page == current ? " *" : ""), () => select(page));
+			}
+		}
+
+		void View(Element element, int depth, Action tap)
+		{
+			if (element == null || element is VisualElement visual && !visual.IsVisible)
+				return;
+			Watch(element);
+			var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+			var own = taps?.Count > 0 ? () => taps.ForEach(t => t.SendTapped((View)element)) : (Action)null;
+			tap = own ?? tap;
+			var label = (element as Label)?.FormattedText?.Spans.Aggregate("", (text, span) => text + span.Text) ?? (element as Label)?.Text;
+			var text = element switch
+			{
+				Label _ => string.IsNullOrEmpty(label) && own == null ? null : label,
+				SfToggleButton button => (button.IsChecked == true ? "[x] " : "[ ] ") + button.Text,
+				Button button => $"[{(string.IsNullOrEmpty(button.Text) ? Source(button.ImageSource) : button.Text)}]",
+				ImageButton button => $"[{Source(button.Source)}]",
+				InputView input => (input is Editor ? "editor: " : input is SearchBar ? "search: " : "entry: ") + (string.IsNullOrEmpty(input.Text) ? $"({input.Placeholder})"
+					: input is Entry entry && entry.IsPassword ? new string('*', input.Text.Length) : $"\"{input.Text}\""),
+				Switch toggle => "switch: " + (toggle.IsToggled ? "on" : "off"),
+				CheckBox box => box.IsChecked ? "[x]" : "[ ]",
+				Picker picker => $"picker {picker.Title}: {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "(none)")} {{{string.Join(" | ", picker.Items)}}}",
+				DatePicker date => "date: " + date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+				TimePicker time => "time: " + time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture),
+				Image image when own != null => $"({Source(image.Source)})",
+				ActivityIndicator busy when busy.IsRunning => "(busy)",
+				WebView web => "web: " + ((web.Source as UrlWebViewSource)?.Url ?? (web.Source is HtmlWebViewSource ? "html" : "")),
+				_ => null
+			};
+			if (text != null)
+			{
+				Watch((element as Picker)?.ItemsSource);
+				Add(element, depth, text, element switch
+				{
+					Switch _ or CheckBox _ or SfToggleButton _ => () => Toggle(element),
+					Button button => button.SendClicked,
+					ImageButton button => button.SendClicked,
+					Label _ or Image _ => tap,
+					_ => null
+				});
+				return;
+			}
+			var rows = new List<Action>();
+			switch (element)
+			{
+				case ListView list:
+					var templated = list.TemplatedItems;
+					Watch(list.ItemsSource);
+					Add(list, depth, "list", null, rows);
+					View(list.HeaderElement, depth + 1, null);
+					void Item(Cell cell, int group, int index)
+					{
+						Row(rows, depth + 1, () => { if (group < 0) list.NotifyRowTapped(index, cell); else list.NotifyRowTapped(group, index, cell); });
+						Cell(cell, depth + 2, rows.Last());
+						if (_appeared.GetOrCreateValue(list).Add(cell.BindingContext))
+							_appearing.Add((list, cell));
+					}
+					for (var g = 0; g < templated.Count; g++)
+					{
+						if (!list.IsGroupingEnabled)
+						{
+							Item(templated[g], -1, g);
+							continue;
+						}
+						var group = ((ITemplatedItemsList<Cell>)templated).GetGroup(g);
+						Line(depth + 1, "group:");
+						Cell(group.HeaderContent, depth + 2, null);
+						for (var i = 0; i < group.Count; i++)
+							Item(group[i], g, i);
+					}
+					View(list.FooterElement, depth + 1, null);
+					break;
+				case TableView table:
+					Watch(table.Root);
+					Add(table, depth, "table", null, rows);
+					for (var s = 0; s < table.Model.GetSectionCount(); s++)
+					{
+						Watch(table.Root[s]);
+						Line(depth + 1, "section: " + table.Model.GetSectionTitle(s));
+						for (var r = 0; r < table.Model.GetRowCount(s); r++)
+						{
+							int section = s, row = r;
+							rows.Add(() => table.Model.RowSelected(section, row));
+							Cell(table.Model.GetCell(s, r), depth + 2, rows.Last());
+						}
+					}
+					break;
+				case SfListView list:
+					Add(list, depth, "list", null, rows);
+					foreach (var item in ((ILayoutController)list).Children.OfType<SfListViewItem>())
+					{
+						if (!(item is SfHeaderItem))
+							Row(rows, depth + 1, () => list.TapItem(item.ItemData));
+						View(item.Content, depth + 2, item is SfHeaderItem ? null : rows.Last());
+					}
+					break;
+				case Kanban kanban:
+					Add(kanban, depth, "kanban", null, rows);
+					foreach (var column in kanban.Columns)
+					{
+						Line(depth + 1, "column: " + column.Title);
+						foreach (var card in (column.Content as StackLayout)?.Children.Skip(1) ?? Enumerable.Empty<View>())
+						{
+							Row(rows, depth + 2, () => kanban.TapItem(card.BindingContext));
+							View(card, depth + 3, rows.Last());
+						}
+					}
+					break;
+				case Chart chart:
+					object Value(object item, string path) => item?.GetType().GetProperty(path ?? "")?.GetValue(item);
+					Add(chart, depth, "chart: " + chart.Title.Text, null, rows);
+					foreach (var series in chart.Series)
+						foreach (var (item, index) in (series.ItemsSource ?? new object[0]).Cast<object>().Select((item, index) => (item, index)))
+						{
+							rows.Add(() => chart.SelectDataPoint(index));
+							Line(depth + 1, $"row {rows.Count}: {Value(item, series.XBindingPath)} = {Value(item, series.YBindingPath)}");
+						}
+					break;
+				case PopupLayout popup:
+					View(popup.Content, depth, tap);
+					Popup(popup, depth);
+					break;
+				case Layout layout:
+					if (own != null)
+						Add(layout, depth++, "(tap)", own);
+					foreach (var child in ((ILayoutController)layout).Children)
+						View(child, depth, tap);
+					break;
+			}
+		}
+
+		/// <summary>A row of a list-like view: its content follows, and `row N K` or a tap on anything in it taps it.</summary>
+		void Row(List<Action> rows, int depth, Action tap)
+		{
+			rows.Add(tap);
+			Line(depth, $"row {rows.Count}:");
+		}
+
+		void Cell(Cell cell, int depth, Action tap)
+		{
+			if (cell == null)
+				return;
+			Watch(cell);
+			switch (cell)
+			{
+				case ViewCell view: View(view.View, depth, tap); break;
+				case SwitchCell toggle: Add(toggle, depth, $"switch {toggle.Text}: {(toggle.On ? "on" : "off")}", () => Toggle(toggle)); break;
+				case EntryCell entry: Add(entry, depth, $"entry {entry.Label}: " + (string.IsNullOrEmpty(entry.Text) ? $"({entry.Placeholder})" : $"\"{entry.Text}\""), null); break;
+				case TextCell text: Add(text, depth, text.Text + (string.IsNullOrEmpty(text.Detail) ? "" : " / " + text.Detail), tap); break;
+			}
+			foreach (var action in cell.ContextActions)
+			{
+				Watch(action);
+				Add(action, depth, $"(menu {action.Text})", ((IMenuItemController)action).Activate);
+			}
+		}
+
+		/// <summary>An open popup shows its template's content, realised once while it stays open, and its buttons.</summary>
+		void Popup(PopupLayout popup, int depth)
+		{
+			var view = popup.PopupView;
+			if (!popup.IsOpen)
+			{
+				_popups.Remove(popup);
+				return;
+			}
+			if (!_popups.TryGetValue(popup, out var content) && view.ContentTemplate?.CreateContent() is View created)
+			{
+				created.BindingContext = popup.BindingContext;
+				_popups.Add(popup, content = created);
+			}
+			Line(depth, "-- popup: " + view.HeaderTitle);
+			View(content, depth + 1, null);
+			Add(popup, depth + 1, $"[{view.AcceptButtonText ?? "OK"}]", popup.Accept);
+			if (view.AppearanceMode == Syncfusion.XForms.PopupLayout.AppearanceMode.TwoButton)
+				Add(popup, depth + 1, $"[{view.DeclineButtonText ?? "Cancel"}]", popup.Decline);
+		}
+
+		void DrawDialog(object dialog)
+		{
+			string Buttons(params string[] buttons) => string.Join(" ", buttons.Where(b => b != null).Select(b => $"[{b}]"));
+			var (kind, title, message, buttons) = dialog switch
+			{
+				AlertArguments alert => ("alert", alert.Title, alert.Message, Buttons(alert.Accept, alert.Cancel)),
+				ActionSheetArguments sheet => ("choose", sheet.Title, null, Buttons(new[] { sheet.Destruction }.Concat(sheet.Buttons).Append(sheet.Cancel).ToArray())),
+				PromptArguments prompt => ("prompt", prompt.Title, prompt.Message, $"({prompt.Placeholder}) \"{prompt.InitialValue}\" " + Buttons(prompt.Accept, prompt.Cancel)),
+				_ => default
+			};
+			Line(0, $"-- {kind}: {title}");
+			if (message != null)
+				Line(1, message);
+			Line(1, buttons);
+		}
+
+		static string ToolName(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
+
+		static string Source(ImageSource source) => (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri?.ToString() ?? "image";
+
+		sealed class Refusal : Exception
+		{
+			public Refusal(string message) : base(message) { }
+		}
+
+		sealed class MainContext : SynchronizationContext
+		{
+			readonly ConsoleScreen _screen;
+
+			public MainContext(ConsoleScreen screen) => _screen = screen;
+
+			public override void Post(SendOrPostCallback d, object state) => _screen.Post(() => d(state));
+
+			public override void Send(SendOrPostCallback d, object state) => _screen.Invoke(() => d(state));
+
+			/// <summary>Counts the async void methods running, so that a command's screen waits for them.</summary>
+			public override void OperationStarted() => Interlocked.Increment(ref _screen._ops);
+
+			public override void OperationCompleted() => Interlocked.Decrement(ref _screen._ops);
+
+			public override SynchronizationContext CreateCopy() => this;
+		}
+	}
+}
