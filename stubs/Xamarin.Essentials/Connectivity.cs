@@ -17,16 +17,14 @@ namespace Xamarin.Essentials
     {
         static Connectivity() => NetworkChange.NetworkAddressChanged += (s, e) => RaiseConnectivityChanged();
 
-        /// <summary>Internet when an interface other than loopback is up and has a gateway; Local when one is up without; else None.</summary>
+        static NetworkAccess? simulated;
+
+        /// <summary>Internet while an interface is up (loopback too: the back-end stand-in runs on this machine), else None; setting it simulates the phone's network.</summary>
         public static NetworkAccess NetworkAccess
         {
-            get
-            {
-                var up = NetworkInterface.GetAllNetworkInterfaces()
-                    .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToList();
-                if (up.Any(n => n.GetIPProperties().GatewayAddresses.Count > 0)) return NetworkAccess.Internet;
-                return up.Count > 0 ? NetworkAccess.Local : NetworkAccess.None;
-            }
+            get => simulated ?? (NetworkInterface.GetAllNetworkInterfaces().Any(n => n.OperationalStatus == OperationalStatus.Up
+                || n.NetworkInterfaceType == NetworkInterfaceType.Loopback) ? NetworkAccess.Internet : NetworkAccess.None);
+            set { simulated = value; RaiseConnectivityChanged(); }
         }
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;

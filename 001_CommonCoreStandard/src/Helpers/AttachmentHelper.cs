@@ -1,5 +1,6 @@
 using Acr.UserDialogs;
 using Common.CoreStandard.Model;
+using Common.CoreStandard.Repository;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.View;
 using Plugin.CustomFilePicker;

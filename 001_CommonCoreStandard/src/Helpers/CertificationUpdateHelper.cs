@@ -1,3 +1,4 @@
+using Common.CoreStandard.Model;
 using Common.CoreStandard.Repository;
 using EUSignStandardCommon;
 using EUSignStandardCommon.Model;

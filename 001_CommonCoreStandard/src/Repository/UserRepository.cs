@@ -19,5 +19,10 @@ namespace Common.CoreStandard.Repository
             _cache.Add(login, result);
             return result;
         }
+
+        internal static void ClearCache()
+        {
+            _cache.Clear();
+        }
     }
 }

@@ -4,7 +4,7 @@ using Syncfusion.XForms.PopupLayout;
 using System;
 using System.Threading.Tasks;
 
-using ApplicationBase = Common.CoreStandard.AppContext.ApplicationBase;
+using ApplicationBase = Common.CoreStandard.ApplicationBase;
 using RequestHandlingResult = Common.CoreStandard.Tools.RequestHandling.RequestHandlingResult;
 using RequestHandlingParameters = Common.CoreStandard.Tools.RequestHandling.RequestHandlingParameters;
 

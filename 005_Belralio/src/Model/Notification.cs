@@ -1,4 +1,5 @@
 using System;
+using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Model;
 using Newtonsoft.Json;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Belralio.Model;
+using Common.CoreStandard;
 
 namespace Belralio.ViewModel
 {

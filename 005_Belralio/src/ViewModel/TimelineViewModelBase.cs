@@ -1,5 +1,5 @@
 using System;
-using Belralio.Model;
+using Common.CoreStandard;
 
 namespace Belralio.ViewModel
 {

@@ -19,10 +19,10 @@ namespace SmartManager.Repository
         public static Task<List<Dictionary<string, object>>> GetDocuments(DocumentFilter filter, CancellationToken ct)
         {
             Dictionary<string, object> param = new Dictionary<string, object> {
-                { "STATUS", filter.Status == DocumentFilter.StatusFilter.InProc ? ",*,?" : "+,-" },
+                { "STATUS", filter.Status == DocumentFilter.StatusItem.Active ? ",*,?" : "+,-" },
                 { "INCONTROL", (int)filter.InControl},
                 { "FOLDER", (filter.InControl == DocumentFilter.ControlItem.FromMe || filter.InControl == DocumentFilter.ControlItem.Favorites) ? string.Empty : filter.Folder },
-                { "HELPEREXEC", filter.Status == DocumentFilter.StatusFilter.InProc && filter.HelperExec }
+                { "HELPEREXEC", filter.Status == DocumentFilter.StatusItem.Active && filter.HelperExec }
             };
 
             // Zero or less means no limit is sent.

@@ -17,7 +17,7 @@ namespace SmartManager.Repository
         {
             // Status is fixed to ",*,?" and inControl to 0 whatever the filter holds; only the
             // dates and HelperExec are taken from it.
-            return GetFolders(",*,?", 0, filter.DateFrom, filter.DateTo, filter.Status == DocumentFilter.StatusFilter.InProc && filter.HelperExec);
+            return GetFolders(",*,?", 0, filter.DateFrom, filter.DateTo, filter.Status == DocumentFilter.StatusItem.Active && filter.HelperExec);
         }
 
         public static Task<List<Folder>> GetFolders(string status, int inControl, DateTime dateFrom, DateTime dateTo, bool helperExec)

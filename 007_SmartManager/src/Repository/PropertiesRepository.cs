@@ -9,10 +9,10 @@ namespace SmartManager.Repository
     /// </summary>
     public class PropertiesRepository
     {
-        public static Task<Properties> GetProperties()
+        public static Task<Common.CoreStandard.Model.Properties> GetProperties()
         {
             // The call takes no arguments, so null is sent.
-            return WebServiceHelper.Execute<Properties>("SM.GETPROPERTIES", null);
+            return WebServiceHelper.Execute<Common.CoreStandard.Model.Properties>("SM.GETPROPERTIES", null);
         }
     }
 }

@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using Plugin.CustomFilePicker.Abstractions;
 using Plugin.FilePicker;
 using SmartManager.Helpers;
+using AttachmentHelper = SmartManager.Helpers.AttachmentHelper;
 using SmartManager.Properties;
 using SmartManager.ViewModel;
 using Syncfusion.ListView.XForms;

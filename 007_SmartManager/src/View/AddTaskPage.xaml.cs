@@ -14,6 +14,7 @@ using Plugin.CustomFilePicker.Abstractions;
 using Plugin.FilePicker;
 using Plugin.Media.Abstractions;
 using SmartManager.Helpers;
+using AttachmentHelper = SmartManager.Helpers.AttachmentHelper;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

@@ -2,6 +2,7 @@ using System;
 using Common.CoreStandard;
 using SmartManager.Model;
 using SmartManager.Properties;
+using AppResources = SmartManager.Properties.Resources;
 using SmartManager.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -16,12 +17,12 @@ namespace SmartManager.View
 		public ChooseCasePage()
 		{
 			this.InitializeComponent();
-			this.ViewModel.Title = Resources.SpecifyCase;
+			this.ViewModel.Title = AppResources.SpecifyCase;
 			// The item is built in code and bound to the view model.
 			var addToolbarItem = new ToolbarItem() {
 				AutomationId = "NewCase",
 				BindingContext = this.ViewModel,
-				Text = Resources.NewCase,
+				Text = AppResources.NewCase,
 				Icon = "sm_plus_toolbar.png",
 				Order = ToolbarItemOrder.Primary,
 			};
@@ -60,7 +61,7 @@ namespace SmartManager.View
 			// Without a network the form is never opened and only an alert is shown.
 			if (!ApplicationBase.IsNetworkReachable)
 			{
-				await DisplayAlert(Resources.OfflineMode, Resources.ToAddCaseYouNeedNetworkConnection, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToAddCaseYouNeedNetworkConnection, AppResources.Ok);
 				return;
 			}
 

@@ -520,12 +520,12 @@ namespace SmartManager.View
 			Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetLargeTitleDisplay(On<Xamarin.Forms.PlatformConfiguration.iOS>(), LargeTitleDisplayMode.Never);
 			Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
 
-			Title = Resources.Case;
+			Title = AppResources.Case;
 
 			tabView.SelectionChanged += tabView_SelectionChanged;
 			tabView.Items.CollectionChanged += tabView_ItemsChanged;
 
-			_addTaskBtn = new ToolbarItem() { Text = Resources.NewTask, Icon = "sm_plus_toolbar.png" };
+			_addTaskBtn = new ToolbarItem() { Text = AppResources.NewTask, Icon = "sm_plus_toolbar.png" };
 			if (Device.RuntimePlatform == Device.iOS)
 			{
 				_addTaskBtn.Priority = -1;
@@ -535,7 +535,7 @@ namespace SmartManager.View
 
 			ToolbarItems.Add(_addTaskBtn);
 
-			_overflowBtn = new ToolbarItem() { Text = Resources.More, Icon = "sm_more.png" };
+			_overflowBtn = new ToolbarItem() { Text = AppResources.More, Icon = "sm_more.png" };
 			if (Device.RuntimePlatform == Device.iOS)
 			{
 				_overflowBtn.Priority = -1;
@@ -629,7 +629,7 @@ namespace SmartManager.View
 			// be opened for editing.
 			if (documentInfo.Id < 0)
 			{
-				ApplicationBase.Current.ShowToast(Resources.TaskInProcessOfAdding);
+				ApplicationBase.Current.ShowToast(AppResources.TaskInProcessOfAdding);
 				return;
 			}
 
@@ -716,7 +716,7 @@ namespace SmartManager.View
 		{
 			if (!ApplicationBase.IsNetworkReachable)
 			{
-				await DisplayAlert(Resources.OfflineMode, Resources.ToAddTask + " " + Resources.YouNeedNetworkConnectionLower, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToAddTask + " " + AppResources.YouNeedNetworkConnectionLower, AppResources.Ok);
 				return;
 			}
 
@@ -762,7 +762,7 @@ namespace SmartManager.View
 		/// </summary>
 		void onTabSelected(string name)
 		{
-			if (name == Resources.Description)
+			if (name == AppResources.Description)
 			{
 				if (!ToolbarItems.Contains(_overflowBtn))
 				{
@@ -798,16 +798,16 @@ namespace SmartManager.View
 		{
 			if (!ApplicationBase.IsNetworkReachable)
 			{
-				await DisplayAlert(Resources.OfflineMode, Resources.ToAddAttachmentYouNeedNetworkConn, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToAddAttachmentYouNeedNetworkConn, AppResources.Ok);
 				return;
 			}
 
-			var Photo = Resources.TakePhoto;
-			var Gallery = Resources.PickPhoto;
-			var TakeVideo = Resources.TakeVideo;
-			var SelectVideo = Resources.PickVideo;
+			var Photo = AppResources.TakePhoto;
+			var Gallery = AppResources.PickPhoto;
+			var TakeVideo = AppResources.TakeVideo;
+			var SelectVideo = AppResources.PickVideo;
 
-			var description = await DisplayActionSheet(Resources.AttachMediaFile, Resources.Cancel, null, Photo, TakeVideo, Gallery, SelectVideo);
+			var description = await DisplayActionSheet(AppResources.AttachMediaFile, AppResources.Cancel, null, Photo, TakeVideo, Gallery, SelectVideo);
 
 			// Both taking and picking photos request a large image at 90 percent compression,
 			// which keeps attachment size down without a visible loss. Videos use the plugin
@@ -856,7 +856,7 @@ namespace SmartManager.View
 		{
 			if (!ApplicationBase.IsNetworkReachable)
 			{
-				await DisplayAlert(Resources.OfflineMode, Resources.ToAddAttachmentYouNeedNetworkConn, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToAddAttachmentYouNeedNetworkConn, AppResources.Ok);
 				return;
 			}
 
@@ -889,7 +889,7 @@ namespace SmartManager.View
 
 			if (!ApplicationBase.IsNetworkReachable)
 			{
-				await DisplayAlert(Resources.OfflineMode, Resources.ToOpenAttachmentYouNeedNetworkConn, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToOpenAttachmentYouNeedNetworkConn, AppResources.Ok);
 				return;
 			}
 
@@ -900,10 +900,10 @@ namespace SmartManager.View
 
 			var attachment = (AttachmentViewModel)e.ItemData;
 
-			var Overlook = Resources.Review;
-			var Delete = Resources.Delete;
+			var Overlook = AppResources.Review;
+			var Delete = AppResources.Delete;
 
-			string action = await DisplayActionSheet(Resources.AttachMediaFile, Resources.Cancel, null, Overlook, Delete);
+			string action = await DisplayActionSheet(AppResources.AttachMediaFile, AppResources.Cancel, null, Overlook, Delete);
 			
 			if (action == Overlook)
 			{
@@ -950,7 +950,7 @@ namespace SmartManager.View
 		{
 			if (!ApplicationBase.IsNetworkReachable)
 			{
-				await DisplayAlert(Resources.OfflineMode, Resources.ToAddCommentYouNeedNetworkConnect, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToAddCommentYouNeedNetworkConnect, AppResources.Ok);
 				return;
 			}
 
@@ -959,12 +959,12 @@ namespace SmartManager.View
 
 		async void onStatusTapped(object sender, EventArgs e)
 		{
-			string inWork = Resources.InWork;
-			string done = Resources.DoneCase;
+			string inWork = AppResources.InWork;
+			string done = AppResources.DoneCase;
 
 			string status = null;
 
-			string description = await DisplayActionSheet(Resources.Status, Resources.Cancel, null, inWork, done);
+			string description = await DisplayActionSheet(AppResources.Status, AppResources.Cancel, null, inWork, done);
 
 			if (description == inWork)
 			{
@@ -1010,7 +1010,7 @@ namespace SmartManager.View
 
 		async void chooseParticipants()
 		{
-			var page = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.Participants, Resources.SpecifyParticipants, Resources.ParticipantEllipsis);
+			var page = new ChooseUsersPageModified(ViewModel.AllUsers, ViewModel.Participants, AppResources.SpecifyParticipants, AppResources.ParticipantEllipsis);
 
 			page.OnUsersChoosed += onParticipantsChoosed;
 
@@ -1030,20 +1030,20 @@ namespace SmartManager.View
 			// example Cancel, nothing happens.
 			if (string.IsNullOrEmpty(ViewModel.Folder.Name))
 			{
-				actions.Add(Resources.SpecifyFolder);
+				actions.Add(AppResources.SpecifyFolder);
 			}
 			if (ViewModel.Participants.Count == 0)
 			{
-				actions.Add(Resources.AddParticipants);
+				actions.Add(AppResources.AddParticipants);
 			}
 
-			var description = await DisplayActionSheet(Resources.AdditionalActions, Resources.Cancel, null, actions.ToArray());
+			var description = await DisplayActionSheet(AppResources.AdditionalActions, AppResources.Cancel, null, actions.ToArray());
 
-			if (description == Resources.SpecifyFolder)
+			if (description == AppResources.SpecifyFolder)
 			{
 				chooseFolder();
 			}
-			else if (description == Resources.AddParticipants)
+			else if (description == AppResources.AddParticipants)
 			{
 				chooseParticipants();
 			}

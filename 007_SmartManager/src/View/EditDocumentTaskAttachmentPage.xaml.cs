@@ -42,8 +42,10 @@ namespace SmartManager.View
     using Plugin.CustomFilePicker.Abstractions;
     using Plugin.Media.Abstractions;
     using Properties;
+    using AppResources = SmartManager.Properties.Resources;
     using Syncfusion.XForms.TabView;
     using SmartManager.Helpers;
+    using AttachmentHelper = SmartManager.Helpers.AttachmentHelper;
     using SmartManager.ViewModel;
     using Xamarin.Forms;
     using Xamarin.Forms.PlatformConfiguration;
@@ -66,7 +68,7 @@ namespace SmartManager.View
             // The result must contain a "MESSAGE" entry; without it the indexer throws when the
             // alert is built.
             Dictionary<string, object> parameters = await ViewModel.TaskSignCheck();
-            await DisplayAlert(Resources.Message, parameters["MESSAGE"].ToString(), "OK");
+            await DisplayAlert(AppResources.Message, parameters["MESSAGE"].ToString(), "OK");
         }
 
         public EditDocumentTaskAttachmentPage()
@@ -84,17 +86,17 @@ namespace SmartManager.View
             tabView.SelectionChanged += tabView_SelectionChanged;
             tabView.Items.CollectionChanged += tabView_ItemsChanged;
 
-            _doneBtn = new ToolbarItem { Text = Resources.Perform, Icon = "sm_done_toolbar.png" };
+            _doneBtn = new ToolbarItem { Text = AppResources.Perform, Icon = "sm_done_toolbar.png" };
             if (Device.RuntimePlatform == Device.iOS)
                 _doneBtn.Priority = -1;
             _doneBtn.Clicked += onApproveTapped;
 
-            _attachmentMoreBtn = new ToolbarItem { Text = Resources.More, Icon = "sm_more.png" };
+            _attachmentMoreBtn = new ToolbarItem { Text = AppResources.More, Icon = "sm_more.png" };
             if (Device.RuntimePlatform == Device.iOS)
                 _attachmentMoreBtn.Priority = -1;
             _attachmentMoreBtn.Clicked += onAttachmentMoreTapped;
 
-            _taskMoreBtn = new ToolbarItem { Text = Resources.More, Icon = "sm_more.png" };
+            _taskMoreBtn = new ToolbarItem { Text = AppResources.More, Icon = "sm_more.png" };
             if (Device.RuntimePlatform == Device.iOS)
                 _taskMoreBtn.Priority = -1;
 
@@ -103,13 +105,13 @@ namespace SmartManager.View
             _signatureBtn = new ToolbarItem { Text = "подпись", IconImageSource = "signature.png" };
             _signatureBtn.Clicked += _signatureBtn_Clicked;
 
-            _detailsBtn = new ToolbarItem { Text = Resources.Details, Icon = "sm_detail_toolbar.png" };
+            _detailsBtn = new ToolbarItem { Text = AppResources.Details, Icon = "sm_detail_toolbar.png" };
             if (Device.RuntimePlatform == Device.iOS)
                 _detailsBtn.Priority = -1;
 
             _detailsBtn.Clicked += onDetailTapped;
 
-            _addSubtaskBtn = new ToolbarItem { Text = Resources.AddSubtask, Icon = "subtasks.png" };
+            _addSubtaskBtn = new ToolbarItem { Text = AppResources.AddSubtask, Icon = "subtasks.png" };
             if (Device.RuntimePlatform == Device.iOS)
                 _addSubtaskBtn.Priority = -1;
 
@@ -184,7 +186,7 @@ namespace SmartManager.View
         {
             if (isRelated)
             {
-                ViewModel.Title = Resources.RelatedDocument;
+                ViewModel.Title = AppResources.RelatedDocument;
                 ViewModel.IsRelated = true;
             }
 
@@ -247,13 +249,13 @@ namespace SmartManager.View
             // status, including null, offers perform.
             if (status == "+")
             {
-                _doneBtn.Text = Resources.ReturnToWork;
+                _doneBtn.Text = AppResources.ReturnToWork;
                 _doneBtn.Icon = "sm_undo_toolbar.png";
                 _doneBtn.Clicked += onReturnToWorkTapped;
             }
             else
             {
-                _doneBtn.Text = Resources.Perform;
+                _doneBtn.Text = AppResources.Perform;
                 _doneBtn.Icon = "sm_done_toolbar.png";
                 _doneBtn.Clicked += onApproveTapped;
             }
@@ -300,20 +302,20 @@ namespace SmartManager.View
             if (!ApplicationBase.IsNetworkReachable)
             {
                 await DisplayAlert(
-                    Resources.OfflineMode,
-                    Resources.ToAddAttachmentYouNeedNetworkConn,
-                    Resources.Ok);
+                    AppResources.OfflineMode,
+                    AppResources.ToAddAttachmentYouNeedNetworkConn,
+                    AppResources.Ok);
                 return;
             }
 
-            var takePhoto = Resources.TakePhoto;
-            var pickPhoto = Resources.PickPhoto;
-            var takeVideo = Resources.TakeVideo;
-            var pickVideo = Resources.PickVideo;
+            var takePhoto = AppResources.TakePhoto;
+            var pickPhoto = AppResources.PickPhoto;
+            var takeVideo = AppResources.TakeVideo;
+            var pickVideo = AppResources.PickVideo;
 
             var action = await DisplayActionSheet(
-                Resources.AttachMediaFile,
-                Resources.Cancel,
+                AppResources.AttachMediaFile,
+                AppResources.Cancel,
                 null,
                 takePhoto,
                 takeVideo,
@@ -327,13 +329,13 @@ namespace SmartManager.View
             // Photos are taken large at 90% quality; a cancelled sheet or picker leaves file null,
             // and attachMediaFile ignores a null file or a file with an empty path.
             if (action == pickPhoto)
-                file = await Tools.CameraService.PickPhotoAsync(new PickMediaOptions { PhotoSize = photoSize, CompressionQuality = compQuality });
+                file = await CameraService.PickPhotoAsync(new PickMediaOptions { PhotoSize = photoSize, CompressionQuality = compQuality });
             else if (action == takePhoto)
-                file = await Tools.CameraService.TakePhotoAsync(new StoreCameraMediaOptions { AllowCropping = true, DefaultCamera = CameraDevice.Rear, PhotoSize = photoSize, CompressionQuality = compQuality });
+                file = await CameraService.TakePhotoAsync(new StoreCameraMediaOptions { AllowCropping = true, DefaultCamera = CameraDevice.Rear, PhotoSize = photoSize, CompressionQuality = compQuality });
             else if (action == pickVideo)
-                file = await Tools.CameraService.PickVideoAsync();
+                file = await CameraService.PickVideoAsync();
             else if (action == takeVideo)
-                file = await Tools.CameraService.TakeVideoAsync(new StoreVideoOptions());
+                file = await CameraService.TakeVideoAsync(new StoreVideoOptions());
 
             attachMediaFile(file);
         }
@@ -360,9 +362,9 @@ namespace SmartManager.View
             if (!ApplicationBase.IsNetworkReachable)
             {
                 await DisplayAlert(
-                    Resources.OfflineMode,
-                    Resources.ToAddAttachmentYouNeedNetworkConn,
-                    Resources.Ok);
+                    AppResources.OfflineMode,
+                    AppResources.ToAddAttachmentYouNeedNetworkConn,
+                    AppResources.Ok);
                 return;
             }
 
@@ -379,29 +381,29 @@ namespace SmartManager.View
             if (!ApplicationBase.IsNetworkReachable)
             {
                 await DisplayAlert(
-                    Resources.OfflineMode,
-                    Resources.ToAddAttachmentYouNeedNetworkConn,
-                    Resources.Ok);
+                    AppResources.OfflineMode,
+                    AppResources.ToAddAttachmentYouNeedNetworkConn,
+                    AppResources.Ok);
                 return;
             }
 
             var actions = new List<string>{
-                    Resources.AddAttachment,
-                    Resources.TakePhoto,
-                    Resources.TakeVideo,
-                    Resources.PickPhoto,
-                    Resources.PickVideo
+                    AppResources.AddAttachment,
+                    AppResources.TakePhoto,
+                    AppResources.TakeVideo,
+                    AppResources.PickPhoto,
+                    AppResources.PickVideo
                 };
 
             var action = await DisplayActionSheet(
-                Resources.AttachMediaFile,
-                Resources.Cancel,
+                AppResources.AttachMediaFile,
+                AppResources.Cancel,
                 null,
                 actions.ToArray());
 
             // Choosing the file option hands off to addContent, which checks the network again on
             // its own.
-            if (action == Resources.AddAttachment)
+            if (action == AppResources.AddAttachment)
             {
                 addContent();
                 return;
@@ -420,9 +422,9 @@ namespace SmartManager.View
             if (!ApplicationBase.IsNetworkReachable)
             {
                 await DisplayAlert(
-                    Resources.OfflineMode,
-                    Resources.ToOpenAttachmentYouNeedNetworkConn,
-                    Resources.Ok);
+                    AppResources.OfflineMode,
+                    AppResources.ToOpenAttachmentYouNeedNetworkConn,
+                    AppResources.Ok);
                 return;
             }
 
@@ -454,7 +456,7 @@ namespace SmartManager.View
                 ViewModel.AttachmentLoadingRunning = false;
                 pdfViewerControl.IsVisible = false;
                 pdfViewerControl.Unload();
-                AttLoadInfoLabel.Text = Resources.FileIsTooLarge;
+                AttLoadInfoLabel.Text = AppResources.FileIsTooLarge;
                 AttLoadInfoLayout.IsVisible = true;
                 return;
             }
@@ -487,7 +489,7 @@ namespace SmartManager.View
                 }
                 catch (Exception exc)
                 {
-                    AttLoadInfoLabel.Text = Resources.FileNotAvailableForViewing;
+                    AttLoadInfoLabel.Text = AppResources.FileNotAvailableForViewing;
                     AttLoadInfoLayout.IsVisible = true;
                     Console.WriteLine(exc);
                     return;
@@ -506,7 +508,7 @@ namespace SmartManager.View
 
             pdfViewerControl.IsVisible = false;
             pdfViewerControl.Unload();
-            AttLoadInfoLabel.Text = Resources.FileNotAvailableForViewing;
+            AttLoadInfoLabel.Text = AppResources.FileNotAvailableForViewing;
             AttLoadInfoLayout.IsVisible = true;
 
             if (Device.RuntimePlatform == Device.Android)
@@ -538,7 +540,7 @@ namespace SmartManager.View
         async void onChooseUserClick(object sender, EventArgs e)
         {
 
-            var chUser = new Common.CoreStandard.View.ChooseUserPage(ViewModel.AllUsers, Resources.SpecifyResponsible, Resources.ResponsibleEllipsis);
+            var chUser = new Common.CoreStandard.View.ChooseUserPage(ViewModel.AllUsers, AppResources.SpecifyResponsible, AppResources.ResponsibleEllipsis);
             chUser.OnUserChoosed += (o, args) =>
             {
                 // A closed chooser with no user leaves the current performer unchanged.
@@ -1336,8 +1338,8 @@ namespace SmartManager.View
 		private async void OnReturnToExecutor(object sender, EventArgs eventArgs)
 		{
 			ReasonPage returnReasonPage = new ReasonPage(
-				Resources.IndicateTheReasonForTheReturn,
-				Resources.IndicateTheReasonForTheReturn);
+				AppResources.IndicateTheReasonForTheReturn,
+				AppResources.IndicateTheReasonForTheReturn);
 			
 			// The handler is attached on every tap because each tap builds a fresh ReasonPage.
 			returnReasonPage.OnReasonAdded += Ctp_OnReasonAdded;

@@ -33,12 +33,14 @@ using Newtonsoft.Json;
 using Realms;
 
 using SmartManager.Helpers;
+using AttachmentHelper = SmartManager.Helpers.AttachmentHelper;
 using SmartManager.Model;
 using SmartManager.Model.Result;
 using SmartManager.ViewModel;
 using SmartManager.Controls;
 using SmartManager.Enums;
 using SmartManager.Properties;
+using AppResources = SmartManager.Properties.Resources;
 
 using SmartManager.View.Base;
 using SmartManager.View.Cell;
@@ -844,12 +846,12 @@ namespace SmartManager.View
 			// Approval is refused offline before any result is asked for, so the user never enters
 			// a result that cannot be sent.
 			if (!ApplicationBase.IsNetworkReachable) {
-				await DisplayAlert(Resources.OfflineMode, Resources.ToApproveTaskYouNeedNetworkConnect, Resources.Ok);
+				await DisplayAlert(AppResources.OfflineMode, AppResources.ToApproveTaskYouNeedNetworkConnect, AppResources.Ok);
 				return;
 			}
 
 			if (ViewModel.NeedComment) {
-				var reasonPage = new ReasonPage(Resources.Result, Resources.SpecifyResult);
+				var reasonPage = new ReasonPage(AppResources.Result, AppResources.SpecifyResult);
 				reasonPage.AddCancelButton();
 				// Approval runs only if the reason page raises OnReasonAdded; cancelling that page
 				// approves nothing.

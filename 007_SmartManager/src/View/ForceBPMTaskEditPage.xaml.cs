@@ -17,6 +17,7 @@ using Common.CoreStandard;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.View;
 using SmartManager.Helpers;
+using AttachmentHelper = SmartManager.Helpers.AttachmentHelper;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using FormioPage = FormioEngineStandard.View.FormioPage;
@@ -30,6 +31,7 @@ using Plugin.FilePicker.Abstractions;
 using Plugin.SimpleLogger;
 using SmartManager.Controls;
 using SmartManager.Properties;
+using AppResources = SmartManager.Properties.Resources;
 using SmartManager.Tools;
 using SmartManager.View.Base;
 using Xamarin.Forms.Xaml;
@@ -736,11 +738,11 @@ namespace SmartManager.View
         private async void deleteTask()
         {
             // Are we sure
-            if (!await DisplayAlert(Common.CoreStandard.Properties.Resources.Confirmation, Resources.DeleteTaskSure, Resources.Yes, Resources.No))
+            if (!await DisplayAlert(Common.CoreStandard.Properties.Resources.Confirmation, AppResources.DeleteTaskSure, AppResources.Yes, AppResources.No))
                 return;
 
             // The loading overlay stays up until the delete call finishes.
-            var result = await ViewModel.DeleteTask().ExecuteWithLoading(Resources.DeletingTask);
+            var result = await ViewModel.DeleteTask().ExecuteWithLoading(AppResources.DeletingTask);
 
             if (result.Success)
             {
@@ -749,7 +751,7 @@ namespace SmartManager.View
             else
             {
                 // Falls back to a generic message when the server returns no error text.
-                var msg = string.IsNullOrEmpty(result.ErrorMessage) ? Resources.ErrorWhileDeletingTask : result.ErrorMessage;
+                var msg = string.IsNullOrEmpty(result.ErrorMessage) ? AppResources.ErrorWhileDeletingTask : result.ErrorMessage;
                 ApplicationBase.Current.ShowToast(msg, Acr.UserDialogs.ToastPosition.Top);
             }
         }
@@ -780,14 +782,14 @@ namespace SmartManager.View
             // Approval needs a connection; offline, the user is told and nothing is sent.
             if (!ApplicationBase.IsNetworkReachable)
             {
-                await DisplayAlert(Resources.OfflineMode, Resources.ToApproveTaskYouNeedNetworkConnect, Resources.Ok);
+                await DisplayAlert(AppResources.OfflineMode, AppResources.ToApproveTaskYouNeedNetworkConnect, AppResources.Ok);
                 return;
             }
 
 
             if (ViewModel.NeedComment)
             {
-                var reasonPage = new ReasonPage(Resources.Result, Resources.SpecifyResult);
+                var reasonPage = new ReasonPage(AppResources.Result, AppResources.SpecifyResult);
                 reasonPage.AddCancelButton();
 
                 // Approval runs only when a reason is entered; cancelling the reason page leaves
@@ -820,7 +822,7 @@ namespace SmartManager.View
                     var availableTypes = allowedTypes.Select((type) => type.Name).ToList();
                     // If the user cancels, the Cancel button text comes back, which normally
                     // matches no type name, so the later lookup returns.
-                    var selected = await DisplayActionSheet(Resources.AttachMediaFile, Resources.Cancel, null, availableTypes.ToArray());
+                    var selected = await DisplayActionSheet(AppResources.AttachMediaFile, AppResources.Cancel, null, availableTypes.ToArray());
 
                     selectedTypeName = selected;
                 }
@@ -892,7 +894,7 @@ namespace SmartManager.View
         {
             if (!ApplicationBase.IsNetworkReachable)
             {
-                await DisplayAlert(Resources.OfflineMode, Resources.ToAddAttachmentYouNeedNetworkConn, Resources.Ok);
+                await DisplayAlert(AppResources.OfflineMode, AppResources.ToAddAttachmentYouNeedNetworkConn, AppResources.Ok);
                 return;
             }
 
@@ -920,7 +922,7 @@ namespace SmartManager.View
 
 		private async void returnToExecutor_Handler(object sender, EventArgs e)
 		{
-			var page = new ReasonPage(Resources.IndicateTheReasonForTheReturn, Resources.IndicateTheReasonForTheReturn);
+			var page = new ReasonPage(AppResources.IndicateTheReasonForTheReturn, AppResources.IndicateTheReasonForTheReturn);
 			page.OnReasonAdded += async (o, args) =>
 			{
 				var result = await ViewModel.ReturnToExecutor(args.Reason);

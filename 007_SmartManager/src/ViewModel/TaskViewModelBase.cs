@@ -10,6 +10,7 @@ namespace SmartManager.ViewModel
     using Common.CoreStandard.Tools;
     using Xamarin.Forms;
     using Model;
+    using Properties = SmartManager.Properties;
 
     /// <summary>
     /// Shared state for task and document screens. Setters that derive display values, such as

@@ -1,6 +1,6 @@
 using System;
 
-namespace Belralio.Model
+namespace Common.CoreStandard
 {
     /// <summary>
     /// Exposes only a getter; implementers decide whether the time can change.

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Common.CoreStandard.Controls
+{
+	/// <summary>
+	/// Cell that is not highlighted when tapped.
+	/// </summary>
+	public class NonSelectableViewCell : ViewCell
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Xamarin.Forms;
+
+namespace Common.CoreStandard.Converters.MultiValue
+{
+	/// <summary>
+	/// True when any of the bound values is true.
+	/// </summary>
+	public class MultiBoolOrConverter : IMultiValueConverter
+	{
+		public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture) =>
+			values != null && values.Any(value => value is bool flag && flag);
+
+		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture) => throw new NotSupportedException();
+	}
+}

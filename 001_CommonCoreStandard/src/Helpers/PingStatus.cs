@@ -1,0 +1,9 @@
+namespace Common.CoreStandard.Helpers
+{
+    public enum PingStatus
+    {
+        Success,
+        WrongUrl,
+        NoNetworkConnection
+    }
+}
