@@ -49,6 +49,12 @@ namespace Belralio
             base.Initialize();
 
             DependencyService.Register<Common.CoreStandard.ViewModel.WelcomeViewModel, Belralio.ViewModel.WelcomeViewModel>();
+            DependencyService.Register<IHubViewModelFactory, HubViewModelFactory>();
+            DependencyService.Register<IChannelViewModelFactory, ChannelViewModelFactory>();
+            DependencyService.Register<IHubListViewModelFactory, HubListViewModelFactory>();
+            DependencyService.Register<IProfileViewModelFactory, ProfileViewModelFactory>();
+            DependencyService.Register<IUserChannelViewModelFactory, UserChannelViewModelFactory>();
+            DependencyService.Register<IMessageViewModelFactory, MessageViewModelFactory>();
 
             // Runs after each sign-in: reloads properties, picks the first available channel,
             // starts the push connection and, on Android with relocation enabled, forwards

@@ -116,10 +116,12 @@ namespace SmartManager
             {
                 if (isNetworkReachable)
                 {
-                    // An already signed-in session is left as is when the network returns; only a
-                    // signed-out app retries login.
+                    // A signed-in app reloads its data; a signed-out one retries login, whose
+                    // success reloads it through AuthenticationComplete.
                     if (!Common.CoreStandard.Helpers.Settings.IsAutenticated)
                         await LoginHelper.TryLoginFromCurrentSessionOrSecureStorage();
+                    else
+                        OnGoOnline?.Invoke(this, EventArgs.Empty);
                 }
             });
 

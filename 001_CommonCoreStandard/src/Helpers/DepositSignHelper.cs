@@ -17,7 +17,7 @@ namespace Common.CoreStandard.Helpers
     public class DepositSignHelper
     {
         private static HttpClient _httpClient;
-        public static string DefaultPath => "https://depositsign.com/api/v1/fenmenix";
+        public static string DefaultPath => Settings.DepositSignUrl;
 
         /// <summary>
         /// Created on first use and shared by all calls. Its default headers, including

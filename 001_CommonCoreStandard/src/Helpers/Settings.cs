@@ -29,6 +29,7 @@ namespace Common.CoreStandard.Helpers
         private const string _signalAboutNotificationsKey = "SIGNALABOUTNOTIFICATIONSKEY";
         private const string _soundKey = "SOUNDKEY";
         private const string _signTypeKey = "SIGNTYPEKEY";
+        private const string _depositSignUrlKey = "DEPOSITSIGNURLKEY";
         private const string _depositSignTokenKey = "DEPOSITSIGNTOKENKEY";
         private const string _depositSignKeyNameKey = "DEPOSITSIGNKEYNAMEKEY";
         private const string _certificationFileKey = "CERTIFICATIONFILEKEY";
@@ -211,6 +212,15 @@ namespace Common.CoreStandard.Helpers
         }
 
         public static GlSign GlSign { get; set; }
+
+        /// <summary>
+        /// Address of the cloud key service.
+        /// </summary>
+        public static string DepositSignUrl
+        {
+            get => Preferences.Get(_depositSignUrlKey, "https://depositsign.com/api/v1/fenmenix");
+            set => Preferences.Set(_depositSignUrlKey, value);
+        }
 
         /// <summary>
         /// Bearer token of the cloud key account.

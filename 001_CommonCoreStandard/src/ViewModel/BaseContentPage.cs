@@ -33,6 +33,11 @@ namespace Common.CoreStandard.ViewModel
 
         public DeviceOrientation Orientation { get; private set; }
 
+        /// <summary>
+        /// Colour of the navigation bar while the page is shown in a navigation page; Color.Default keeps the bar's own.
+        /// </summary>
+        public Color BarBackgroundColor { get; set; } = Color.Default;
+
         public virtual bool BuiltInSearchBar => false;
 
         public virtual bool HidesSearchBarWhenScrolling => false;
@@ -107,6 +112,11 @@ namespace Common.CoreStandard.ViewModel
 
             MessagingCenter.Unsubscribe<ApplicationBase, NotificationPayload>(this, IncomingPayloadReceived);
             MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, IncomingPayloadReceived, (sender, payload) => OnIncomingPayload(payload));
+
+            if (BarBackgroundColor != Color.Default && Parent is NavigationPage navigationPage)
+            {
+                navigationPage.BarBackgroundColor = BarBackgroundColor;
+            }
 
             if (!HasInitialized)
             {

@@ -37,6 +37,11 @@ namespace Common.CoreStandard.ViewModel
 
 		public DateTime LastRefresh { get;  set; }
 
+		/// <summary>
+		/// A refresh reloads the feed from the first key instead of adding the newer elements.
+		/// </summary>
+		protected virtual bool ClearBeforeRefresh => false;
+
 		private ObservableCollectionFast<TElement> _elements;
 
 		public ObservableCollectionFast<TElement> Elements
@@ -102,9 +107,9 @@ namespace Common.CoreStandard.ViewModel
 
 			using (new Refreshing(this))
 			{
-				// An empty feed loads from the start. Otherwise only items newer than the first
+				// An empty or cleared feed loads from the start. Otherwise only items newer than the first
 				// key are fetched.
-				if (Elements.Count == 0)
+				if (Elements.Count == 0 || ClearBeforeRefresh)
 				{
 					ResetElements(await LoadPrevious(GetFirstKeyValue()));
 				}

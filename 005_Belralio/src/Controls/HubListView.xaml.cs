@@ -38,12 +38,12 @@ namespace Belralio.Controls
             var cardPadding = new OnPlatform<Thickness>();
             cardPadding.Platforms.Add(new On { Platform = new List<string> { "iOS", "UWP" }, Value = "0,0,0,8" });
             cardPadding.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "4,6" });
-            resources.Add("CardPadding", cardPadding);
+            resources.Add("CardPadding", (Thickness)cardPadding);
 
             var cardSpacing = new OnPlatform<double>();
             cardSpacing.Platforms.Add(new On { Platform = new List<string> { "iOS", "UWP" }, Value = "0" });
             cardSpacing.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "4" });
-            resources.Add("CardSpacing", cardSpacing);
+            resources.Add("CardSpacing", (double)cardSpacing);
 
             resources.Add("HubTemplate", new DataTemplate(LoadHubTemplate));
             resources.Add("RehubTemplate", new DataTemplate(LoadRehubTemplate));
@@ -96,7 +96,7 @@ namespace Belralio.Controls
         /// dividers. All bindings are by name against the row's item, so a renamed property on the
         /// item silently leaves that part blank or inert.
         /// </summary>
-        object LoadDataTemplate() 
+        object LoadHubTemplate()
         {
 
             // head
@@ -394,7 +394,7 @@ namespace Belralio.Controls
         /// binding context, so item types must expose these property names or the values stay
         /// unset.
         /// </summary>
-        private ViewCell CreateHubCell()
+        private ViewCell LoadQuoteTemplate()
         {
             var cell = new NonSelectableViewCell();
 
@@ -510,7 +510,100 @@ namespace Belralio.Controls
 
             cardContent.Children.Add(new HeaderDivider());
 
-            // Action buttons
+            var actions = createActions();
+            cardContent.Children.Add(actions);
+            cardContent.Children.Add(new FooterDivider());
+
+            card.Content = cardContent;
+            cellLayout.Children.Add(card);
+            cell.View = cellLayout;
+            return cell;
+        }
+
+        /// <summary>
+        /// The card of a shared hub: who shared it, then the source hub's channel, time and text.
+        /// </summary>
+        private ViewCell LoadRehubTemplate()
+        {
+            var context = new Label
+            {
+                Margin = new Thickness(10, 0),
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                TextColor = SubtleTextColor,
+                FontAttributes = FontAttributes.Bold,
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            context.SetBinding(Label.FormattedTextProperty, "Context");
+            var openChannelTap = new TapGestureRecognizer();
+            openChannelTap.SetBinding(TapGestureRecognizer.CommandProperty, "OpenChannelCommand");
+            context.GestureRecognizers.Add(openChannelTap);
+
+            var sourceAvatar = new AvatarCircle();
+            sourceAvatar.SetBinding(AvatarCircle.AvatarNameProperty, "SourceChannelName");
+            sourceAvatar.SetBinding(AvatarCircle.ImageCodeProperty, "SourceIconUrl");
+            sourceAvatar.SetBinding(AvatarCircle.AvatarColorProperty, "SourceAvatarColor");
+            sourceAvatar.SetBinding(AvatarCircle.TapCommandProperty, "OpenSourceChannelCommand");
+            var sourceName = CreateNameLabel("SourceChannelName");
+            sourceName.FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label));
+            var sourceTime = CreateTimeLabel("TimeStamp");
+            foreach (var label in new[] { sourceName, sourceTime })
+            {
+                var openSourceChannelTap = new TapGestureRecognizer();
+                openSourceChannelTap.SetBinding(TapGestureRecognizer.CommandProperty, "OpenSourceChannelCommand");
+                label.GestureRecognizers.Add(openSourceChannelTap);
+            }
+            var source = new Grid
+            {
+                Padding = new Thickness(10, 0),
+                HorizontalOptions = LayoutOptions.Fill,
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = GridLength.Auto }
+                },
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = 20 },
+                    new RowDefinition { Height = 20 }
+                },
+                Children =
+                {
+                    { sourceAvatar, 0, 1, 0, 2 },
+                    { sourceName, 1, 0 },
+                    { sourceTime, 1, 1 }
+                }
+            };
+
+            var sourceDescription = new HtmlView { Margin = new Thickness(10, 5) };
+            sourceDescription.SetBinding(HtmlView.TextProperty, "SourceDescription");
+
+            var cardContent = new StackLayout
+            {
+                Spacing = 0,
+                Children = { context, source, sourceDescription, new HeaderDivider(), createActions(), new FooterDivider() }
+            };
+            var cellLayout = new StackLayout
+            {
+                Spacing = (double)FindResource("CardSpacing"),
+                Padding = (Thickness)FindResource("CardPadding"),
+                Children =
+                {
+                    new CardView
+                    {
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                        VerticalOptions = LayoutOptions.StartAndExpand,
+                        Content = cardContent
+                    }
+                }
+            };
+            return new NonSelectableViewCell { View = cellLayout };
+        }
+
+        /// <summary>
+        /// The Favorites, Comments and Share buttons at the foot of a card.
+        /// </summary>
+        private static Grid createActions()
+        {
             var actions = new Grid();
             // Three equal star columns split the width into thirds. CreateActionButton places each
             // button by column index 0, 1 or 2.
@@ -557,13 +650,7 @@ namespace Belralio.Controls
             shareButton.Font = GetActionButtonFont();
             actions.Children.Add(shareButton);
 
-            cardContent.Children.Add(actions);
-            cardContent.Children.Add(new FooterDivider());
-
-            card.Content = cardContent;
-            cellLayout.Children.Add(card);
-            cell.View = cellLayout;
-            return cell;
+            return actions;
         }
 
         private static Label CreateNameLabel(string path)

@@ -41,6 +41,7 @@ namespace Belralio.Tools
         public const string OpenChatAction = "OpenChatAction";
         public const string LeftChat = "LeftChat";
         public const string ChatSettingsContextMenu = "ChatSettingsContextMenu";
+        public const string WebServiceExceptionOccured = "WebServiceExceptionOccured";
 
         /// <summary>
         /// A readonly static field rather than a const, so it cannot be used where a constant value

@@ -137,7 +137,4 @@ namespace Belralio.View
             }
         }
     }
-
-    public class AddHubPageXaml : ExtendedContentPage<AddHubViewModel>
-    { }
 }

@@ -108,4 +108,15 @@ namespace Belralio.View
 				(await base.GetSuggestionsInner(searchString))?.Where(channel => Members.All(member => member.Code != (channel as ChannelTag)?.Code)).ToList();
 		}
 	}
+
+	public class AddMembersPageXaml : BelralioContentPageBase<ChatViewModel>
+	{
+		public AddMembersPageXaml()
+		{
+		}
+
+		public AddMembersPageXaml(ChatViewModel viewModel) : base(viewModel)
+		{
+		}
+	}
 }

@@ -8,6 +8,11 @@ namespace Belralio.View
     {
         private readonly ZXingScannerView _zxing;
 
+        /// <summary>
+        /// Raised with the text of the barcode read.
+        /// </summary>
+        public event System.Action<string> Scanned;
+
         public BarcodeScanPage()
         {
             _zxing = new ZXingScannerView
@@ -28,7 +33,8 @@ namespace Belralio.View
                     _zxing.IsAnalyzing = false;
 
                     await DisplayAlert(BelralioResources.BarcodeFound, result.Text, BelralioResources.Done);
-                    await Navigation.PopAsync();
+                    await Navigation.PopModalAsync();
+                    Scanned?.Invoke(result.Text);
                 });
             };
 

@@ -165,4 +165,11 @@ namespace Belralio.View
 		}
 
 	}
+
+	public class ChannelListPageXaml : BelralioContentPageBase<ChannelListViewModel>
+	{
+		public ChannelListPageXaml()
+		{
+		}
+	}
 }

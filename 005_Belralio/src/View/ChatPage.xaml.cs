@@ -544,4 +544,15 @@ namespace Belralio.View
             MessageEntry.TextEntry.Unfocus();
         }
     }
+
+    public class ChatPageXaml : BelralioContentPageBase<ChatViewModel>
+    {
+        public ChatPageXaml()
+        {
+        }
+
+        public ChatPageXaml(ChatViewModel viewModel) : base(viewModel)
+        {
+        }
+    }
 }

@@ -155,4 +155,15 @@ namespace Belralio.View
             ToolbarItems.Add(doneButton);
         }
     }
+
+    public class ChatSettingsPageXaml : BelralioContentPageBase<ChatViewModel>
+    {
+        public ChatSettingsPageXaml()
+        {
+        }
+
+        public ChatSettingsPageXaml(ChatViewModel viewModel) : base(viewModel)
+        {
+        }
+    }
 }

@@ -211,4 +211,11 @@ namespace Belralio.View
             MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, "ChatCreated");
         }
     }
+
+    public class ChatsPageXaml : BelralioContentPageBase<ChatsViewModel>
+    {
+        public ChatsPageXaml()
+        {
+        }
+    }
 }

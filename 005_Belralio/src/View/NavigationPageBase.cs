@@ -40,7 +40,7 @@ namespace Belralio.View
 		/// </summary>
 		public virtual void InitNavigationPage()
 		{
-			MessagingCenter.Subscribe<ApplicationBase, UserChannelViewModel>(this, nameof(SignalRHelper.CurrentChannelChanged),
+			MessagingCenter.Subscribe<ApplicationBase, UserChannelViewModel>(this, nameof(Tools.Messages.CurrentChannelChanged),
 				(page, selectedChannel) =>
 				{
 					IsPresented = false;
@@ -63,21 +63,21 @@ namespace Belralio.View
 				Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(new SettingsPage()); });
 			});
 
-			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(GearIconClickableViewModel.OpenHelpAction),
+			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(Tools.Messages.OpenHelpAction),
 				sender =>
 				{
 					IsPresented = false;
 					Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(new HelpPage()); });
 				});
 
-			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(GearIconClickableViewModel.OpenSettingsAction),
+			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(Tools.Messages.OpenSettingsAction),
 				sender =>
 				{
 					IsPresented = false;
 					Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(new SettingsPage()); });
 				});
 
-			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(GearIconClickableViewModel.OpenFeedbackAction),
+			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(Tools.Messages.OpenFeedbackAction),
 				sender =>
 				{
 					IsPresented = false;
@@ -87,7 +87,7 @@ namespace Belralio.View
 			MessagingCenter.Subscribe<ProfileViewModel>(this, nameof(ProfileViewModel.ChangeChannelIconAction),
 				getPicture);
 
-			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(SignalRHelper.WebServiceExceptionOccured),
+			MessagingCenter.Subscribe<ApplicationBase>(this, nameof(Tools.Messages.WebServiceExceptionOccured),
 				async sender =>
 				{
 					IsPresented = false;
@@ -373,15 +373,15 @@ namespace Belralio.View
 		public virtual void UnsubscribeMessages()
 		{
 			MessagingCenter.Unsubscribe<ApplicationBase, UserChannelViewModel>(this,
-				nameof(SignalRHelper.CurrentChannelChanged));
+				nameof(Tools.Messages.CurrentChannelChanged));
 
 			MessagingCenter.Unsubscribe<SettingsPage>(this, nameof(SettingsViewModel.LanguageChanged));
-			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(GearIconClickableViewModel.OpenHelpAction));
-			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(GearIconClickableViewModel.OpenSettingsAction));
-			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(GearIconClickableViewModel.OpenFeedbackAction));
+			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(Tools.Messages.OpenHelpAction));
+			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(Tools.Messages.OpenSettingsAction));
+			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(Tools.Messages.OpenFeedbackAction));
 
 			MessagingCenter.Unsubscribe<ProfileViewModel>(this, nameof(ProfileViewModel.ChangeChannelIconAction));
-			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(SignalRHelper.WebServiceExceptionOccured));
+			MessagingCenter.Unsubscribe<ApplicationBase>(this, nameof(Tools.Messages.WebServiceExceptionOccured));
 
 			MessagingCenter.Unsubscribe<ApplicationBase, string>(ApplicationBase.Current, "OpenBrowserHtml");
 			MessagingCenter.Unsubscribe<ApplicationBase, string>(ApplicationBase.Current, "OpenBrowserUri");

@@ -128,4 +128,15 @@ namespace Belralio.View
             MessagingCenter.Unsubscribe<ApplicationBase>(this, "HubAdded");
         }
     }
+
+    public class ProfilePageXaml : BelralioContentPageBase<ProfileViewModel>
+    {
+        public ProfilePageXaml()
+        {
+        }
+
+        public ProfilePageXaml(ProfileViewModel viewModel) : base(viewModel)
+        {
+        }
+    }
 }

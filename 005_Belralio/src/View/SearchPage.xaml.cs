@@ -10,7 +10,7 @@ namespace Belralio.View
             InitializeComponent();
 
             // Add order sets tab order.
-            Children.Add(DependencyService.Get<SearchChannelsPage>());
+            Children.Add(new SearchChannelsPage());
             // Tab icon on iOS only; null elsewhere.
             Children.Add(new SearchHubPage() { Icon = (Device.RuntimePlatform == "iOS" ? "hubs.png" : null) });
         }

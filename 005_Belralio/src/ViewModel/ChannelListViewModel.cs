@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
+using Common.CoreStandard.ViewModel;
 
 namespace Belralio.ViewModel
 {
@@ -124,9 +125,7 @@ namespace Belralio.ViewModel
 
         protected override Task<IEnumerable<ChannelViewModel>> LoadNext(int followersQt)
         {
-            // The task is created but never started, so awaiting it would not complete unless the
-            // base class starts it.
-            return new Task<IEnumerable<ChannelViewModel>>(() => { return new List<ChannelViewModel>(); });
+            return Task.FromResult<IEnumerable<ChannelViewModel>>(new List<ChannelViewModel>());
         }
 
         protected override int GetFirstKeyValue()

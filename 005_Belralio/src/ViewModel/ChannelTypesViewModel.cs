@@ -4,6 +4,7 @@ using Belralio.Resources;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Common.CoreStandard.ViewModel;
 
 namespace Belralio.ViewModel
 {
@@ -20,7 +21,7 @@ namespace Belralio.ViewModel
 
         protected override Task<IEnumerable<ChannelTypeViewModel>> LoadNext(int value)
         {
-            return new Task<IEnumerable<ChannelTypeViewModel>>(() => new List<ChannelTypeViewModel>());
+            return Task.FromResult<IEnumerable<ChannelTypeViewModel>>(new List<ChannelTypeViewModel>());
         }
 
         protected override async Task<IEnumerable<ChannelTypeViewModel>> LoadPrevious(int value)

@@ -455,7 +455,7 @@ namespace Belralio.ViewModel
         /// Copies a channel model into the view model. Contact fields go into private fields and
         /// the Has flags are derived from them, so a null or empty value hides that contact option.
         /// </summary>
-        public void SetModel(Channel channel)
+        public virtual void SetModel(Channel channel)
         {
             Code = channel.Code?.ToLower();
             Icon = channel.Icon;

@@ -5,6 +5,7 @@ using Belralio.Resources;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Common.CoreStandard.ViewModel;
 
 namespace Belralio.ViewModel
 {

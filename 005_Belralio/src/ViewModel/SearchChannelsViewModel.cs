@@ -8,6 +8,7 @@ using Belralio.Factory;
 using Belralio.Repository;
 using Belralio.Resources;
 using Xamarin.Forms;
+using Common.CoreStandard.ViewModel;
 
 namespace Belralio.ViewModel
 {
@@ -70,9 +71,7 @@ namespace Belralio.ViewModel
 
         protected override Task<IEnumerable<ChannelViewModel>> LoadNext(int followersQt)
         {
-            // Returns an unstarted Task; awaiting it would not finish unless something calls
-            // Start.
-            return new Task<IEnumerable<ChannelViewModel>>( () => new List<ChannelViewModel>());
+            return Task.FromResult<IEnumerable<ChannelViewModel>>(new List<ChannelViewModel>());
         }
 
         protected override int GetFirstKeyValue()

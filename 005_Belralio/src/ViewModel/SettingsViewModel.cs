@@ -14,6 +14,8 @@ namespace Belralio.ViewModel
     /// </summary>
     public class SettingsViewModel : BaseViewModel
 	{
+		public const string LanguageChanged = nameof(LanguageChanged);
+
 		private bool _receiveNotifications;
 		private bool _sound;
 		private bool _receiveNotificationsEnabled;

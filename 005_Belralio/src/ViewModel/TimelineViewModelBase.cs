@@ -1,5 +1,6 @@
 using System;
 using Common.CoreStandard;
+using Common.CoreStandard.ViewModel;
 
 namespace Belralio.ViewModel
 {

@@ -31,6 +31,7 @@ namespace SmartManager.Repository
                     {
                         Id = item.Id,
                         Name = item.Name,
+                        FolderCode = item.FolderId,
                         FilterDialog = item.FilterDialog
                     });
                 }

@@ -21,6 +21,7 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.View
 {

@@ -4,6 +4,7 @@ using SmartManager.Model;
 using SmartManager.ViewModel;
 using Syncfusion.SfChart.XForms;
 using System;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace SmartManager.View

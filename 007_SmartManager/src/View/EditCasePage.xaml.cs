@@ -31,11 +31,27 @@ using Xamarin.Forms.Xaml;
 using AppResources = SmartManager.Properties.Resources;
 using ListView = Xamarin.Forms.ListView;
 using VisualElement = Xamarin.Forms.VisualElement;
+using ImageButton = Xamarin.Forms.ImageButton;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.View
 {
     public partial class EditCasePage : EditCasePageXaml
     {
+        SfTabView tabView;
+        SfTabItem tasksTab;
+        SfTabItem descriptionTab;
+        TasksListView tasksListView;
+        ListViewEx detailsListView;
+        ExtendedEditorControl nameEditor;
+        ExtendedEditorControl purposeEditor;
+        ExtendedEditorControl commEditor;
+        DateTimePickerView dateTimeFromPicker;
+        DateTimePickerView dateTimeToPicker;
+        StackLayout ParticipantsLayout;
+        SfListView attachmentsListView;
+        ExpandableEditor commentEditor;
+
         /// <summary>
         /// Builds the two-tab layout in code; the comments tab puts all case fields in the comment
         /// list's header so they scroll with it.

@@ -46,6 +46,7 @@ namespace SmartManager.View
     using Syncfusion.XForms.TabView;
     using SmartManager.Helpers;
     using AttachmentHelper = SmartManager.Helpers.AttachmentHelper;
+    using Settings = SmartManager.Helpers.Settings;
     using SmartManager.ViewModel;
     using Xamarin.Forms;
     using Xamarin.Forms.PlatformConfiguration;
@@ -82,6 +83,8 @@ namespace SmartManager.View
             pdfViewerControl.Toolbar.Enabled = false;
             pdfViewerControl.IsVisible = false;
             AttLoadInfoLayout.IsVisible = false;
+
+            attachmentsListView.ItemTemplate = new DataTemplate(new AttachmentItemTemplate { root = this }.LoadDataTemplate);
 
             tabView.SelectionChanged += tabView_SelectionChanged;
             tabView.Items.CollectionChanged += tabView_ItemsChanged;
@@ -521,13 +524,13 @@ namespace SmartManager.View
             ViewModel.CurrentAttachment = attachment;
         }
 
-        private void onAttachmentTapped(object sender, ItemTappedEventArgs e)
+        private void onAttachmentTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             // A tap with no item is ignored so the cast below never runs on null.
-            if (e.Item == null)
+            if (e.ItemData == null)
                 return;
 
-            openAttachment((AttachmentViewModel)e.Item);
+            openAttachment((AttachmentViewModel)e.ItemData);
         }
 
         public async void onRelatedDocumentClicked(object sender, EventArgs e)
@@ -633,7 +636,11 @@ namespace SmartManager.View
 
         private void onSubTaskTapped(object sender, ItemTappedEventArgs e)
         {
-            var subtask = ((SubtaskViewModel)e.Item).AllInfo;
+            // Group headers share the list with the subtasks and open nothing.
+            if (!(e.Item is SubtaskViewModel subtaskVM))
+                return;
+
+            var subtask = subtaskVM.AllInfo;
             var documentViewModel = new DocumentViewModel(subtask);
             ContentPage page;
 
@@ -1362,179 +1369,6 @@ namespace SmartManager.View
                 OnLoaded();
                 await Navigation.PopAsync();
             }
-        }
-
-        /// <summary>
-        /// Builds the tile template for one DocumentTaskAttachmentDto; each call of the factory
-        /// creates a fresh view tree, so no view is shared between items.
-        /// </summary>
-        DataTemplate LoadDataTemplate()
-        {
-            return new DataTemplate(() =>
-            {
-                StackLayout mainStackLayout = new StackLayout { HorizontalOptions = LayoutOptions.Fill };
-                mainStackLayout.SetBinding(BackgroundColorProperty, new Binding(nameof(DocumentTaskAttachmentDto.BackgroundColor)));
-                // A tile whose DocImageName is null or empty is hidden, so attachments without an
-                // icon take no visible place in the list.
-                mainStackLayout.SetBinding(IsVisibleProperty, new Binding(nameof(DocumentTaskAttachmentDto.DocImageName), converter: new GenericConverter(Converter.StringNotNullOrEmpty), converterParameter:null));
-                mainStackLayout.Padding = new Thickness(3, 6);
-                mainStackLayout.Spacing = 0;
-                mainStackLayout.Orientation = StackOrientation.Vertical;
-
-                TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
-                // Every tile routes its tap to the same handler on root; the handler must tell
-                // items apart from the tapped view's binding context.
-                tapGestureRecognizer.Tapped += root.onRelatedDocumentClicked;
-                mainStackLayout.GestureRecognizers.Add(tapGestureRecognizer);
-
-                RelativeLayout filePathRelativeLayout = new RelativeLayout();
-
-                IconView fileImage = new IconView
-                {
-                    WidthRequest = 36,
-                    HeightRequest = 36,
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalOptions = LayoutOptions.Center
-                };
-                fileImage.SetBinding(IconView.SourceProperty, new Binding(nameof(DocumentTaskAttachmentDto.DocImageName)));
-                fileImage.SetDynamicResource(IconView.ForegroundProperty, nameof(Properties.AppSettings.MainColor));
-                // Centres the 36-wide icon horizontally: in a 100-wide parent X is 50 - 18 = 32.
-                // The 36 here must match WidthRequest above.
-                fileImage.SetValue(RelativeLayout.XConstraintProperty, Constraint.RelativeToParent(p => (p.Width / 2) - (36 / 2)));
-                fileImage.SetValue(RelativeLayout.YConstraintProperty, Constraint.RelativeToParent(p => 0));
-
-
-                IconView additionalImage = new IconView
-                {
-                    WidthRequest = 16,
-                    HeightRequest = 16,
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalOptions = LayoutOptions.Center
-                };
-                // Bound by a literal name, so renaming the property on the item type silently
-                // leaves this icon empty.
-                additionalImage.SetBinding(IconView.SourceProperty, new Binding("AdditionalImageName"));
-                additionalImage.SetDynamicResource(IconView.ForegroundProperty, nameof(Properties.AppSettings.MainColor));
-                additionalImage.SetValue(RelativeLayout.XConstraintProperty, Constraint.RelativeToParent(p => 0));
-                // The status icon sits on the left edge, 5 below the parent's Y, so it overlaps
-                // the corner of the file icon.
-                additionalImage.SetValue(RelativeLayout.YConstraintProperty, Constraint.RelativeToParent(p => p.Y + 5));
-
-                filePathRelativeLayout.Children.Add(fileImage);
-                // Added after fileImage so it is drawn on top of the file icon where the two
-                // overlap.
-                filePathRelativeLayout.Children.Add(additionalImage);
-                mainStackLayout.Children.Add(filePathRelativeLayout);
-
-                TwoLineLabel TwoLineLabelFileName = new TwoLineLabel();
-                TwoLineLabelFileName.SetBinding(Label.TextProperty, new Binding(nameof(DocumentTaskAttachmentDto.FileName)));
-                TwoLineLabelFileName.FontSize = 10;
-                TwoLineLabelFileName.SetBinding(Label.FontAttributesProperty, new Binding(nameof(DocumentTaskAttachmentDto.TextAttribute)));
-                TwoLineLabelFileName.VerticalOptions = LayoutOptions.FillAndExpand;
-                TwoLineLabelFileName.HorizontalOptions = LayoutOptions.Fill;
-                TwoLineLabelFileName.HorizontalTextAlignment = TextAlignment.Center;
-                mainStackLayout.Children.Add(TwoLineLabelFileName);
-
-                return mainStackLayout;
-            });
-        }
-
-        public EditDocumentTaskAttachmentPage(bool isDocument)
-        {
-            InitializeComponent();
-            IsDocument = isDocument;
-        }
-
-        private static DataTemplate CreateAttachmentItemTemplate()
-        {
-            // The factory runs once per realized cell, so every row gets its own views and
-            // bindings; the binding paths must match property names on the item model.
-            return new DataTemplate(() =>
-            {
-                bool isIos = Device.RuntimePlatform == Device.iOS;
-
-                var itemLayout = new StackLayout
-                {
-                    HorizontalOptions = LayoutOptions.Fill,
-                    Padding = new Thickness(3, 6),
-                    Spacing = 0,
-                    Orientation = StackOrientation.Vertical
-                };
-                itemLayout.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
-
-                var iconLayout = new RelativeLayout();
-
-                var documentIcon = new IconView
-                {
-                    HeightRequest = 36,
-                    WidthRequest = 36,
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalOptions = LayoutOptions.Center
-                };
-                documentIcon.SetBinding(IconView.SourceProperty, "DocImageName");
-                documentIcon.SetDynamicResource(IconView.ForegroundProperty, "MainColor");
-                // The x of 36 * 0.5 = 18 matches the icon's 36-unit width, which keeps the icon
-                // centred; change both together.
-                iconLayout.Children.Add(documentIcon,
-                    Constraint.RelativeToParent(parent => parent.Width * 0.5 - 18),
-                    Constraint.RelativeToParent(parent => 0));
-
-                // Sits at the left edge, over the document icon's row, as a small status badge.
-                var additionalIcon = new IconView
-                {
-                    HeightRequest = 16,
-                    WidthRequest = 16,
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalOptions = LayoutOptions.Center
-                };
-                additionalIcon.SetBinding(IconView.SourceProperty, "AdditionalImageName");
-                additionalIcon.SetDynamicResource(IconView.ForegroundProperty, "MainColor");
-                iconLayout.Children.Add(additionalIcon,
-                    Constraint.RelativeToParent(parent => 0),
-                    Constraint.RelativeToParent(parent => parent.Y + 5));
-
-                // iOS gets a 30-unit spinner and other platforms a 20-unit one; the offsets below
-                // depend on these sizes.
-                var loadingIndicator = new ActivityIndicator
-                {
-                    HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = LayoutOptions.Center,
-                    Margin = new Thickness(0),
-                    HeightRequest = isIos ? 30 : 20,
-                    WidthRequest = isIos ? 30 : 20
-                };
-                loadingIndicator.SetDynamicResource(ActivityIndicator.ColorProperty, "MainColor");
-                // The same IsLoading value drives visibility and animation, so a hidden spinner
-                // never keeps running.
-                loadingIndicator.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
-                loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
-                // Each x offset is minus half the spinner width (30 gives -15, 20 gives -10), so
-                // the spinner is centred on the same axis as the document icon.
-                double indicatorOffsetX = isIos ? -15 : -10;
-                // Each y offset is (36 - spinner size) / 2: (36 - 30) / 2 = 3 and (36 - 20) / 2 =
-                // 8, which centres the spinner vertically over the 36-unit icon.
-                double indicatorOffsetY = isIos ? 3 : 8;
-                iconLayout.Children.Add(loadingIndicator,
-                    Constraint.RelativeToParent(parent => parent.Width * 0.5 + indicatorOffsetX),
-                    Constraint.RelativeToParent(parent => indicatorOffsetY));
-
-                itemLayout.Children.Add(iconLayout);
-
-                var fileNameLabel = new TwoLineLabel
-                {
-                    FontSize = 10,
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalOptions = LayoutOptions.Fill,
-                    HorizontalTextAlignment = TextAlignment.Center
-                };
-                fileNameLabel.SetBinding(Label.TextProperty, "FileName");
-                // TextAttribute comes from the item, so each row can set its own font style, such
-                // as bold.
-                fileNameLabel.SetBinding(Label.FontAttributesProperty, "TextAttribute");
-                itemLayout.Children.Add(fileNameLabel);
-
-                return new ViewCell { View = itemLayout };
-            });
         }
     }
 }

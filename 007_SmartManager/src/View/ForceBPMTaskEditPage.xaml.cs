@@ -36,6 +36,7 @@ using SmartManager.Tools;
 using SmartManager.View.Base;
 using Xamarin.Forms.Xaml;
 using VisualElement = Xamarin.Forms.VisualElement;
+using ImageButton = Xamarin.Forms.ImageButton;
 
 namespace SmartManager.View
 {
@@ -56,6 +57,7 @@ namespace SmartManager.View
         public ForceBPMTaskEditPage()
 		{
 			InitializeComponent();
+            businessObjectsListView.ItemTemplate = new DataTemplate(LoadDataTemplate);
             On<iOS>().SetLargeTitleDisplay(LargeTitleDisplayMode.Never);
             On<iOS>().SetUseSafeArea(true);
             _signatureBtn = new ToolbarItem() { Text = "Подпись", Icon = "signature.png" };
@@ -354,7 +356,7 @@ namespace SmartManager.View
                                 {
                                     {"FILEPATH", attachment.LocalFilePath}, {"FILENAME", attachment.FileName}
                                 };
-                            CrossFilePicker.Current.OpenFile(JsonConvert.SerializeObject(keepFileProperties));
+                            Plugin.CustomFilePicker.CrossFilePicker.Current.OpenFile(JsonConvert.SerializeObject(keepFileProperties));
                         }
                         else
                         {
@@ -875,7 +877,7 @@ namespace SmartManager.View
                 // The busy state only covers the picker, not the upload that follows.
                 using(new Busy(ViewModel))
                 {
-                    fileData = await CrossFilePicker.Current.PickFile(availableMemeTypes.ToArray());
+                    fileData = await Plugin.FilePicker.CrossFilePicker.Current.PickFile(availableMemeTypes.ToArray());
                 }
 
 
@@ -1059,7 +1061,7 @@ namespace SmartManager.View
 			attachment_listview.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasAttachments"));
 			attachment_listview.SetBinding(SfListView.ItemsSourceProperty, new Binding("Attachments"));
 			attachment_listview.ItemTapped += onAttachmentTapped;
-			attachment_listview.ItemTemplate = new DataTemplate(LoadAttachmentItemTemplate);
+			attachment_listview.ItemTemplate = new DataTemplate(new AttachmentItemTemplate { root = this }.LoadDataTemplate);
 
 			stackLayout.Children.Add(attachment_listview);
 

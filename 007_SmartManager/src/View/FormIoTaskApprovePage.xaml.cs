@@ -16,6 +16,7 @@ using Device = Xamarin.Forms.Device;
 using Text = Common.CoreStandard.Tools.Text;
 using FormInitializationResult = SmartManager.Model.FormInitializationResult;
 using FormioSubmitResult = SmartManager.Model.FormioSubmitResult;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.View
 {

@@ -977,7 +977,4 @@ namespace SmartManager.View
 			}
 		}
 	}
-
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public class MenuPageXaml : Common.CoreStandard.ViewModel.MainBaseContentPage<MenuViewModel> { }
 }

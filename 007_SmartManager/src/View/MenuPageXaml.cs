@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 	/// <summary>
 	/// Fixes the generic base page's view model type to MenuPageViewModel.
 	/// </summary>
-	public class MenuPageXaml : BaseContentPage<MenuPageViewModel>
+	public class MenuPageXaml : MainBaseContentPage<MenuPageViewModel>
 	{
 		public MenuPageXaml ()
 		{

@@ -79,8 +79,8 @@ namespace SmartManager.View
 			//this is a hack to fix the bug on ipad in landscape mode 
 			if (Device.RuntimePlatform == Device.iOS && Device.Idiom == TargetIdiom.Tablet && Orientation == DeviceOrientation.Landscape)
 			{
-				NavigationPage.SetHasNavigationBar(this, false);
-				NavigationPage.SetHasNavigationBar(this, true);
+				Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
+				Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, true);
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace SmartManager.View
 			if (Device.RuntimePlatform == Device.Android ||
 			    Device.RuntimePlatform == Device.iOS && DeviceInfo.Version < Version.Parse("11.0"))
 			{
-				var searchBar = new SearchBar
+				var searchBar = new Xamarin.Forms.SearchBar
 				{
 					HeightRequest = 40,
 					WidthRequest = 1,
@@ -181,7 +181,7 @@ namespace SmartManager.View
 
 			documentInfo.IsCurrent = true;
 
-			Page page;
+			Xamarin.Forms.Page page;
 
 			// A task that is neither generated nor has an Arso value, or whose status is "?",
 			// opens in the plain task editor. Every other task opens in the attachment page.
@@ -314,7 +314,7 @@ namespace SmartManager.View
 				_kanban.CardTemplate = new TaskKanbanTemplateSelector();
 
 				_kanban.SetBinding(IsVisibleProperty, new Binding(nameof(ViewModel.IsCardsView)));
-				_kanban.SetBinding(SfKanban.ItemsSourceProperty, new Binding("FilteredDocuments"));
+				_kanban.SetBinding(SfKanban.ItemsSourceProperty, new Binding("FilteredTasks"));
 
 				// The board goes into row 1 of the tasks grid, column 0.
 				getTasksGrid().Children.Add(_kanban, 0, 1);

@@ -22,7 +22,7 @@ namespace SmartManager.View
             // Sets the same image as the markup.
             logo.Source = "logo_icon_300.png";
 
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             On<iOS>().SetLargeTitleDisplay(LargeTitleDisplayMode.Never);
             On<iOS>().SetUseSafeArea(true);

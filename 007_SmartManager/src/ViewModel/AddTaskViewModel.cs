@@ -19,6 +19,7 @@ using System.Windows.Input;
 using Common.CoreStandard.Model;
 using Common.CoreStandard.ViewModel;
 using DetailViewModel = SmartManager.ViewModel.DetailViewModel;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.ViewModel
 {

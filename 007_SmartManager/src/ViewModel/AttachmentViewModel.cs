@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.ViewModel;
+using SmartManager.Helpers;
 using SmartManager.Model;
 using Xamarin.Forms;
 

@@ -13,14 +13,14 @@ namespace SmartManager.ViewModel
     /// </summary>
     public class ChooseKeyViewModel : BaseViewModel
     {
-        private ObservableCollectionFast<KeyViewModel> _keys;
+        private ObservableCollectionFast<KeyInfoViewModel> _keys;
 
         public ChooseKeyViewModel()
         {
-            this.Keys = new ObservableCollectionFast<KeyViewModel>();
+            this.Keys = new ObservableCollectionFast<KeyInfoViewModel>();
         }
 
-        public ObservableCollectionFast<KeyViewModel> Keys
+        public ObservableCollectionFast<KeyInfoViewModel> Keys
         {
             get { return this._keys; }
             set { this.SetPropertyChanged(ref this._keys, value); }

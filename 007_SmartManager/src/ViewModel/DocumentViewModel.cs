@@ -11,6 +11,7 @@ using SmartManager.Model.Result;
 using SmartManager.Properties;
 using SmartManager.Repository;
 using Xamarin.Forms;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.ViewModel
 {

@@ -23,6 +23,7 @@ using SmartManager.Properties;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Plugin.CustomFilePicker.Abstractions;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.ViewModel
 {

@@ -32,6 +32,7 @@ using SmartManager.Interfaces;
 using Realms;
 using EUSignStandardCommon;
 using SmartManager.Properties;
+using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.ViewModel
 {

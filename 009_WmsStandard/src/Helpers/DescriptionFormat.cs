@@ -6,6 +6,7 @@ namespace WmsStandard.Helpers
     public enum DescriptionFormat
     {
         Sequential,
-        Grid
+        Grid,
+        Text = Sequential
     }
 }

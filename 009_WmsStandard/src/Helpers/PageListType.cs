@@ -6,6 +6,7 @@ namespace WmsStandard.Helpers
     public enum PageListType
     {
         Processes,
-        Items
+        Items,
+        Process = Processes
     }
 }

@@ -22,7 +22,7 @@ namespace WmsStandard.Helpers
             // not BT; otherwise the WMS IP address is used.
             var ip = Common.ZplPrinting.Helpers.Settings.CustomPrintType && !Text.CompareEx(Settings.PrintType, "BT")
                 ? Common.ZplPrinting.Helpers.Settings.PrintAddress
-                : WmsStandard.Settings.IpAddress;
+                : Settings.IpAddress;
             if (!string.IsNullOrWhiteSpace(ip))
             {
                 if (Text.Occurs(":", ip) == 1)
@@ -50,7 +50,7 @@ namespace WmsStandard.Helpers
                         return;
                     }
 
-                    if (Text.CompareEx(WmsStandard.Settings.PrintType, "BT"))
+                    if (Text.CompareEx(Settings.PrintType, "BT"))
                     {
                         bool isPrinted = await zplPrint.PrintBluetooth(labelData);
                         if (!isPrinted)

@@ -225,7 +225,11 @@ namespace WmsStandard.Helpers
             Edit,
             Delete,
             View,
-            MultiEdit
+            MultiEdit,
+            ReadOnly = View,
+            Open = Edit,
+            Standart = Edit,
+            CurrentPositionOnly = View
         }
 
         #endregion

@@ -16,5 +16,9 @@ namespace WmsStandard.Model
         public bool DefaultMultiChoiceEnableState { get; set; }
         public bool CheckValid { get; set; }
         public bool OpticalCharacterRecognition { get; set; }
+        public string MenuAccess { get; set; }
+
+        // A type whose MenuAccess has this value is listed in the white (iOS) menu.
+        public const string WHITE_MENU_ACCESS_VALUE = "WHITE";
     }
 }

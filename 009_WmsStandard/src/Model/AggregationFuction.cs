@@ -10,5 +10,6 @@ namespace WmsStandard.Model
         Average,
         Summ,
         Number,
+        None
     }
 }

@@ -26,6 +26,10 @@ namespace WmsStandard.Model
         /// <summary>
         /// Position settings keyed by position type, matching ProcessPositionType Id values.
         /// </summary>
+        public string DisplayName => Name;
+
+        public string IconName => string.IsNullOrWhiteSpace(MenuImage) ? "sample_process.png" : Common.CoreStandard.Helpers.Extensions.GetContentFileUrl(MenuImage);
+
         [JsonProperty("PROCESSITEMPROPERTIES")]
         public Dictionary<string, ProcessItemProperties> ProcessItemProperties { get; set; }
     }

@@ -18,6 +18,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Application = Xamarin.Forms.Application;
+using MultiBinding = Common.CoreStandard.Controls.Bindings.MultiBinding;
 
 
 namespace WmsStandard.View

@@ -26,6 +26,7 @@ using WmsStandard.Resources;
 using WmsStandard.ViewModel;
 
 using Text = Common.CoreStandard.Tools.Text;
+using MultiBinding = Common.CoreStandard.Controls.Bindings.MultiBinding;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
@@ -151,7 +152,7 @@ namespace WmsStandard.View
 						nt.AppendFormat("<b>{0}</b> {1}<br>", WmsResources.DateOfAddition, item.TimeStamp);
 						if (ViewModel.CanScanQr)
 						{
-							nt.AppendFormat("<b>{0}</b> {1}<br>", "WmsResources.QrCode:", ViewModel.QrCode);
+							nt.AppendFormat("<b>{0}</b> {1}<br>", WmsResources.QrCode, ViewModel.QrCode);
 						}
 						foreach (var field in ViewModel.ContentFields.Values)
 						{

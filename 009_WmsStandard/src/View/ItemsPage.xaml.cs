@@ -684,7 +684,7 @@ namespace WmsStandard.View
                             if (methodConfirmationResult.Success)
                             {
                                 string confirmationMessage =
-                                    string.Format(Resources.WmsResources.RunMethod, actionMethod.Name);
+                                    string.Format(WmsResources.RunMethod, actionMethod.Name);
                                 if (!string.IsNullOrEmpty(methodConfirmationResult.SuccessMessage))
                                 {
                                     confirmationMessage = methodConfirmationResult.SuccessMessage;

@@ -4,6 +4,7 @@ using Common.CoreStandard.Controls;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Interfaces;
 using Common.CoreStandard.Tools;
+using Common.CoreStandard.ViewModel;
 using WmsStandard.Resources;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;

@@ -14,6 +14,7 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 using Application = Xamarin.Forms.Application;
+using Entry = Xamarin.Forms.Entry;
 using HeaderItem = Syncfusion.ListView.XForms.HeaderItem;
 using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using ItemType = Syncfusion.ListView.XForms.ItemType;

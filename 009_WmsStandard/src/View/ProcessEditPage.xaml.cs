@@ -34,6 +34,7 @@ using Grid = Xamarin.Forms.Grid;
 using ImageButton = Common.CoreStandard.Controls.ImageButton;
 using Label = Xamarin.Forms.Label;
 using MultiBinding = Common.CoreStandard.Controls.Bindings.MultiBinding;
+using Messages = WmsStandard.Tools.Messages;
 using WmsResources = WmsStandard.Resources.WmsResources;
 
 namespace WmsStandard.View
@@ -173,7 +174,7 @@ namespace WmsStandard.View
 
                         if (ViewModel.CanScanQr)
                         {
-                            sb.AppendFormat("<b>{0}</b> {1}<br>", "WmsResources.QrCode:", ViewModel.QrCode);
+                            sb.AppendFormat("<b>{0}</b> {1}<br>", WmsResources.QrCode, ViewModel.QrCode);
                         }
 
                         foreach (var field in ViewModel.ContentFields.Values)
@@ -1712,7 +1713,7 @@ namespace WmsStandard.View
 
                     dateTimeGrid.Children.Add(customDatePicker, 0, 0);
 
-                    if (contentField.DateTimeFormat != DateTimeFormat.Date)
+                    if (contentField.DateTimeFormat != FieldDateFormat.Date)
                     {
                         var timePicker = new CustomTimePicker
                         {
@@ -1779,7 +1780,7 @@ namespace WmsStandard.View
 
                             using (new Busy(ViewModel))
                             {
-                                if (contentField.DateTimeFormat != DateTimeFormat.Date)
+                                if (contentField.DateTimeFormat != FieldDateFormat.Date)
                                 {
                                     // The time picker is child 1 only when it exists. In date-only
                                     // mode, child 1 is the clear button.

@@ -2,6 +2,7 @@ using MR.Gestures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Model;
@@ -190,6 +191,18 @@ namespace WmsStandard.View
 
             Helpers.Settings.MinimizedMenu.Add(e.Groups[0].Key.ToString());
             Helpers.Settings.MinimizedMenu = Helpers.Settings.MinimizedMenu;
+        }
+
+        private async Task<List<ProcessType>> GetProcessTypesList()
+        {
+            if (App.AvailableTypes == null)
+            {
+                var result = await WebRequestsService.GetProcessTypes();
+                WebRequestsService.SetProcessesQuota(result?.Types);
+                App.AvailableTypes = result?.Types;
+            }
+
+            return App.AvailableTypes;
         }
 
         class WmsMenuItem

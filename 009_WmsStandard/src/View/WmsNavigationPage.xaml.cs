@@ -13,10 +13,11 @@ using WmsStandard.Helpers;
 using WmsStandard.Model;
 using WmsStandard.Resources;
 using WmsStandard.Tools;
-using WmsStandard.View.Settings;
+using WmsStandard.View.SettingsPages;
 using WmsStandard.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Messages = WmsStandard.Tools.Messages;
 
 namespace WmsStandard.View
 {

@@ -4,11 +4,12 @@ using System.Linq;
 using Common.CoreStandard;
 using Common.CoreStandard.Tools;
 using Common.CoreStandard.ViewModel;
-using WmsStandard.Helpers.Settings;
+using static WmsStandard.Helpers.Settings;
 using WmsStandard.Model;
 using WmsStandard.Tools;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Messages = WmsStandard.Tools.Messages;
 
 namespace WmsStandard.ViewModel
 {

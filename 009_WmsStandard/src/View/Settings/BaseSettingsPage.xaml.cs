@@ -3,7 +3,7 @@ using WmsStandard.Resources;
 using WmsStandard.ViewModel;
 using Xamarin.Forms.Xaml;
 
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BaseSettingsPage : BaseSettingsPageXaml

@@ -11,7 +11,7 @@ using Acr.UserDialogs;
 using Common.CoreStandard;
 using Plugin.Media.Abstractions;
 
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     public partial class MainSettingsPage : MainSettingsPageXaml
     {  

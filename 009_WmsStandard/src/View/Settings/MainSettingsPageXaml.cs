@@ -2,7 +2,7 @@ using Common.CoreStandard.ViewModel;
 using WmsStandard.ViewModel;
 using Xamarin.Forms;
 
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     /// <summary>
     /// Adds nothing itself; content and behaviour come from the base page and SettingsViewModel.

@@ -16,7 +16,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Settings = Common.ZplPrinting.Helpers.Settings;
 
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     public partial class PrintSettingsPage : PrintSettingsPageXaml
     {

@@ -5,7 +5,7 @@ using Common.CoreStandard.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     /// <summary>
     /// Settings page bound to SettingsViewModel through BaseContentPage; it defines no content or

@@ -15,7 +15,7 @@ using WmsStandard.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     [DesignTimeVisible(false)]
     public partial class ScanSettingsPage : ScanSettingsPageXaml

@@ -1,4 +1,4 @@
-namespace WmsStandard.View.Settings
+namespace WmsStandard.View.SettingsPages
 {
     /// <summary>
     /// Closes the generic base page over SettingsViewModel so this XAML page can derive from a

@@ -5,9 +5,9 @@ using Xamarin.Forms.Xaml;
 namespace SmartManager.View.Cell
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CommentInViewCell : ViewCell
+    public partial class CommentOutgoingViewCell : ViewCell
     {
-        public CommentInViewCell()
+        public CommentOutgoingViewCell()
         {
             InitializeComponent();
 

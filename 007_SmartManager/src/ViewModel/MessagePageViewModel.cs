@@ -1,0 +1,8 @@
+using Common.CoreStandard.ViewModel;
+
+namespace SmartManager.ViewModel
+{
+    public class MessagePageViewModel : BaseViewModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace WmsStandard.View
+{
+    public interface IBaseEditPage
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace WmsStandard.ViewModel
+{
+    public interface IItem
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace WmsStandard.ViewModel
+{
+    public enum SwipeButtonType
+    {
+        Edit,
+        OpenPositions,
+        Delete,
+        AddPhoto,
+        ChooseFile,
+        RecognizePhoto,
+        ViewAttachment
+    }
+}

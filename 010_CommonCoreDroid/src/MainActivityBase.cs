@@ -1,0 +1,22 @@
+using Android.OS;
+using Common.CoreStandard;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace Common.CoreDroid
+{
+    /// <summary>
+    /// The apps' main activity: starts Forms and shows the application that the head creates.
+    /// </summary>
+    public abstract class MainActivityBase : FormsAppCompatActivity
+    {
+        public abstract ApplicationBase CreateApplication();
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            Forms.Init(this, savedInstanceState);
+            LoadApplication(CreateApplication());
+        }
+    }
+}

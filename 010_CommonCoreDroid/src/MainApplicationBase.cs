@@ -1,0 +1,34 @@
+using System;
+using Android.Runtime;
+using Common.CoreStandard.Interfaces;
+using Xamarin.Forms.Platform.Android;
+
+namespace Common.CoreDroid
+{
+    /// <summary>
+    /// The apps' Android application: turns the pushes of NotificationSenderId into notifications.
+    /// </summary>
+    public abstract class MainApplicationBase : Android.App.Application
+    {
+        protected MainApplicationBase(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
+        {
+        }
+
+        protected string NotificationSenderId { get; set; }
+
+        public virtual NotificationParameters GetNotificationParameters(NotificationPayload notificationPayload)
+        {
+            return new NotificationParameters { Title = notificationPayload.Title, Message = notificationPayload.Message };
+        }
+
+        /// <summary>
+        /// A push arrived: it becomes a notification, which this phone shows as a line on the screen, and only when Visible.
+        /// </summary>
+        public void OnPushReceived(NotificationPayload notificationPayload)
+        {
+            var parameters = GetNotificationParameters(notificationPayload);
+            if (parameters.Visible)
+                ConsoleScreen.Current?.Print("[notification] " + parameters.Title + ": " + parameters.Message);
+        }
+    }
+}
