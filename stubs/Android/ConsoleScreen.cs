@@ -71,13 +71,14 @@ namespace Xamarin.Forms.Platform.Android
 
 		object Dialog { get { lock (_dialogs) return _dialogs.FirstOrDefault(); } }
 
-		/// <summary>Plays the phone: points HOME at the app's own folder (its data folder, SpecialFolder.Personal, is made under it), creates the head's
+		/// <summary>Plays the phone: points HOME at the app's own folder (its data folders, SpecialFolder.Personal and ApplicationData, are made under it), creates the head's
 		/// [Application] class and its MainLauncher activity on the main thread and calls their OnCreate.</summary>
 		public static ConsoleScreen Launch(Assembly head, string home, TextWriter output)
 		{
 			Directory.CreateDirectory(home);
 			Environment.SetEnvironmentVariable("HOME", home);
 			Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
+			Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
 			global::Android.Content.Context.Package = head;
 			var screen = new ConsoleScreen(output);
 			var types = head.GetTypes();

@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.Routing;
 
 namespace Server
 {
-    static class Auth
+    public static class Auth
     {
         const int Signature = 5, Qr = 6;
 

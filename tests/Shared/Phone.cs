@@ -55,6 +55,7 @@ public sealed class Phone : IDisposable
         Screen?.Quit();
         Server.Dispose();
         Console.SetOut(_console);
-        Directory.Delete(Home, true);
+        try { Directory.Delete(Home, true); }
+        catch (IOException) { }
     }
 }

@@ -206,7 +206,7 @@ namespace SmartManager.View
 
 			MessagingCenter.Subscribe<ApplicationBase>(Helpers.Settings.MessagingSubscriber, "UpdateAuthenticatedUser", (page) => updateAccount());
 
-			MessagingCenter.Subscribe<ProcessViewModel>(Helpers.Settings.MessagingSubscriber, Messages.OpenProcess, (processViewModel) =>
+			MessagingCenter.Subscribe<ProcessViewModel>(Helpers.Settings.MessagingSubscriber, WmsStandard.Tools.Messages.OpenProcess, (processViewModel) =>
 			{
 				Page page;
 				
@@ -254,7 +254,7 @@ namespace SmartManager.View
 				}
 			});
 
-			MessagingCenter.Subscribe<ProcessViewModel>(Helpers.Settings.MessagingSubscriber, Messages.EditProcess, (processViewModel) =>
+			MessagingCenter.Subscribe<ProcessViewModel>(Helpers.Settings.MessagingSubscriber, WmsStandard.Tools.Messages.EditProcess, (processViewModel) =>
 			{
 				// Read-only processes open with editing limited to the current position.
 				processViewModel.EditMode = processViewModel.IsReadOnly ?

@@ -14,13 +14,14 @@ using SmartManager.Properties;
 using SmartManager.Repository;
 using SmartManager.Tools;
 using Xamarin.Forms;
+using BelralioResources = Belralio.Resources.BelralioResources;
 using Settings = SmartManager.Helpers.Settings;
 
 namespace SmartManager.ViewModel
 {
     /// <summary>
     /// The menu: the task folders with their counts, the internal lists, the case and analytics
-    /// folders and the mobility processes, in one flat list.
+    /// folders, the Belralio lists and the mobility processes, in one flat list.
     /// </summary>
     public class MenuPageViewModel : BaseViewModel
     {
@@ -32,6 +33,7 @@ namespace SmartManager.ViewModel
         private readonly MenuItemViewModel _favoritesItem;
         private readonly MenuItemViewModel _casesItem;
         private readonly MenuItemViewModel _analyticsItem;
+        private readonly MenuItemViewModel[] _belralioItems;
         private List<MenuItemViewModel> _caseItems = new List<MenuItemViewModel>();
         private List<MenuItemViewModel> _analyticsItems = new List<MenuItemViewModel>();
 
@@ -50,6 +52,12 @@ namespace SmartManager.ViewModel
             _favoritesItem = new MenuItemViewModel { Code = "INTERNAL_FAVORITES", Name = Resources.Favorites, Icon = "sm_star.png" };
             _casesItem = new MenuItemViewModel { Code = "INTERNAL_CASES", Name = Resources.Cases, Icon = "file.png" };
             _analyticsItem = new MenuItemViewModel { Code = "INTERNAL_ANALYTICS", Name = Resources.Analytics, Icon = "sm_view_column.png" };
+            _belralioItems = new[]
+            {
+                new MenuItemViewModel { Code = "INTERNAL_FEED", Name = BelralioResources.Feed, Icon = "public.png" },
+                new MenuItemViewModel { Code = "INTERNAL_CHATS", Name = BelralioResources.Chats, Icon = "add_comment.png" },
+                new MenuItemViewModel { Code = "INTERNAL_PROFILE", Name = BelralioResources.Profile, Icon = "profile.png" }
+            };
 
             MenuItems = new ObservableCollectionFast<MenuItemViewModel>();
             InboxItems = new ObservableCollectionFast<MenuItemViewModel>();
@@ -272,6 +280,7 @@ namespace SmartManager.ViewModel
                 new[] { _allInboxItem }.Concat(InboxItems).Concat(new[] { _doneItem, _outboxItem, _favoritesItem }).ToList(),
                 new[] { _casesItem }.Concat(_caseItems).ToList(),
                 new[] { _analyticsItem }.Concat(_analyticsItems).ToList(),
+                _belralioItems.ToList(),
                 MobilityItems.ToList()
             };
             foreach (var group in groups)
