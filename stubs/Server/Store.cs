@@ -1,4 +1,4 @@
-// Stands in for the product's back-end: its data. data.json seeds named sections, each read once into the type its area asks for
+// Stands in for the product's back-end: its data. data.json and each area's data.<area>.json seed named sections, each read once into the type its area asks for
 // and changed there by the calls (a section missing from data.json starts empty); files/ seeds the stored files.
 using System;
 using System.Collections.Concurrent;
@@ -25,14 +25,15 @@ namespace Server
                 using var stream = assembly.GetManifestResourceStream(name);
                 using var bytes = new MemoryStream();
                 stream.CopyTo(bytes);
-                if (name == "data.json")
-                    Data = JsonNode.Parse(bytes.ToArray(), Json.Nodes).AsObject();
+                if (name.StartsWith("data") && name.EndsWith(".json"))
+                    foreach (var section in JsonNode.Parse(bytes.ToArray(), Json.Nodes).AsObject().ToList())
+                        Data[section.Key] = section.Value?.DeepClone();
                 else
                     Files[name] = bytes.ToArray();
             }
         }
 
-        public JsonObject Data { get; }
+        public JsonObject Data { get; } = new();
 
         /// <summary>Session tickets.</summary>
         public ConcurrentDictionary<string, Session> Sessions { get; } = new();

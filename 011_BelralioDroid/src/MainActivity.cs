@@ -1,0 +1,13 @@
+using Android.App;
+
+namespace Belralio.Droid
+{
+	[Activity(Label = "@string/app_name", MainLauncher = true)]
+	public class MainActivity : Common.CoreDroid.MainActivityBase
+	{
+		public override Common.CoreStandard.ApplicationBase CreateApplication()
+		{
+			return new Belralio.App();
+		}
+	}
+}
