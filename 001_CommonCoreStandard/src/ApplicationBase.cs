@@ -5,6 +5,7 @@ using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Interfaces;
 using Common.CoreStandard.Repository;
 using Common.CoreStandard.View;
+using Common.CoreStandard.ViewModel;
 using Common.CoreStandard.WebService;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -178,6 +179,26 @@ namespace Common.CoreStandard
         public void ShowToast(string message, ToastPosition position = ToastPosition.Bottom)
         {
             UserDialogs.Instance.Toast(new ToastConfig(message));
+        }
+
+        /// <summary>
+        /// An auto-config link (AutoConfigUrlPrefix://host/path for http, AutoConfigUrlPrefix + "s" for https) saves the address
+        /// as the one in use once it answers; a signed-out app then shows its sign-in.
+        /// </summary>
+        protected override async void OnAppLinkRequestReceived(Uri uri)
+        {
+            if (AutoConfigUrlPrefix == null || uri.Scheme != AutoConfigUrlPrefix && uri.Scheme != AutoConfigUrlPrefix + "s")
+                return;
+
+            var url = (uri.Scheme == AutoConfigUrlPrefix ? "http" : "https") + uri.OriginalString.Substring(uri.Scheme.Length);
+            var fullUrl = await ConnectionHelper.CheckConnection(url, true);
+            if (string.IsNullOrEmpty(fullUrl))
+                return;
+
+            UrlSettingsViewModel.Store(new UrlSettingsViewModel.WebServiceURLViewModel { Title = uri.Host, WebServiceUrl = url, FullWebServiceUrl = fullUrl });
+            ShowToast(Common.CoreStandard.Properties.Resources.SuccessfullyConnected);
+            if (!Settings.IsAutenticated)
+                StartRegistrationFlow();
         }
 
         void openPendingMainPage()

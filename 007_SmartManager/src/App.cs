@@ -96,6 +96,7 @@ namespace SmartManager
                 PropertiesLoaded += (o, eventArgs) => AuthenticationCompleted?.Invoke(this, EventArgs.Empty);
                 await LoadProperties();
                 Common.CoreStandard.Helpers.Settings.GlSign = await GlSignRepository.GetGlSign();
+                initializeSignalR();
             });
 
             // Culture is read from settings once at start-up; changing Settings.Culture later does

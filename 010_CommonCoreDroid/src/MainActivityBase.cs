@@ -1,3 +1,5 @@
+using System;
+using Android.Content;
 using Android.OS;
 using Common.CoreStandard;
 using Xamarin.Forms;
@@ -17,6 +19,16 @@ namespace Common.CoreDroid
             base.OnCreate(savedInstanceState);
             Forms.Init(this, savedInstanceState);
             LoadApplication(CreateApplication());
+        }
+
+        /// <summary>
+        /// A link of the activity's intent filters (the auto-config address) goes to the application.
+        /// </summary>
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            if (Uri.TryCreate(intent?.DataString, UriKind.Absolute, out var uri))
+                ApplicationBase.Current.SendOnAppLinkRequestReceived(uri);
         }
     }
 }

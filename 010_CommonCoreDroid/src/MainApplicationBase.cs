@@ -1,12 +1,13 @@
 using System;
 using Android.Runtime;
+using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Interfaces;
 using Xamarin.Forms.Platform.Android;
 
 namespace Common.CoreDroid
 {
     /// <summary>
-    /// The apps' Android application: turns the pushes of NotificationSenderId into notifications.
+    /// The apps' Android application: reports crashes and turns the pushes of NotificationSenderId into notifications.
     /// </summary>
     public abstract class MainApplicationBase : Android.App.Application
     {
@@ -15,6 +16,12 @@ namespace Common.CoreDroid
         }
 
         protected string NotificationSenderId { get; set; }
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            AndroidEnvironment.UnhandledExceptionRaiser += (sender, e) => CrashReportHelper.SendReport(e.Exception);
+        }
 
         public virtual NotificationParameters GetNotificationParameters(NotificationPayload notificationPayload)
         {

@@ -14,6 +14,25 @@ using Android.Runtime;
 namespace Android.Runtime
 {
 	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+
+	/// <summary>Raised (by the console screen) for an exception that no code of the app caught.</summary>
+	public static class AndroidEnvironment
+	{
+		public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+		internal static void Raise(Exception e) => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(e));
+
+		/// <summary>A new process (a launch) starts with no handlers.</summary>
+		internal static void Reset() => UnhandledExceptionRaiser = null;
+	}
+
+	public class RaiseThrowableEventArgs : EventArgs
+	{
+		public RaiseThrowableEventArgs(Exception e) => Exception = e;
+
+		public Exception Exception { get; }
+		public bool Handled { get; set; }
+	}
 }
 
 namespace Android.OS
@@ -141,6 +160,11 @@ namespace Android.Content
 
 	public class Intent
 	{
+		/// <summary>An ActionView intent for the address.</summary>
+		internal Intent(string dataString) => DataString = dataString;
+
+		public string DataString { get; }
+
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
@@ -204,7 +228,11 @@ namespace Android.App
 		public Window Window { get; }
 		public int ThemeResource { get; private set; }
 
+		public Intent Intent { get; set; }
+
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
+
+		protected internal virtual void OnNewIntent(Intent intent) { }
 
 		public void SetTheme(int resid) => ThemeResource = Resources.Check(resid, "style");
 	}

@@ -28,7 +28,7 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public sealed class ConsoleScreen
 	{
-		const string Help = "commands: tap N, type N TEXT, done N, pick N ITEM, toggle N, row N K, tool NAME, back, menu, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
+		const string Help = "commands: tap N, hold N, drag N K COLUMN, type N TEXT, done N, pick N ITEM, toggle N, row N K, scroll N, pull N, tool NAME, back, up, menu, open URL, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
 
 		readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
 		readonly TextWriter _output;
@@ -43,8 +43,8 @@ namespace Xamarin.Forms.Platform.Android
 		List<Page> _shown = new List<Page>(), _path = new List<Page>();
 		StringBuilder _text;
 		int _pending, _ops;
-		long _active;
-		volatile bool _dirty, _quit;
+		long _active, _changed;
+		volatile bool _dirty, _quit, _modal;
 		bool _drawing, _printed;
 		string _last = "";
 
@@ -64,6 +64,8 @@ namespace Xamarin.Forms.Platform.Android
 
 		public Application App { get; private set; }
 
+		Activity Activity { get; set; }
+
 		/// <summary>The screen as last printed.</summary>
 		public string Text => _last;
 
@@ -80,6 +82,7 @@ namespace Xamarin.Forms.Platform.Android
 			Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 			Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
 			global::Android.Content.Context.Package = head;
+			AndroidEnvironment.Reset();
 			var screen = new ConsoleScreen(output);
 			var types = head.GetTypes();
 			var applicationType = types.FirstOrDefault(t => t.IsDefined(typeof(ApplicationAttribute), false));
@@ -92,15 +95,21 @@ namespace Xamarin.Forms.Platform.Android
 				application.OnCreate();
 				var label = activityType.GetCustomAttribute<ActivityAttribute>().Label ?? "";
 				screen.Print("[launch] " + (label.StartsWith("@string/") ? application.GetString(application.Resources.GetIdentifier(label.Substring(8), "string", null)) : label));
-				((Activity)Activator.CreateInstance(activityType)).OnCreate(null);
+				screen.Activity = (Activity)Activator.CreateInstance(activityType);
+				screen.Activity.OnCreate(null);
 			});
 			return screen;
 		}
 
-		/// <summary>Shows the application (LoadApplication) and starts it once the activity's OnCreate is over.</summary>
+		/// <summary>Shows the application (LoadApplication) and starts it once the activity's OnCreate is over. A new main page replaces the modal pages too, as on Android.</summary>
 		public void Show(Application app)
 		{
 			App = app;
+			app.PropertyChanged += (sender, e) =>
+			{
+				for (var n = app.NavigationProxy.ModalStack.Count; e.PropertyName == nameof(app.MainPage) && n > 0; n--)
+					app.NavigationProxy.PopModalAsync(false);
+			};
 			app.PropertyChanged += Changed;
 			app.DescendantAdded += Changed;
 			app.DescendantRemoved += Changed;
@@ -116,7 +125,7 @@ namespace Xamarin.Forms.Platform.Android
 			for (string line = null; ; )
 			{
 				try { Send(line); }
-				catch (Exception e) { Print("[crash] " + e); }
+				catch (Exception e) { Crash(e); }
 				if (_quit || (line = input.ReadLine()) == null || line.Trim() == "quit")
 					return;
 				if (echo)
@@ -127,6 +136,7 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>Carries out one command (null: none) on the main thread, waits until the app has settled and returns the screen then.</summary>
 		public string Send(string command)
 		{
+			Volatile.Write(ref _changed, Environment.TickCount64);
 			if (command != null)
 				Invoke(() =>
 				{
@@ -199,16 +209,26 @@ namespace Xamarin.Forms.Platform.Android
 		void Guard(Action action)
 		{
 			try { action(); }
-			catch (Exception e) { Print("[crash] " + e); }
+			catch (Exception e) { Crash(e); }
 		}
 
-		/// <summary>Settled: nothing queued or to reprint, and no async void work running, unless a dialog waits for an answer or nothing ran for 3 s.</summary>
+		/// <summary>An exception the app did not catch: printed, then raised as Android raises it (crash reporters hear of it).</summary>
+		void Crash(Exception e)
+		{
+			Print("[crash] " + e);
+			try { AndroidEnvironment.Raise(e); }
+			catch (Exception again) { Print("[crash] " + again); }
+		}
+
+		/// <summary>Settled: nothing queued or to reprint, and no async void work running, unless a dialog waits for an answer,
+		/// nothing ran for 3 s or, under a modal page (which the work may be polling for), nothing changed for 3 s.</summary>
 		void Settle()
 		{
 			for (var start = Environment.TickCount64; ; Thread.Sleep(10))
 			{
 				var now = Environment.TickCount64;
-				if (Volatile.Read(ref _pending) == 0 && !_dirty && (Volatile.Read(ref _ops) <= 0 || Dialog != null || now - _active > 3000 || now - start > 30000))
+				if (Volatile.Read(ref _pending) == 0 && !_dirty && (Volatile.Read(ref _ops) <= 0 || Dialog != null || now - _active > 3000
+					|| _modal && now - Volatile.Read(ref _changed) > 3000 || now - start > 30000))
 					return;
 			}
 		}
@@ -217,6 +237,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		void Changed()
 		{
+			Volatile.Write(ref _changed, Environment.TickCount64);
 			if (_dirty || _drawing && IsMainThread)
 				return;
 			_dirty = true;
@@ -249,10 +270,16 @@ namespace Xamarin.Forms.Platform.Android
 					case "done": Done(Item(words).Element); break;
 					case "pick": Pick(Item(words).Element, words.Length > 2 ? words[2] : ""); break;
 					case "toggle": Toggle(Item(words).Element); break;
+					case "hold": Hold(Item(words).Element); break;
+					case "drag": Drag(Item(words).Element as Kanban ?? throw new Refusal("not a kanban"), words.Length > 2 ? words[2] : ""); break;
 					case "row": Row(Item(words).Rows ?? throw new Refusal("no rows there"), words.Length > 2 ? words[2] : ""); break;
 					case "tool": Tool(line.Substring(4).Trim()); break;
+					case "scroll": Scroll(Item(words).Element as ListView ?? throw new Refusal("not a list")); break;
+					case "pull": (Item(words).Element as ListView ?? throw new Refusal("not a list")).BeginRefresh(); break;
 					case "back": Back(); break;
+					case "up": (_path.OfType<NavigationPage>().LastOrDefault(n => ((INavigationPageController)n).StackDepth > 1) ?? throw new Refusal("no [<] here")).PopAsync(); break;
 					case "menu": Menu(); break;
+					case "open": OpenUrl(line.Substring(4).Trim()); break;
 					default: throw new Refusal(Help);
 				}
 			}
@@ -317,6 +344,24 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
+		/// <summary>A long press: the element's long-press commands (MR.Gestures layouts) run.</summary>
+		void Hold(Element element)
+		{
+			var commands = new[] { "LongPressingCommand", "LongPressedCommand" }.Select(name => element.GetType().GetProperty(name)?.GetValue(element) as System.Windows.Input.ICommand).Where(c => c != null).ToList();
+			if (commands.Count == 0)
+				throw new Refusal("nothing to hold there");
+			commands.ForEach(c => c.Execute(null));
+		}
+
+		/// <summary>Drags the K-th card of the kanban (counted as its rows) onto the column with that title.</summary>
+		void Drag(Kanban kanban, string args)
+		{
+			var words = args.Split(new[] { ' ' }, 2);
+			var cards = kanban.Columns.SelectMany(c => (c.Content as StackLayout)?.Children.Skip(1) ?? Enumerable.Empty<View>()).ToList();
+			var card = int.TryParse(words[0], out var k) && k >= 1 && k <= cards.Count ? cards[k - 1] : throw new Refusal("no card " + words[0]);
+			kanban.MoveItem(card.BindingContext, kanban.Columns.FirstOrDefault(c => string.Equals(c.Title, words.Length > 1 ? words[1] : "", StringComparison.OrdinalIgnoreCase)) ?? throw new Refusal("no column " + (words.Length > 1 ? words[1] : "")));
+		}
+
 		void Row(List<Action> rows, string k) => (int.TryParse(k, out var n) && n >= 1 && n <= rows.Count ? rows[n - 1] : throw new Refusal("no row " + k))();
 
 		void Tool(string name)
@@ -333,6 +378,28 @@ namespace Xamarin.Forms.Platform.Android
 				App.MainPage.Navigation.PopModalAsync();
 			else if (modal == null && App?.MainPage?.SendBackButtonPressed() != true)
 				Print("(back: nothing to go back to, the app would close)");
+		}
+
+		/// <summary>Scrolled to the end: the last row appears again (a list pages on that).</summary>
+		void Scroll(ListView list)
+		{
+			var cells = list.TemplatedItems;
+			if (cells.Count > 0)
+				list.SendCellAppearing(cells[cells.Count - 1]);
+		}
+
+		/// <summary>A web view on the screen navigates to the address; else the address comes to the activity as an ActionView intent (a tapped link).</summary>
+		void OpenUrl(string url)
+		{
+			if (_items.Select(i => i.Element).OfType<WebView>().FirstOrDefault() is WebView web)
+			{
+				var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+				web.SendNavigating(navigating);
+				if (!navigating.Cancel)
+					web.Source = url;
+			}
+			else
+				Activity?.OnNewIntent(new global::Android.Content.Intent(url));
 		}
 
 		void Menu()
@@ -420,6 +487,7 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				for (var page = Root; page != null; page = page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail) : (page as IPageContainer<Page>)?.CurrentPage)
 					_path.Add(page);
+				_modal = App.NavigationProxy.ModalStack.Count > 0;
 				if (_path.Count == 0)
 					return "== (no page) ==\n";
 				var marks = (_path.OfType<NavigationPage>().Any(n => ((INavigationPageController)n).StackDepth > 1) ? " [<]" : "")
@@ -492,7 +560,12 @@ namespace Xamarin.Forms.Platform.Android
 			if (element == null || element is VisualElement visual && !visual.IsVisible)
 				return;
 			Watch(element);
-			var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+			if (element is WebView page && FormScript.Of(page) is View form)
+			{
+				View(form, depth, tap);
+				return;
+			}
+			var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
 			var own = taps?.Count > 0 ? () => taps.ForEach(t => t.SendTapped((View)element)) : (Action)null;
 			tap = own ?? tap;
 			var label = (element as Label)?.FormattedText?.Spans.Aggregate("", (text, span) => text + span.Text) ?? (element as Label)?.Text;
@@ -509,7 +582,7 @@ namespace Xamarin.Forms.Platform.Android
 				Picker picker => $"picker {picker.Title}: {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "(none)")} {{{string.Join(" | ", picker.Items)}}}",
 				DatePicker date => "date: " + date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
 				TimePicker time => "time: " + time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture),
-				Image image when own != null => $"({Source(image.Source)})",
+				Image image when own != null || image.Parent is Page => $"({Source(image.Source)})",
 				ActivityIndicator busy when busy.IsRunning => "(busy)",
 				WebView web => "web: " + ((web.Source as UrlWebViewSource)?.Url ?? (web.Source is HtmlWebViewSource ? "html" : "")),
 				_ => null

@@ -1,6 +1,6 @@
 // Stands in for the product's back-end: sign-in (AUTH.*). Besides, under /standin, what outside services would give a person or a
 // test: the one-time passwords "sent" by SMS or e-mail (also written to the console), Google/Facebook access tokens and sign-in QR
-// codes, and key files issued by the test certification centre.
+// codes, Google's exchange of a sign-in code for an access token, and key files and client certificates issued by the test certification centre.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace Server
 {
     public static class Auth
     {
-        const int Signature = 5, Qr = 6;
+        const int Google = 3, Signature = 5, Qr = 6;
 
         public sealed record Sent(string To, int Mode, string Text);
 
@@ -112,7 +112,9 @@ namespace Server
         }
 
         /// <summary>GET /standin/outbox: what was sent; GET /standin/token?type=3|4|6&amp;user=LOGIN or e-mail: a token for
-        /// AUTH.LOGINALTERNATIVE; GET /standin/keyfile?user=LOGIN&amp;password=P: a key file for signature sign-in.</summary>
+        /// AUTH.LOGINALTERNATIVE (of type 3 also a Google sign-in code); POST /standin/oauth2/token?code=C: {"access_token"} for a Google
+        /// code, which is spent; GET /standin/keyfile or /standin/clientcert?user=LOGIN&amp;password=P: a key file for signature sign-in,
+        /// a PKCS#12 client certificate.</summary>
         [Routes]
         static void Map(IEndpointRouteBuilder app, ServerHost host)
         {
@@ -128,6 +130,27 @@ namespace Server
                     var token = Store.NewKey();
                     store.Section<Dictionary<string, Token>>("tokens")[token] = new Token(type, user);
                     return Results.Text(token);
+                }
+            });
+            app.MapPost("/standin/oauth2/token", (HttpContext http) =>
+            {
+                lock (store)
+                {
+                    var tokens = store.Section<Dictionary<string, Token>>("tokens");
+                    if (!tokens.Remove(http.Request.Query["code"].ToString(), out var code) || code.Type != Google)
+                        return Json.Reply(new { error = "invalid_grant" }, 400);
+                    var token = Store.NewKey();
+                    tokens[token] = code;
+                    return Json.Reply(new { access_token = token, token_type = "Bearer" });
+                }
+            });
+            app.MapGet("/standin/clientcert", (HttpContext http) =>
+            {
+                lock (store)
+                {
+                    var user = find(store, http.Request.Query["user"]);
+                    return user == null ? Results.NotFound() : Results.File(store.Section<Certification>("certification").Issue(user)
+                        .Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pkcs12, http.Request.Query["password"].ToString()), "application/x-pkcs12", user.Login.ToLower() + ".pfx");
                 }
             });
             app.MapGet("/standin/keyfile", (HttpContext http) =>

@@ -27,6 +27,8 @@ namespace Server
         {
             public string Name { get; set; }
             public string Password { get; set; }
+            public string Org { get; set; }
+            public string Title { get; set; }
 
             /// <summary>The id of the user the key's certificate is issued to.</summary>
             public string User { get; set; }
@@ -45,7 +47,10 @@ namespace Server
                 return header.StartsWith("Bearer ") && tokens.TryGetValue(header.Substring(7), out var found) ? found : null;
             }
             X509Certificate2 certificate(Key key) => certification.KeyOf("cloud " + key.Name, store.Users.First(u => u.Id == key.User));
-            object keys(Account owner) => owner.Keys.Select(k => new { KeyName = k.Name, CertificatesInformation = new[] { information(certificate(k)) } });
+            object keys(Account owner) => owner.Keys.Select(k => new
+            {
+                KeyName = k.Name, CertificatesInformation = new[] { information(certificate(k)) with { Org = k.Org, SubjectTitle = k.Title } },
+            });
 
             app.MapPost("/depositsign/auth/login/", async (HttpContext http) =>
             {
@@ -111,6 +116,10 @@ namespace Server
         static Information information(X509Certificate2 certificate) => new(certificate.GetNameInfo(X509NameType.SimpleName, false), certificate.Issuer,
             certificate.GetNameInfo(X509NameType.SimpleName, true), certificate.SerialNumber, certificate.NotBefore.ToUniversalTime(), certificate.NotAfter.ToUniversalTime());
 
-        sealed record Information(string FullName, string Issuer, string IssuerCN, string Serial, DateTime StartDate, DateTime ExpireDate);
+        sealed record Information(string FullName, string Issuer, string IssuerCN, string Serial, DateTime StartDate, DateTime ExpireDate)
+        {
+            public string Org { get; init; }
+            public string SubjectTitle { get; init; }
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for the product's back-end: its classic SignalR 2 endpoint (<base>/signalr), as the client 2.4.2 speaks it: negotiate,
 // connect/reconnect (long polling or server-sent events), start, send (hub MessageHub, method Subscribe(appId, ticket)), poll,
-// abort, ping. Push sends ReceiveMessage(json) to every connection that a user subscribed.
+// abort, ping. Push sends ReceiveMessage(json) to every connection that a user subscribed; GET /standin/push?user=LOGIN&amp;message=M
+// [&amp;action=A&amp;title=T&amp;more payload keys] pushes by hand, as the back-end's other events do.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,12 +25,12 @@ namespace Server
         int _pushes;
 
         /// <summary>Sends {"MESSAGE": message, "PAYLOAD": {"ID", "ACTION", "TITLE", "PAYLOAD": payload}} to the user's connections
-        /// (of the app only, when appId is given).</summary>
-        public void Push(string userId, string message, string action, object payload = null, string title = null, string appId = null)
+        /// (of the app only, when appId is given), but not to the connection that the ticket except subscribed.</summary>
+        public void Push(string userId, string message, string action, object payload = null, string title = null, string appId = null, string except = null)
         {
             var json = Json.Text(new { MESSAGE = message, PAYLOAD = new { ID = Interlocked.Increment(ref _pushes), ACTION = action, TITLE = title, PAYLOAD = payload } });
             var invocation = Json.Text(new { H = "MessageHub", M = "ReceiveMessage", A = new[] { json } });
-            foreach (var connection in Subscribers(userId, appId))
+            foreach (var connection in Subscribers(userId, appId).Where(c => except == null || c.Ticket != except))
                 connection.Add(invocation);
         }
 
@@ -37,7 +38,22 @@ namespace Server
             .Where(c => c.UserId == userId && (appId == null || string.Equals(c.AppId, appId, StringComparison.OrdinalIgnoreCase))).ToList();
 
         [Routes]
-        static void Map(IEndpointRouteBuilder app, ServerHost host) => app.MapMethods("/signalr/{operation}", new[] { "GET", "POST" }, host.Hub.handle);
+        static void Map(IEndpointRouteBuilder app, ServerHost host)
+        {
+            app.MapMethods("/signalr/{operation}", new[] { "GET", "POST" }, host.Hub.handle);
+            app.MapGet("/standin/push", (HttpContext http) =>
+            {
+                var query = http.Request.Query;
+                User user;
+                lock (host.Store)
+                    user = host.Store.UserByLogin(query["user"]);
+                if (user == null)
+                    return Results.NotFound();
+                var keys = new[] { "user", "message", "action", "title" };
+                host.Hub.Push(user.Id, query["message"], query["action"], query.Where(q => !keys.Contains(q.Key)).ToDictionary(q => q.Key.ToUpper(), q => q.Value.ToString()), query["title"]);
+                return Json.Reply(host.Hub.Subscribers(user.Id).Count());
+            });
+        }
 
         async Task handle(HttpContext http, string operation)
         {
@@ -121,6 +137,7 @@ namespace Server
             if (session == null)
                 return new { I = id, E = "The ticket is unknown or has expired." };
             connection.UserId = session.User.Id;
+            connection.Ticket = session.Ticket;
             connection.AppId = (string)arguments[0];
             return new { I = id };
         }
@@ -132,6 +149,7 @@ namespace Server
             long _last;
 
             public string UserId { get; set; }
+            public string Ticket { get; set; }
             public string AppId { get; set; }
             public CancellationTokenSource Aborted { get; } = new();
 

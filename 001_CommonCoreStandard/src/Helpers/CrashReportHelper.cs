@@ -8,7 +8,7 @@ namespace Common.CoreStandard.Helpers
 {
     public static class CrashReportHelper
     {
-        private const string _reserveUrl = "https://m.vendor.example/ws/webservice.asmx";
+        private static string _reserveUrl => Settings.CrashReportUrl;
         /// <summary>
         /// Returns whether the report reached the current address. The copy to the reserve address
         /// is extra, and its outcome never changes the result. Nothing is sent while a debugger is

@@ -30,6 +30,8 @@ namespace Common.CoreStandard.Helpers
         private const string _soundKey = "SOUNDKEY";
         private const string _signTypeKey = "SIGNTYPEKEY";
         private const string _depositSignUrlKey = "DEPOSITSIGNURLKEY";
+        private const string _googleTokenUrlKey = "GOOGLETOKENURLKEY";
+        private const string _crashReportUrlKey = "CRASHREPORTURLKEY";
         private const string _depositSignTokenKey = "DEPOSITSIGNTOKENKEY";
         private const string _depositSignKeyNameKey = "DEPOSITSIGNKEYNAMEKEY";
         private const string _certificationFileKey = "CERTIFICATIONFILEKEY";
@@ -135,6 +137,24 @@ namespace Common.CoreStandard.Helpers
             Urls.FirstOrDefault(u => u.FullWebServiceUrl == Url) ?? new UrlSettingsViewModel.WebServiceURLViewModel();
 
         public static bool IsSecureConnection => WebServiceURL.IsSecure;
+
+        /// <summary>
+        /// The reserve address crash reports are also sent to.
+        /// </summary>
+        public static string CrashReportUrl
+        {
+            get => Preferences.Get(_crashReportUrlKey, "https://m.vendor.example/ws/webservice.asmx");
+            set => Preferences.Set(_crashReportUrlKey, value);
+        }
+
+        /// <summary>
+        /// Where Google's sign-in code is exchanged for an access token.
+        /// </summary>
+        public static string GoogleTokenUrl
+        {
+            get => Preferences.Get(_googleTokenUrlKey, "https://www.googleapis.com/oauth2/v4/token");
+            set => Preferences.Set(_googleTokenUrlKey, value);
+        }
 
         public static bool UseClientCertificate
         {

@@ -184,7 +184,7 @@ namespace Common.CoreStandard.View
                 // "access_token" for the view model.
                 if (!string.IsNullOrEmpty(code))
                 {
-                    var tokenUrl = $"https://www.googleapis.com/oauth2/v4/token?code={code}&redirect_uri=com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID:/oauth2redirect&client_id=YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com&grant_type=authorization_code";
+                    var tokenUrl = $"{Settings.GoogleTokenUrl}?code={code}&redirect_uri=com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID:/oauth2redirect&client_id=YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com&grant_type=authorization_code";
                     var client = new HttpClient();
                     var resultContent = await client.PostAsync(tokenUrl, null);
                     var response = await resultContent.Content.ReadAsStringAsync();

@@ -55,7 +55,11 @@ namespace Common.CoreStandard.WebService
             if (remember || Settings.SaveLocalOfflineUserCredentials)
                 accounts.Save(new Account { Login = user, Password = password, ServerUrl = url, UserName = loginInfo.UserName, UserId = loginInfo.UserId });
             setSession(loginInfo, loginInfo.Login ?? user);
-            MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete");
+            // The apps' pages hear of it on the main thread, also after a sign-in again that a call made in the background.
+            if (Device.IsInvokeRequired)
+                await Device.InvokeOnMainThreadAsync(() => MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete"));
+            else
+                MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete");
             return loginInfo;
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using Common.CoreStandard.Controls;
 
 namespace Belralio.Controls
@@ -7,5 +8,14 @@ namespace Belralio.Controls
     /// </summary>
     public class ContextHelpEditor : ContextHelpSearchbar
     {
+        public ContextHelpEditor()
+        {
+            // The suggestions are for the word being typed, the last one, which a chosen suggestion replaces.
+            TextEntry.TextChanged += async (sender, args) =>
+            {
+                if (ViewModel != null && ContextHelpEnabled)
+                    await ViewModel.ReReadSuggestions((args.NewTextValue ?? string.Empty).Split(' ', '\r', '\n').Last());
+            };
+        }
     }
 }

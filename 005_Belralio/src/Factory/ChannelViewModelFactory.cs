@@ -4,13 +4,13 @@ using Belralio.ViewModel;
 namespace Belralio.Factory
 {
     /// <summary>
-    /// Lower-cases Code on every fetch, so channel codes compare case-insensitively.
+    /// Lower-cases the key and Code on every fetch, so channel codes compare case-insensitively.
     /// </summary>
     class ChannelViewModelFactory : ViewModelFactoryBase<string, ChannelViewModel>, IChannelViewModelFactory
     {
         public override ChannelViewModel GetViewModel(string key)
         {
-            var viewModel = base.GetViewModel(key);
+            var viewModel = base.GetViewModel(key?.ToLower());
             if (viewModel != null)
             {
                 // Mutates the cached instance itself; a null Code stays null.

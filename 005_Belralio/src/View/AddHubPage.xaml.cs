@@ -51,7 +51,8 @@ namespace Belralio.View
         {
             var txt = Message.Editor.Text;
 
-            if (string.IsNullOrWhiteSpace(txt))
+            // A repost may go without text: it is then shared as it is.
+            if (string.IsNullOrWhiteSpace(txt) && !ViewModel.ForRepost)
                 return;
 
             // Ignores taps while a publish is still running, so one message is not sent twice.

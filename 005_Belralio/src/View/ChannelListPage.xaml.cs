@@ -133,7 +133,7 @@ namespace Belralio.View
 			});
 		}
 		
-		private void channelTypeSelected(object sender, SelectedItemChangedEventArgs args)
+		protected void channelTypeSelected(object sender, SelectedItemChangedEventArgs args)
 		{
 			// Clearing the selection lets the same type be tapped again to reopen its page.
 			ChannelTypesList.SelectedItem = null;

@@ -520,8 +520,7 @@ namespace Belralio.View
 				object uri;
 				if(data.TryGetValue("URI", out uri))
 				{
-					// A URI value that is not a Uri arrives as null in the IncomingUrl handler.
-					MessagingCenter.Send(ApplicationBase.Current, "IncomingUrl", uri as Uri);
+					MessagingCenter.Send(ApplicationBase.Current, "IncomingUrl", uri as Uri ?? new Uri(uri.ToString()));
 				}
 			}
 			else if (payload.Action == Belralio.Helpers.Actions.HubIncome || payload.Action == Belralio.Helpers.Actions.InChannelHubIncome || payload.Action == Belralio.Helpers.Actions.Reference)

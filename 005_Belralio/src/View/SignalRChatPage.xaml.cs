@@ -48,7 +48,7 @@ namespace Belralio.View
 							return;
 						}
 
-						var requestResult = await ChatRepository.LeaveChat(Settings.CurrentChannelCode, ViewModel.ChatId);
+						var requestResult = await ChatRepository.LeaveChat(ViewModel.ChatId, Settings.CurrentChannelCode);
 						var handleResult = RequestHandler.HandleRequestResult(new RequestHandlingParameters
 						{
 							RequestResult = requestResult
@@ -439,7 +439,7 @@ namespace Belralio.View
 					FillOptions(options);
 				});
 			});
-			MessagingCenter.Subscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl", async (sender, uri) =>
+			MessagingCenter.Subscribe<ApplicationBase, Uri>(this, "IncomingUrl", async (sender, uri) =>
 			{
 				var query = HttpUtility.ParseQueryString(uri.Query);
 				if (uri.Host.CompareEx("sendmessage"))
@@ -523,7 +523,7 @@ namespace Belralio.View
 			MessagingCenter.Unsubscribe<ChatViewModel>(this, "MessageSent");
 			MessagingCenter.Unsubscribe<ChatViewModel>(this, "ScrollChatToBottom");
 			MessagingCenter.Unsubscribe<ChatViewModel, List<List<string>>>(this, "ButtonsRecieved");
-			MessagingCenter.Unsubscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl");
+			MessagingCenter.Unsubscribe<ApplicationBase, Uri>(this, "IncomingUrl");
 		}
 
 		/// <summary>

@@ -229,12 +229,17 @@ namespace Belralio.ViewModel
 
         public ChatViewModel()
         {
+            Elements.CollectionChanged += (sender, arguments) =>
+            {
+                if (Elements.Count > 0)
+                    State = HubsState.Normal;
+            };
         }
 
         /// <summary>
         /// A dialog without a theme is shown with the name and icon of the other member.
         /// </summary>
-        public ChatViewModel(Chat chat)
+        public ChatViewModel(Chat chat) : this()
         {
             ChatId = chat.Id;
             IsDialog = chat.IsDialog;

@@ -40,11 +40,11 @@ namespace Belralio.ViewModel
         }
 
         /// <summary>
-        /// Every instance is treated as equal to any object, and all of them share hash code 0.
+        /// Every instance equals any other, and all of them share hash code 0.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return true;
+            return obj is NotificationsViewModel;
         }
 
         public override int GetHashCode()

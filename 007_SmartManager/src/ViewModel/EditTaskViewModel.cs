@@ -1016,10 +1016,8 @@ namespace SmartManager.ViewModel
 
         async void fillDetailItems(TaskDetails details)
         {
-            // The combined list is built from whatever Subtasks and Comments hold after 50 ms.
-            // Because subtasks are filled after 200 ms, the subtasks copied here can be the ones
-            // from before this fill.
-            await Task.Delay(50);
+            // The combined list is built once the subtasks (200 ms) and comments (50 ms) are filled.
+            await Task.Delay(250);
 
             DetailListItems.Clear();
             DetailListItems.AddRangeBottom(Subtasks, false);

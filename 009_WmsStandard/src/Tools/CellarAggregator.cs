@@ -29,8 +29,7 @@ namespace WmsStandard.Tools
                       break;
 
                   default:
-                      // The field key is trimmed and upper-cased here, but the numeric helpers
-                      // look up rule.Field as written.
+                      // The field key is trimmed and upper-cased, as the content keys are.
                       var fieldName = rule.Field.Trim().ToUpper();
                       // The type of the first item's value decides how the whole column is
                       // aggregated; later items are converted to that type.
@@ -75,7 +74,7 @@ namespace WmsStandard.Tools
             Func<T, T, T> aggregationFunction)
         {
             return processCollection
-                .Select(process => process?.Content?[fieldName] ?? default(T))
+                .Select(process => process?.Content?[fieldName.Trim().ToUpper()] ?? default(T))
                 .Select(fieldValue => (T)Convert.ChangeType(fieldValue, typeof(T)))
                 .Aggregate(result, aggregationFunction);
         }

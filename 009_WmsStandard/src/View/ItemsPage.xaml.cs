@@ -320,7 +320,7 @@ namespace WmsStandard.View
             }
 
             // The parent process is told to refresh its totals before the row itself is replaced.
-            MessagingCenter.Send(ViewModel.ProcessViewModel, wrapMessageForPositionType(Tools.Messages.NeedRefreshProcess));
+            MessagingCenter.Send(ViewModel.ProcessViewModel, Tools.Messages.NeedRefreshProcess + ViewModel.ProcessType);
 
             // Online rows are matched by Id; offline rows by QrCode, because offline items store
             // their identifier in QrCode (see the OperationsInLocalDb handler).
@@ -545,7 +545,7 @@ namespace WmsStandard.View
                             // Sent on both online paths, including a failed local delete; offline,
                             // the process is not told to refresh.
                             MessagingCenter.Send(ViewModel.ProcessViewModel,
-                                wrapMessageForPositionType(Tools.Messages.NeedRefreshProcess));
+                                Tools.Messages.NeedRefreshProcess + ViewModel.ProcessType);
                         }
                         else if (Settings.AutomaticallyOfflineMode)
                         {
@@ -859,7 +859,7 @@ namespace WmsStandard.View
                             () =>
                             {
                                 _pendingToReRead = true;
-                                MessagingCenter.Send(ViewModel.ProcessViewModel, wrapMessageForPositionType(Tools.Messages.NeedRefreshProcess));
+                                MessagingCenter.Send(ViewModel.ProcessViewModel, Tools.Messages.NeedRefreshProcess + ViewModel.ProcessType);
                             }), true);
                 }
             };
@@ -1174,7 +1174,7 @@ namespace WmsStandard.View
                     {
                         _pendingToReRead = true;
                         MessagingCenter.Send(ViewModel.ProcessViewModel,
-                            wrapMessageForPositionType(Tools.Messages.NeedRefreshProcess));
+                            Tools.Messages.NeedRefreshProcess + ViewModel.ProcessType);
                     }, items, method.Code), true);
         }
 
@@ -1365,7 +1365,7 @@ namespace WmsStandard.View
                 }
 
                 MessagingCenter.Send(ViewModel.ProcessViewModel,
-                    wrapMessageForPositionType(Tools.Messages.NeedRefreshProcess));
+                    Tools.Messages.NeedRefreshProcess + ViewModel.ProcessType);
             }
         }
 
