@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using SignalR.Core.Model;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Common.CoreStandard.Interfaces;
 using Common.CoreStandard;
 using System.Globalization;
@@ -89,8 +90,17 @@ namespace SmartManager
             setGlobalResources();
             base.Initialize();
             DependencyService.Register<Common.CoreStandard.ViewModel.AuthenticationViewModel, ViewModel.AuthenticationViewModel>();
+            DependencyService.Register<Belralio.Factory.IHubViewModelFactory, Belralio.Factory.HubViewModelFactory>();
+            DependencyService.Register<Belralio.Factory.IChannelViewModelFactory, Belralio.Factory.ChannelViewModelFactory>();
+            DependencyService.Register<Belralio.Factory.IHubListViewModelFactory, Belralio.Factory.HubListViewModelFactory>();
+            DependencyService.Register<Belralio.Factory.IProfileViewModelFactory, Belralio.Factory.ProfileViewModelFactory>();
+            DependencyService.Register<Belralio.Factory.IUserChannelViewModelFactory, Belralio.Factory.UserChannelViewModelFactory>();
+            DependencyService.Register<Belralio.Factory.IMessageViewModelFactory, Belralio.Factory.MessageViewModelFactory>();
             MessagingCenter.Subscribe<ApplicationBase>(this, "AuthenticationComplete", async @base =>
             {
+                // The Belralio entries of the menu (feed, chats, profile) read the channel as the Belralio app sets it.
+                Belralio.Settings.Properties = await Belralio.Repository.PropertiesRepository.LoadProperties();
+                Belralio.Settings.CurrentChannel = Belralio.Settings.Properties?.AvailableChannels?.FirstOrDefault();
                 // Each completion message adds another PropertiesLoaded handler, so after several
                 // sign-ins one load raises AuthenticationCompleted once per handler added.
                 PropertiesLoaded += (o, eventArgs) => AuthenticationCompleted?.Invoke(this, EventArgs.Empty);

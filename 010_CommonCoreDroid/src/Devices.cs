@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Common.CoreDroid;
+using Common.CoreStandard;
+using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Interfaces;
+using Common.CoreStandard.View;
 using Plugin.Bluetooth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -23,6 +26,25 @@ namespace Common.CoreDroid
         public Task CheckPermissions()
         {
             return Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+        }
+    }
+
+    /// <summary>
+    /// Stands in for the phone's scanners: the camera answers the app's "ScanBarcode" request with the code its scanner page reads, and the
+    /// built-in scanner, while it is on in the settings, sends each code it reads as "BarcodeScanedOnPage" (as its intent receiver would).
+    /// </summary>
+    public static class Scanners
+    {
+        public static void Start(object activity)
+        {
+            MessagingCenter.Subscribe<ApplicationBase, Action<string>>(activity, "ScanBarcode", async (app, done) => done(await QrScanPage.Scan()));
+            if (ConsoleScreen.Current != null)
+                ConsoleScreen.Current.Scanner = code =>
+                {
+                    if (Settings.ScannerInDevice)
+                        MessagingCenter.Send(code, "BarcodeScanedOnPage");
+                    return Settings.ScannerInDevice;
+                };
         }
     }
 

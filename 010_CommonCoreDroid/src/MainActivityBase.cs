@@ -17,8 +17,11 @@ namespace Common.CoreDroid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // The phone's runtime has the legacy code pages (a label without ZPL markers is sent as Windows-1251).
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Forms.Init(this, savedInstanceState);
             LoadApplication(CreateApplication());
+            Scanners.Start(this);
         }
 
         /// <summary>

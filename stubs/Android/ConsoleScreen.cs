@@ -28,7 +28,7 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public sealed class ConsoleScreen
 	{
-		const string Help = "commands: tap N, hold N, drag N K COLUMN, type N TEXT, done N, pick N ITEM, toggle N, row N K, scroll N, pull N, tool NAME, back, up, menu, open URL, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
+		const string Help = "commands: tap N, hold N, drag N K COLUMN, type N TEXT, done N, pick N ITEM, toggle N, row N K, scroll N, pull N, tool NAME, back, up, menu, open URL, scan CODE, network on|off, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
 
 		readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
 		readonly TextWriter _output;
@@ -81,6 +81,8 @@ namespace Xamarin.Forms.Platform.Android
 			Environment.SetEnvironmentVariable("HOME", home);
 			Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 			Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
+			if (CultureInfo.CurrentUICulture.Name == "")
+				CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 			global::Android.Content.Context.Package = head;
 			AndroidEnvironment.Reset();
 			var screen = new ConsoleScreen(output);
@@ -280,6 +282,8 @@ namespace Xamarin.Forms.Platform.Android
 					case "up": (_path.OfType<NavigationPage>().LastOrDefault(n => ((INavigationPageController)n).StackDepth > 1) ?? throw new Refusal("no [<] here")).PopAsync(); break;
 					case "menu": Menu(); break;
 					case "open": OpenUrl(line.Substring(4).Trim()); break;
+					case "scan": Scan(line.Substring(4).Trim()); break;
+					case "network": Xamarin.Essentials.Connectivity.NetworkAccess = words.Length > 1 && words[1] == "off" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet; break;
 					default: throw new Refusal(Help);
 				}
 			}
@@ -288,6 +292,16 @@ namespace Xamarin.Forms.Platform.Android
 				Print("? " + refusal.Message);
 				_printed = true;
 			}
+		}
+
+		/// <summary>The phone's own scanner: takes a code it reads, false while it is off.</summary>
+		public Func<string, bool> Scanner { get; set; }
+
+		/// <summary>A code held before the phone: the camera view on the screen reads it, else the phone's own scanner.</summary>
+		void Scan(string code)
+		{
+			if (_items.Select(i => i.Element).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault() is { } camera ? !camera.Scan(code) : Scanner?.Invoke(code) != true)
+				throw new Refusal("no scanner is reading");
 		}
 
 		(Element Element, Action Tap, List<Action> Rows) Item(string[] words) =>
@@ -485,7 +499,7 @@ namespace Xamarin.Forms.Platform.Android
 			_path = new List<Page>();
 			try
 			{
-				for (var page = Root; page != null; page = page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail) : (page as IPageContainer<Page>)?.CurrentPage)
+				for (var page = Root; page != null; page = page is FlyoutPage flyout ? (flyout.IsPresented && !((IFlyoutPageController)flyout).ShouldShowSplitMode ? flyout.Flyout : flyout.Detail) : (page as IPageContainer<Page>)?.CurrentPage)
 					_path.Add(page);
 				_modal = App.NavigationProxy.ModalStack.Count > 0;
 				if (_path.Count == 0)
@@ -508,6 +522,8 @@ namespace Xamarin.Forms.Platform.Android
 						Tabs(tabs.Children, tabs.CurrentPage, p => tabs.CurrentPage = p);
 					else if (page is CarouselPage carousel)
 						Tabs(carousel.Children, carousel.CurrentPage, p => carousel.CurrentPage = p);
+				foreach (var split in _path.OfType<FlyoutPage>().Where(f => ((IFlyoutPageController)f).ShouldShowSplitMode))
+					View((split.Flyout as ContentPage)?.Content, 0, null);
 				View((_path.Last() as ContentPage)?.Content, 0, null);
 				if (Dialog is object dialog)
 					DrawDialog(dialog);
@@ -584,6 +600,7 @@ namespace Xamarin.Forms.Platform.Android
 				TimePicker time => "time: " + time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture),
 				Image image when own != null || image.Parent is Page => $"({Source(image.Source)})",
 				ActivityIndicator busy when busy.IsRunning => "(busy)",
+				ZXing.Net.Mobile.Forms.ZXingScannerView camera when camera.IsScanning => "(camera)",
 				WebView web => "web: " + ((web.Source as UrlWebViewSource)?.Url ?? (web.Source is HtmlWebViewSource ? "html" : "")),
 				_ => null
 			};

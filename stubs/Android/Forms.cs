@@ -23,7 +23,7 @@ namespace Xamarin.Forms
 			Load(activity.GetType().Assembly);
 			Device.PlatformServices = new PlatformServices(screen);
 			Device.Info = new PhoneInfo();
-			Device.SetIdiom(TargetIdiom.Phone);
+			Device.SetIdiom(Enum.TryParse(Environment.GetEnvironmentVariable("IDIOM"), true, out TargetIdiom idiom) ? idiom : TargetIdiom.Phone);
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 		}
 

@@ -1,8 +1,10 @@
-// Stand-in for Zebra's LinkOS connection: a printer that appends its input to printer-<address>.out in the app's data folder.
+// Stand-in for Zebra's LinkOS connection: a network printer ("TCP:host[:port]", port 9100 by default) is whatever listens there and gets
+// the bytes over TCP; any other (a Bluetooth printer) appends its input to printer-<address>.out in the app's data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using LinkOS.Plugin.Abstractions;
@@ -31,25 +33,44 @@ namespace LinkOS.Plugin
         class PrinterConnection : IConnection
         {
             static readonly Dictionary<string, Dictionary<string, string>> variables = new Dictionary<string, Dictionary<string, string>>();
-            readonly string _path;
+            readonly string _path, _address;
+            TcpClient _tcp;
 
             public PrinterConnection(string address)
             {
+                _address = address;
                 var name = new string(address.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
                 _path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "printer-" + name + ".out");
             }
 
             public bool IsConnected { get; private set; }
             public int MaxTimeoutForRead { get; set; }
-            public void Open() => IsConnected = true;
-            public void Close() => IsConnected = false;
+            public void Open()
+            {
+                if (_address.StartsWith("TCP:", StringComparison.OrdinalIgnoreCase))
+                {
+                    var host = _address.Substring(4).Split(':');
+                    _tcp = new TcpClient(host[0], host.Length > 1 ? int.Parse(host[1]) : 9100);
+                }
+                IsConnected = true;
+            }
+
+            public void Close()
+            {
+                _tcp?.Dispose();
+                _tcp = null;
+                IsConnected = false;
+            }
 
             public void Write(byte[] data)
             {
                 if (!IsConnected)
                     throw new InvalidOperationException("The connection is not open.");
-                using (var file = new FileStream(_path, FileMode.Append))
-                    file.Write(data, 0, data.Length);
+                if (_tcp != null)
+                    _tcp.GetStream().Write(data, 0, data.Length);
+                else
+                    using (var file = new FileStream(_path, FileMode.Append))
+                        file.Write(data, 0, data.Length);
                 lock (variables)
                     foreach (Match set in Regex.Matches(text(data), "! U1 setvar \"([^\"]+)\" \"([^\"]*)\""))
                         state()[set.Groups[1].Value] = set.Groups[2].Value;

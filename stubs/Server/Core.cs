@@ -26,6 +26,8 @@ namespace Server
             public string FileName { get; set; }
             public string StoredName { get; set; }
             public string Type { get; set; }
+            public string User { get; set; }
+            public DateTime Added { get; set; }
         }
 
         public sealed class Widget
@@ -66,7 +68,7 @@ namespace Server
             attachments.Add(new Attachment
             {
                 Table = table, KeyValue = key, Ndor = attachments.Count(a => a.Table == table && a.KeyValue == key) + 1,
-                FileName = c.Str("FileName") ?? stored, StoredName = stored, Type = c.Str("Type"),
+                FileName = c.Str("FileName") ?? stored, StoredName = stored, Type = c.Str("Type"), User = c.User?.Login, Added = DateTime.Now,
             });
             return true;
         }

@@ -147,7 +147,7 @@ namespace Server
         }
 
         [Method("EVENTS.PROPERTIES.GET")]
-        static object Properties(Call c)
+        internal static object Properties(Call c)
         {
             var options = c.Store.Section<Options>("events");
             c.Store.Files["belralio-help.html"] = Encoding.UTF8.GetBytes(options.HelpHtml ?? "");

@@ -1,9 +1,9 @@
 // Stands in for the product's back-end: SmartManager's tasks and documents, in the current SM.* forms and the older DESKTOP.* /
-// DOCMANAGER.* ones (the app picks them by smProperties' ITVERSION, the server version SM.GETPROPERTIES gives). Sections of
-// data.sm-tasks.json: smProperties, smUsers (per user id: ASSISTANT, MANAGER, SIGNTASKS: tasks they give need their signature),
-// smFolders, smTasks, smDocuments (ROUTE: the approvers in turn; CONFIRM: a yes/no question before approval), smComments and
-// smAttachments (KEY "TASK:id", "DOCUMENT:arso/keyvalue/kidcopy" or "CASE:id"; STORED: a name in files/), smAttachmentTypes,
-// smForms (form.io definitions: COMPONENTS, SUBMISSION, EVENTS) and smTables (rows for autocomplete).
+// DOCMANAGER.* ones (the app picks them by smProperties' ITVERSION, the server version SM.GETPROPERTIES gives; SM_ITVERSION in the
+// environment overrides it). Sections of data.sm-tasks.json: smProperties, smUsers (per user id: ASSISTANT, MANAGER, SIGNTASKS: tasks
+// they give need their signature), smFolders, smTasks, smDocuments (ROUTE: the approvers in turn; CONFIRM: a yes/no question before
+// approval), smComments and smAttachments (KEY "TASK:id", "DOCUMENT:arso/keyvalue/kidcopy" or "CASE:id"; STORED: a name in files/),
+// smAttachmentTypes, smForms (form.io definitions: COMPONENTS, SUBMISSION, EVENTS) and smTables (rows for autocomplete).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,9 +58,9 @@ namespace Server
         static string OwnKey(JsonObject t) => string.IsNullOrEmpty(S(t, "ARSO")) ? "TASK:" + S(t, "ID") : DocKey(t);
         static string KeyOf(JsonNode o) => S(o, "TYPE") == "DOCUMENT" ? DocKey(o) : S(o, "TYPE") + ":" + S(o, "ID");
 
-        /// <summary>Whether the user may act on the object a key names: a task they see or a stored document; cases are the cases area's.</summary>
+        /// <summary>Whether the user may act on the object a key names: a task they see, a stored document or case (the cases area's smCases).</summary>
         static bool Exists(Call c, string key) => key.StartsWith("TASK:") ? Sees(c, Task(c, int.TryParse(key[5..], out var id) ? id : 0))
-            : key.StartsWith("DOCUMENT:") ? Docs(c).Any(d => DocKey(d) == key) : key.StartsWith("CASE:") && key != "CASE:0";
+            : key.StartsWith("DOCUMENT:") ? Docs(c).Any(d => DocKey(d) == key) : c.Store.Section<List<JsonObject>>("smCases").Any(x => "CASE:" + S(x, "ID") == key);
 
         /// <summary>A task as a list row (TaskInfo) for the signed-in user.</summary>
         static JsonObject Row(Call c, JsonObject t)
@@ -124,6 +124,8 @@ namespace Server
         {
             var properties = new JsonObject(c.Store.Section<Dictionary<string, JsonNode>>("smProperties").Select(p => KeyValuePair.Create(p.Key, p.Value?.DeepClone())));
             properties["SUCCESS"] = true;
+            if (Environment.GetEnvironmentVariable("SM_ITVERSION") is string version)
+                properties["ITVERSION"] = version;
             properties["EXISTSHELPER"] = S(Extra(c, Me(c)), "ASSISTANT") != null;
             return properties;
         }
@@ -407,6 +409,8 @@ namespace Server
                 foreach (var k in new[] { "ARSO", "KEYVALUE", "KIDCOPY" })
                     t[k] = S(key, k);
             Tasks(c).Add(t);
+            if (S(t, "PERFORMERID") != me)
+                c.Host.Hub.Push(S(t, "PERFORMERID"), U(c, me).Name + " assigned you a task: " + S(t, "NAME"), "TASK", new { TASKID = I(t, "ID") }, S(t, "NAME"), "SMARTMANAGER");
             var sign = B(Extra(c, me), "SIGNTASKS");
             t["NEEDINITIATORSIGN"] = sign;
             return new { SUCCESS = true, ID = I(t, "ID"), AttachmentId = sign ? I(TaskFile(c, t), "ID") : 0 };
@@ -477,7 +481,7 @@ namespace Server
         {
             var t = Task(c, c.Get<int>("taskId"));
             var caseId = c.Get<int>("caseId");
-            if (!Sees(c, t) || caseId <= 0 || !c.Get<bool>("bind") && I(t, "CASEID") != caseId)
+            if (!Sees(c, t) || !Exists(c, "CASE:" + caseId) || !c.Get<bool>("bind") && I(t, "CASEID") != caseId)
                 return Result("The task is not in that case.");
             t["CASEID"] = c.Get<bool>("bind") ? caseId : 0;
             return Result(null);

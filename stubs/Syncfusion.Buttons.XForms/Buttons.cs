@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace Syncfusion.XForms.Buttons
 {
-	public enum Alignment { Left, Right, End }
+	public enum Alignment { Left, Top, Right, End }
 	public enum SfChipsType { Action }
 
 	public class SfButton : Button
@@ -46,7 +46,8 @@ namespace Syncfusion.XForms.Buttons
 
 	public class SfCheckBox : ToggleButton
 	{
-		public static readonly new BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(double), typeof(SfCheckBox), 0d);
+		// Declared on Button: XAML looks the property up by name on the declaring type, where SfCheckBox's own would be ambiguous.
+		public static readonly new BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(double), typeof(Button), 0d);
 
 		public new double CornerRadius { get => (double)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
 	}

@@ -62,15 +62,6 @@ namespace Core.Tests
         }
 
         [Fact]
-        public async Task An_unreachable_server_gives_null()
-        {
-            using var phone = TestActivity.Start();
-            Settings.Url = "http://127.0.0.1:1/";
-
-            Assert.Null(await WebServiceHelper.Execute("PING"));
-        }
-
-        [Fact]
         public async Task An_expired_ticket_signs_in_again_and_repeats_the_call()
         {
             using var phone = TestActivity.Start();

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Common.CoreStandard.Helpers;
-using Common.CoreStandard.Repository;
 using Server;
 using SignalR.Core.Services;
 using SmartManager.Droid;
@@ -41,7 +40,6 @@ namespace SmartManager.Tests
     /// <summary>The core's sign-in jobs (C1-C3) from SmartManager's sign-in page.</summary>
     public class SignInTests
     {
-
         [Fact]
         public void Signs_in_with_a_password_and_the_ticket_rides_on_every_call_after()
         {
@@ -75,24 +73,6 @@ namespace SmartManager.Tests
             Assert.Contains("[toast] Unable to connect to the server", phone.Output.ToString());
             Assert.Contains("(LoginPage)", screen.Text);
             Assert.Null(Settings.Ticket);
-        }
-
-        [Fact]
-        public void An_expired_ticket_signs_in_again_and_the_call_is_repeated()
-        {
-            using var phone = new Phone();
-            phone.SignIn();
-            var old = Settings.Ticket;
-            phone.Server.Store.Sessions.Clear();
-
-            var tracking = Common.CoreStandard.Helpers.AsyncHelpers.RunSync(() => LocationRepository.GetTrackingParameters("02:00:00:00:00:01"));
-
-            Assert.Equal(300, tracking.Interval);
-            Assert.NotEqual(old, Settings.Ticket);
-            Assert.Equal("OLENA", phone.Server.Store.SessionOf(Settings.Ticket).User.Login);
-            var calls = phone.Requests().Select(r => r.Method).SkipWhile(m => m != "LOCATION.GETTRACKINGPARAMETERS").ToList();
-            Assert.Equal(new[] { "LOCATION.GETTRACKINGPARAMETERS", "AUTH.LOGIN" }, calls.Take(2));
-            Assert.Contains("LOCATION.GETTRACKINGPARAMETERS", calls.Skip(2));
         }
 
         [Fact]

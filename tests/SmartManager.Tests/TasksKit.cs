@@ -28,6 +28,7 @@ namespace SmartManager.Tests
             const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
             foreach (var type in new[] { typeof(Helpers.RealmHelper), typeof(Tools.DocumentFilter), typeof(Tools.CaseFilter), typeof(Tools.AnalyticsFilter) })
                 type.GetField("_instance", statics).SetValue(null, null);
+            typeof(Helpers.Settings).GetField("_currentUser", statics).SetValue(null, null);
             typeof(MessagingCenter).GetMethod("ClearSubscribers", statics).Invoke(null, null);
             Common.CoreStandard.Helpers.Settings.Properties = null;
             Common.CoreStandard.Helpers.Settings.IsPropertiesLoaded = false;

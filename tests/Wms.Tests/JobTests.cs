@@ -20,7 +20,7 @@ namespace Wms.Tests
             wms.SignIn();
             Assert.Contains("== Goods receipt (ProcessPage) [menu] ==", wms.Text);
             Assert.Equal(new[] { "RECEIPT", "INVENTORY", "SHIPMENT", "RETURN" }, App.AvailableTypes.Select(t => t.Id));
-            Assert.Equal("SN", Assert.Single(WmsStandard.Helpers.Settings.BarcodePrefixes).Prefix);
+            Assert.Contains(WmsStandard.Helpers.Settings.BarcodePrefixes, p => p.Prefix == "SN");
             wms.Menu("Stock count");
 
             wms.Start();

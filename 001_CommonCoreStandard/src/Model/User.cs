@@ -33,6 +33,9 @@ namespace Common.CoreStandard.Model
         [JsonIgnore]
         public string Color => "#949AA5";
 
+        [JsonIgnore]
+        public string ShortName => Name;
+
         public override string ToString()
         {
             return Name;

@@ -8,7 +8,7 @@ namespace Common.CoreStandard.View
     /// <summary>
     /// Modal camera page that reads one QR code.
     /// </summary>
-    internal class QrScanPage : ContentPage
+    public class QrScanPage : ContentPage
     {
         readonly TaskCompletionSource<string> _result = new TaskCompletionSource<string>();
         readonly ZXingScannerView _scanner = new ZXingScannerView

@@ -6,7 +6,7 @@ namespace Belralio.Factory
     /// <summary>
     /// Message view models cached by string id.
     /// </summary>
-    class MessageViewModelFactory : ViewModelFactoryBase<string, MessageViewModel>, IMessageViewModelFactory
+    public class MessageViewModelFactory : ViewModelFactoryBase<string, MessageViewModel>, IMessageViewModelFactory
     {
     }
 }

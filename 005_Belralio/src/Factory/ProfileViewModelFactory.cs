@@ -6,7 +6,7 @@ namespace Belralio.Factory
     /// <summary>
     /// Profile view models cached by string key.
     /// </summary>
-    class ProfileViewModelFactory : ViewModelFactoryBase<string, ProfileViewModel>, IProfileViewModelFactory
+    public class ProfileViewModelFactory : ViewModelFactoryBase<string, ProfileViewModel>, IProfileViewModelFactory
     {
     }
 }

@@ -3,7 +3,7 @@ using Belralio.ViewModel;
 
 namespace Belralio.Factory
 {
-    class UserChannelViewModelFactory : ViewModelFactoryBase<string, UserChannelViewModel>, IUserChannelViewModelFactory
+    public class UserChannelViewModelFactory : ViewModelFactoryBase<string, UserChannelViewModel>, IUserChannelViewModelFactory
     {
         /// <summary>
         /// Keyed by channel Code; the factory delegate runs only when the code is not yet cached.

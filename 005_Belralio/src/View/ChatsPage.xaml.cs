@@ -187,6 +187,7 @@ namespace Belralio.View
             chatViewModel.LastMessageText = notification.Message;
             // Uses the local receive time, not a time from the payload.
             chatViewModel.LastMessageTimeStamp = DateTime.Now;
+            MessagingCenter.Send(chatViewModel, "MessageReceived");
         }
 
         private void addChat(object sender, EventArgs args)

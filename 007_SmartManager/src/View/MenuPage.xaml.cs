@@ -51,7 +51,7 @@ namespace SmartManager.View
 		/// Builds a new view model on every read. Without a current channel code it returns an
 		/// empty ProfileViewModel with no user model set.
 		/// </summary>
-		private ProfileViewModel _profileViewModel
+		internal ProfileViewModel _profileViewModel
 		{
 			get
 			{
@@ -526,9 +526,9 @@ namespace SmartManager.View
 			{
 				var response = await WebRequestsService.GetProcessTypes();
 
-				WebRequestsService.SetProcessesQuota(response.Types);
+				WebRequestsService.SetProcessesQuota(response?.Types);
 
-				WmsStandard.App.AvailableTypes = response.Types;
+				WmsStandard.App.AvailableTypes = response?.Types;
 			}
 
 			var availableTypes = WmsStandard.App.AvailableTypes ?? new List<ProcessType>();

@@ -40,6 +40,9 @@ namespace SmartManager.View
 			MessagingCenter.Subscribe<ApplicationBase, CaseViewModel>(this, "CaseClickedAction", (sender, caseVM) => openCase(caseVM));
 			MessagingCenter.Subscribe<ApplicationBase, AnalyticsViewModel>(this, "AnalyticsClickedAction", (sender, analytics) =>
 				openPage(new AnalyticsDetailsPage(new AnalyticsDetailsPageViewModel(analytics))));
+			MessagingCenter.Subscribe<ApplicationBase>(this, "OpenBelralioFeedPage", sender => Detail = new NavigationPage(new Belralio.View.HubFeedPage()));
+			MessagingCenter.Subscribe<ApplicationBase>(this, "OpenBelralioChatsPage", sender => Detail = new NavigationPage(new Belralio.View.ChatsPage()));
+			MessagingCenter.Subscribe<ApplicationBase>(this, "OpenBelralioProfilePage", sender => Detail = new NavigationPage(new Belralio.View.ProfilePage(menu._profileViewModel)));
 		}
 
 		public void UnsubscribeMessages()
@@ -49,6 +52,8 @@ namespace SmartManager.View
 			MessagingCenter.Unsubscribe<ApplicationBase, ObservableCollectionFast<DocumentViewModel>>(this, "TasksKanbanViewAction");
 			MessagingCenter.Unsubscribe<ApplicationBase, CaseViewModel>(this, "CaseClickedAction");
 			MessagingCenter.Unsubscribe<ApplicationBase, AnalyticsViewModel>(this, "AnalyticsClickedAction");
+			foreach (var message in new[] { "OpenBelralioFeedPage", "OpenBelralioChatsPage", "OpenBelralioProfilePage" })
+				MessagingCenter.Unsubscribe<ApplicationBase>(this, message);
 			UnsubscribeFromMessages();
 		}
 

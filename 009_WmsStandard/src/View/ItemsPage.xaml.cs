@@ -1718,6 +1718,7 @@ namespace WmsStandard.View
                     }
 
                     await ViewModel.LoadDocumentPositions();
+                    MessagingCenter.Send(ApplicationBase.Current, Tools.Messages.NeedSync);
                 });
 
             // Shows the sync button only while online with unsynced rows, and adds it at most

@@ -1289,6 +1289,7 @@ namespace WmsStandard.View
                 }
 
                 await ViewModel.LoadDocuments(false);
+                MessagingCenter.Send<ApplicationBase>(ApplicationBase.Current, Tools.Messages.NeedSync);
             });
 
             MessagingCenter.Subscribe<ApplicationBase>(Application.Current, Tools.Messages.NeedSync, (processViewModel) =>

@@ -104,7 +104,7 @@ namespace WmsStandard.ViewModel
                     return false;
                 }
 
-                var local = new Item { DocumentId = DocumentId, Type = PositionType, ProcessType = ProcessType, ParentItemId = ParentItemId, QrCode = code, Description = code, Title = Title, TimeStamp = DateTime.Now, IsSync = false };
+                var local = new Item { DocumentId = DocumentId, Type = PositionType, ProcessType = ProcessType, ParentItemId = ParentItemId, QrCode = code, Description = code, Title = Title, TimeStamp = DateTime.Now, IsSync = false, Content = new ObservableDictionary<string, object>() };
                 if (!ItemRealmRepository.Instance.SaveItem(local))
                     return false;
 
@@ -198,7 +198,9 @@ namespace WmsStandard.ViewModel
                 HasMoreData = result.HasMoreData;
 
             SetRowsLoaded(result.ShowLoadQuantity, result.LoadTitle, result.TotalPositionQuantity, result.RemainPositionQuantity);
-            return result.ProcessPositionsList?.Select(i => createRow(i, result.ProcessItemsProperties)).ToList();
+            // The positions scanned offline lead the first page until they are synced.
+            var local = Elements.Any() ? new List<Item>() : ItemRealmRepository.Instance.RetrieveItemsForSync(DocumentId, PositionType);
+            return local.Concat(result.ProcessPositionsList ?? new List<Item>()).Select(i => createRow(i, result.ProcessItemsProperties)).ToList();
         }
 
         private ItemViewModel createRow(Item item, Dictionary<string, List<ContentField>> itemsProperties)

@@ -165,7 +165,9 @@ namespace WmsStandard.ViewModel
                 HasMoreData = result.HasMoreData;
 
             SetRowsLoaded(result.ShowLoadQuantity, result.LoadTitle, result.TotalProcessCount, result.RemainProcessCount);
-            return result.ProcessesList?.Select(p => createRow(p, result.ProcessesProperties)).ToList();
+            // The documents scanned offline lead the first page until they are synced.
+            var local = Elements.Any() ? new List<Process>() : DocumentRealmRepository.Instance.RetrieveDocumentsForSync(Type);
+            return local.Concat(result.ProcessesList ?? new List<Process>()).Select(p => createRow(p, result.ProcessesProperties)).ToList();
         }
 
         private ProcessViewModel createRow(Process process, Dictionary<string, List<ContentField>> processesProperties)

@@ -1,0 +1,53 @@
+using System;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace SmartManager.Tests
+{
+    /// <summary>Job 31: SmartManager's menu entries that open the warehouse processes (WmsStandard) and Belralio's feed, chats and profile.</summary>
+    public class ModulesTests
+    {
+        static ConsoleScreen Open(ConsoleScreen screen, string entry)
+        {
+            while (screen.Text.Contains("-- alert:"))
+                screen.Send("OK");
+            screen.Send("menu");
+            screen.Wait("(MenuPage)").Send($"row 1 {screen.RowOf(entry)}");
+            return screen;
+        }
+
+        [Fact]
+        public void Job31_TheMenuOpensTheWarehouseProcessesAndBelralio()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn();
+            Assert.Contains("== Goods receipt (ProcessPage) [menu] ==", Open(screen, "Goods receipt").Text);
+            Assert.Contains("Number R-0012 / Date 12.03.2025 / Supplier Dnipro Foods", screen.Wait("R-0012").Text);
+
+            Assert.Contains("== Feed (HubFeedPage) [menu] ==", Open(screen, "Feed").Text);
+            while (screen.Text.Contains("-- alert:"))
+                screen.Send("OK");
+            Assert.Contains("The city park reopens after repairs.", screen.Wait("City news").Text);
+            Assert.Contains("(ProfilePage)", Open(screen, "Profile").Wait("(ProfilePage)").Text);
+        }
+
+        [Fact]
+        public void Job31_OnATabletTheBelralioEntriesOpenBesideTheMenuAndOnlyThisAppsProcessTypesAreListed()
+        {
+            Environment.SetEnvironmentVariable("IDIOM", "Tablet");
+            try
+            {
+                using var phone = new Phone();
+                var screen = phone.SignIn();
+                Assert.DoesNotContain("Shipping", screen.Text);
+                Assert.IsType<SmartManager.View.TabletMainPage>(((Xamarin.Forms.NavigationPage)screen.App.MainPage).CurrentPage);
+                screen.Send($"row 1 {screen.RowOf("Chats")}");
+                Assert.Contains("(ChatsPage)", screen.Wait("(ChatsPage)").Text);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("IDIOM", null);
+            }
+        }
+    }
+}
