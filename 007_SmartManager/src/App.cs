@@ -60,7 +60,7 @@ namespace SmartManager
 
         public override bool AllowOffline => true;
 
-        public override string DefaultUrl => "https://demo-server.example/wsdemo/ws/webservice.asmx";
+        public override string DefaultUrl => Xamarin.Essentials.Preferences.Get("DEFAULTURLKEY", "https://demo-server.example/wsdemo/ws/webservice.asmx");
 
         public static string DemoUser => "demo1";
 

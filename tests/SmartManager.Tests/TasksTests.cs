@@ -11,16 +11,21 @@ namespace SmartManager.Tests
         static string Status(Phone phone, int id) => (string)phone.Task(id)["STATUS"];
 
         [Fact]
-        public void The_welcome_page_connects_a_project_while_the_demo_needs_its_own_server()
+        public void The_welcome_page_signs_in_to_the_demo_and_connects_a_project()
         {
+            using (var demo = new Phone())
+            {
+                Xamarin.Essentials.Preferences.Set("URLSKEY", null);
+                Xamarin.Essentials.Preferences.Set("URLKEY", null);
+                Xamarin.Essentials.Preferences.Set("DEFAULTURLKEY", demo.Server.BaseUrl);
+                demo.StartFresh().Tap("[Demo project]");
+                Assert.Contains("(DocsListPage)", demo.Screen.Wait("(DocsListPage)").Text);
+                Assert.Contains("demo1", demo.Server.Store.Requests.Last(r => r.Method == "AUTH.LOGIN").Params);
+            }
             using var phone = new Phone();
             Xamarin.Essentials.Preferences.Set("URLSKEY", null);
             Xamarin.Essentials.Preferences.Set("URLKEY", null);
             var screen = phone.StartFresh();
-
-            screen.Tap("[Demo project]");
-            Assert.Contains("[toast] Unable to connect to the server https://demo-server.example", phone.Output.ToString());
-            Assert.Contains("(WelcomePage)", screen.Text);
 
             screen.Tap("[Set up my project]");
             screen.Type("Web service address", phone.Server.BaseUrl);

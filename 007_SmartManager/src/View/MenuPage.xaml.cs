@@ -526,9 +526,9 @@ namespace SmartManager.View
 			{
 				var response = await WebRequestsService.GetProcessTypes();
 
-				WebRequestsService.SetProcessesQuota(response?.Types);
+				WebRequestsService.SetProcessesQuota(response.Types);
 
-				WmsStandard.App.AvailableTypes = response?.Types;
+				WmsStandard.App.AvailableTypes = response.Types;
 			}
 
 			var availableTypes = WmsStandard.App.AvailableTypes ?? new List<ProcessType>();
