@@ -571,6 +571,8 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
+		static Element Tappable(Element e) => e == null || (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true ? e : Tappable(e.Parent);
+
 		void View(Element element, int depth, Action tap)
 		{
 			if (element == null || element is VisualElement visual && !visual.IsVisible)
@@ -583,7 +585,9 @@ namespace Xamarin.Forms.Platform.Android
 			}
 			var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
 			var own = taps?.Count > 0 ? () => taps.ForEach(t => t.SendTapped((View)element)) : (Action)null;
-			tap = own ?? tap;
+			// On Android a tap a child takes reaches the MR.Gestures layout around it too.
+			var outer = element.GetType().Namespace != "MR.Gestures" && Tappable(element.Parent)?.GetType().Namespace == "MR.Gestures" ? tap : null;
+			tap = own != null && outer != null ? own + outer : own ?? tap;
 			var label = (element as Label)?.FormattedText?.Spans.Aggregate("", (text, span) => text + span.Text) ?? (element as Label)?.Text;
 			var text = element switch
 			{

@@ -1,6 +1,7 @@
 // Stands in for the product's back-end: what a scanned code does in a list of documents or of positions (WMS.DOCUMENTSCANQR,
 // WMS.POSITIONSCANCODE), and the attachments of documents and positions (added, listed, photos read as text).
-// A code is, in this order: the QRCODE or unique number of a row of the list -> that row (PROCESSTOLOCATE / ITEMTOLOCATE), and a row
+// A code is, in this order: the QRCODE, ID or unique number of a row of the list -> that row (PROCESSTOLOCATE / ITEMTOLOCATE; the
+// content sent with it, an offline change being synced, is saved into the row), and a row
 // that may change is also opened: its positions (OPENPOSITIONS / OPENCHILDPOS) where its type has them, else its form (SHOWEDITSCREEN);
 // the barcode of a list value that a field of the rows takes -> the rows that hold it, a document also through its positions
 // (PROCESSCOLLECTION / ITEMCOLLECTION); any other code, where rows may be added -> a new row that carries it as QRCODE and unique
@@ -26,9 +27,15 @@ namespace Server
             if (string.IsNullOrEmpty(code))
                 throw new Refused("The code is empty.");
             var unique = kind.Fields.Where(f => f.Unique && f.Type == "S").ToList();
-            var found = rows.FirstOrDefault(r => Same(Str(r, "QRCODE"), code) || unique.Any(f => Same(Str(r["CONTENT"], f.Key), code)));
+            var found = rows.FirstOrDefault(r => Same(Str(r, "QRCODE"), code) || Same(Str(r, "ID"), code) || unique.Any(f => Same(Str(r["CONTENT"], f.Key), code)));
             if (found != null)
             {
+                var sent = Obj(c.Params[item ? "Item" : "Process"]);
+                if (Obj(sent["CONTENT"]).Count > 0 && !Locked(c, found, item))
+                {
+                    sent["ID"] = Str(found, "ID");
+                    (found["CONTENT"], found["AUTOCOMPLETECONTENT"]) = Checked(c, kind, sent, found);
+                }
                 var row = Row(c, kind, found);
                 var open = !Locked(c, found, item);
                 var deeper = item ? Truthy(row["HasChildren"]) : (kind.Type["PROCESSITEMPROPERTIES"] as JsonObject)?.Any(t => string.IsNullOrEmpty(Str(t.Value, "ParentItemType"))) == true;

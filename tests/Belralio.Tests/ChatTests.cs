@@ -174,6 +174,7 @@ namespace Belralio.Tests
             screen.Tap("commented on your hub");
             Assert.Contains("== Hub (HubPage)", screen.Text);
             Assert.Contains("Looking for volunteers for the city clean-up.", screen.Text);
+            Assert.Contains("Count me in!", screen.Wait("Count me in!"));
         }
 
         [Fact]
@@ -258,6 +259,10 @@ namespace Belralio.Tests
             for (var i = 0; i < 50 && !phone.Server.Store.Requests.Any(r => r.Method == "REMINDERS.RETRIEVEALL"); i++)
                 Thread.Sleep(100);
             Assert.Contains(phone.Server.Store.Requests, r => r.Method == "REMINDERS.RETRIEVEALL");
+            for (var i = 0; i < 50 && !phone.Output.ToString().Contains("[notification 1]"); i++)
+                Thread.Sleep(100);
+            Assert.Contains("[notification 1] 2025-05-17", phone.Output.ToString());
+            Assert.Contains("City clean-up: Bring gloves", phone.Output.ToString());
         }
 
         [Fact]

@@ -186,6 +186,19 @@ namespace SmartManager.Tests
         }
 
         [Fact]
+        public void A_card_opens_on_the_first_tap_after_its_star_and_the_badge_counts_the_unread_tasks_down()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn().Wait("Answer the tax office");
+
+            screen.Send($"tap {screen.InRow("Answer the tax office", "(sm_star_border.png)")}");
+            Assert.DoesNotContain("(EditDocumentTaskAttachmentPage)", screen.Text);
+            screen.Send($"tap {screen.InRow("Answer the tax office", "(tap)")}");
+            Assert.Contains("(EditDocumentTaskAttachmentPage)", screen.Wait("(EditDocumentTaskAttachmentPage)").Text);
+            Assert.Contains("[badge] 5", phone.Output.ToString());
+        }
+
+        [Fact]
         public void Dragging_a_card_on_the_kanban_changes_its_status_but_not_for_a_generated_task()
         {
             using var phone = new Phone();

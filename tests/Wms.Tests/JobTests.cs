@@ -48,6 +48,9 @@ namespace Wms.Tests
             Assert.Contains("1. tab: Shipments *\n2. tab: Returns\n", wms.Text);
             Assert.Contains("Number SH-0001 / Customer Corner Shop", wms.Text);
             Assert.Equal("5", WmsStandard.Helpers.Settings.LastProcessType);
+            wms.Menu("Shipping");
+            wms.Send("menu");
+            Assert.Contains("(ProcessEditPage)", wms.More("Number SH-0001", "Edit"));
         }
 
         [Fact]

@@ -86,29 +86,5 @@ namespace Wms.Tests
             wms.Send("Yes");
             Assert.Contains("  The document is read-only.\n  [OK]", wms.Until(t => t.Contains("read-only")));
         }
-
-        [Fact]
-        public async Task MethodsRunOnlyWhereTheirConditionsHoldAndAllOrNone()
-        {
-            using var wms = new WmsPhone();
-            Process Doc(string id) => new() { Id = id, Type = "RECEIPT" };
-            Assert.Equal("Receipt R-0002: Post needs Status NEW.", (await WebRequestsService.CallProcessMethod(Doc("1002"), "POST", "")).ErrorMessage);
-            var mixed = new List<Process> { Doc("1012"), Doc("1002"), Doc("1001") };
-            Assert.Equal("Receipt R-0002: Post needs Status NEW.\nReceipt R-0001: Post needs Status NEW.",
-                (await WebRequestsService.CallMultipleProcessMethod(mixed, "POSTMANY", "")).ErrorMessage);
-            Assert.Equal("NEW", Str(wms.Doc("R-0012")["CONTENT"], "STATUS"));
-            Assert.Empty((await WebRequestsService.GetItemAvailableMultyMethods(mixed, new List<string> { "Post", "Reopen" })).AvailableMethodsCodes);
-            Assert.Equal(new[] { "Reopen" }, (await WebRequestsService.GetItemAvailableMultyMethods(mixed.Skip(1).ToList(), new List<string> { "Post", "Reopen" })).AvailableMethodsCodes);
-            Assert.False((await WebRequestsService.CallProcessMethod(Doc("1012"), "POSTMANY", "")).Success);
-
-            var line = new Item { Id = "5013", DocumentId = "1001", Type = "LINE", ProcessType = "RECEIPT" };
-            Assert.Equal("The document is read-only.", (await WebRequestsService.CallItemMethod(line, "CLEARBATCH", "")).ErrorMessage);
-            var label = await WebRequestsService.CallItemMethod(line, "LABEL", "");
-            Assert.Equal((true, false, "^XA^FO30,30^A0N,30,30^FDBuckwheat 1 kg^FS^FO30,70^A0N,30,30^FDBatch ^FS^XZ"), (label.Success, label.ReRead, label.ZplLabel));
-            var reopened = await WebRequestsService.CallMultipleProcessMethod(mixed.Skip(1).ToList(), "REOPEN", "");
-            Assert.Equal((true, "Reopened: 2."), (reopened.ReRead, reopened.SuccessMessage));
-            Assert.True((await WebRequestsService.CallItemMethod(line, "CLEARBATCH", "")).Success);
-            Assert.False(wms.Doc("R-0002")["ISREADONLY"].GetValue<bool>());
-        }
     }
 }

@@ -79,6 +79,7 @@ namespace Wms.Tests
 
             wms.Send("menu");
             Assert.Contains("(HubFeedPage)", wms.Tap("[feed_menu.png]"));
+            Assert.Contains("City news", wms.Until(t => t.Contains("City news")));
         }
 
         [Fact]

@@ -169,6 +169,7 @@ namespace Wms.Tests
 
             Scan(wms, "4820000000011");
             Assert.Equal(new[] { "R-0012", "R-0009", "R-0006", "R-0003" }, Numbers(wms.Until(t => !t.Contains("R-0011"))));
+            Assert.Contains("Loaded 4/4", wms.Text);
             Scan(wms, "4820000001025");
             Assert.Equal(new[] { "R-0012", "R-0003", "R-0001" }, Numbers(wms.Until(t => !t.Contains("R-0009"))));
 

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
+using Belralio.Model;
 using Belralio.Repository;
 using Plugin.LocalNotifications;
 
@@ -10,14 +12,14 @@ namespace Belralio.Helpers
     public static class ReminderService
     {
         /// <summary>
-        /// Fetches the reminders and cancels the notifications of the disabled ones.
+        /// Fetches the reminders, schedules a notification for each active one (its minutes before its start) and cancels those of the disabled ones.
         /// </summary>
         public static async Task SyncReminders()
         {
             var reminders = await RemindersRepository.GetReminders();
-            if (reminders?.DisabledReminders == null)
-                return;
-            foreach (var reminder in reminders.DisabledReminders)
+            foreach (var reminder in reminders?.ActiveReminders ?? new List<Reminder>())
+                CrossLocalNotifications.Current.Show(reminder.Name, reminder.Description, reminder.Id, reminder.Start.AddMinutes(-reminder.MinutesBefore));
+            foreach (var reminder in reminders?.DisabledReminders ?? new List<Reminder>())
                 CrossLocalNotifications.Current.Cancel(reminder.Id);
         }
     }

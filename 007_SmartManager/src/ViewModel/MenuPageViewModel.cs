@@ -116,6 +116,7 @@ namespace SmartManager.ViewModel
                 new FolderHelper().ResetRealmFolders(await FolderRepository.GetFolders(DocumentFilter.GetInstance()));
             }
             ResetFoldersFromCache();
+            DocumentFilter.GetInstance().AllUnreadedCount = InboxItems.FirstOrDefault(i => i.Code == string.Empty)?.Count ?? 0;
         }
 
         /// <summary>

@@ -58,13 +58,12 @@ namespace WmsStandard.View
                 // that call must unlock too.
                 Detail.Navigation.LockNavigation();
 
-                var page = new ProcessPage(selectedProcess);
                 // Duplicates are found by title only, so two processes sharing a title count as
                 // the same page.
                 var isProcessPageExists = Detail.Navigation.NavigationStack.Any(p =>
-                    p is ProcessPage pp && pp.ViewModel.TitleText.CompareEx(page.ViewModel.TitleText));
+                    p is ProcessPage pp && pp.ViewModel.TitleText.CompareEx(selectedProcess.TitleText));
 
-                NavigationPage(page, null, isProcessPageExists);
+                NavigationPage(isProcessPageExists ? null : new ProcessPage(selectedProcess), null, isProcessPageExists);
             });
 
             MessagingCenter.Subscribe<ApplicationBase,
@@ -77,11 +76,10 @@ namespace WmsStandard.View
 
                     Detail.Navigation.LockNavigation();
 
-                    var page = new BaseProcessPage(firstProcess.Value);
                     var isProcessPageExists = Detail.Navigation.NavigationStack.Any(p =>
-                        p is BaseProcessPage pp && pp.Title.CompareEx(page.Title));
+                        p is BaseProcessPage pp && pp.Title.CompareEx(firstProcess.Value.FirstOrDefault()?.ProcessProperties.ProcessGroupName));
 
-                    NavigationPage(null, page, isProcessPageExists);
+                    NavigationPage(null, isProcessPageExists ? null : new BaseProcessPage(firstProcess.Value), isProcessPageExists);
                 });
 
             MessagingCenter.Subscribe<ApplicationBase>(this, Messages.OpenSettings,

@@ -124,6 +124,7 @@ namespace WmsStandard.ViewModel
             if (result.ItemList != null)
             {
                 HasMoreData = result.ItemList.HasMoreData;
+                SetRowsLoaded(result.ItemList.ShowLoadQuantity, result.ItemList.LoadTitle, result.ItemList.TotalPositionQuantity, result.ItemList.RemainPositionQuantity);
                 ResetElements(result.ItemList.ProcessPositionsList?.Select(i => createRow(i, result.ItemList.ProcessItemsProperties)));
                 ReReadCellar();
             }

@@ -96,6 +96,7 @@ namespace WmsStandard.ViewModel
             if (result.ProcessList != null)
             {
                 HasMoreData = result.ProcessList.HasMoreData;
+                SetRowsLoaded(result.ProcessList.ShowLoadQuantity, result.ProcessList.LoadTitle, result.ProcessList.TotalProcessCount, result.ProcessList.RemainProcessCount);
                 ResetElements(result.ProcessList.ProcessesList?.Select(p => createRow(p, result.ProcessList.ProcessesProperties)));
                 ReReadCellar();
             }
