@@ -44,17 +44,23 @@ namespace Belralio
 
         DateTime _lastPropertiesLoad;
 
-        protected override void Initialize()
+        /// <summary>The view model factories that Belralio's pages get from DependencyService, also where another app shows them.</summary>
+        public static void RegisterFactories()
         {
-            base.Initialize();
-
-            DependencyService.Register<Common.CoreStandard.ViewModel.WelcomeViewModel, Belralio.ViewModel.WelcomeViewModel>();
             DependencyService.Register<IHubViewModelFactory, HubViewModelFactory>();
             DependencyService.Register<IChannelViewModelFactory, ChannelViewModelFactory>();
             DependencyService.Register<IHubListViewModelFactory, HubListViewModelFactory>();
             DependencyService.Register<IProfileViewModelFactory, ProfileViewModelFactory>();
             DependencyService.Register<IUserChannelViewModelFactory, UserChannelViewModelFactory>();
             DependencyService.Register<IMessageViewModelFactory, MessageViewModelFactory>();
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+
+            DependencyService.Register<Common.CoreStandard.ViewModel.WelcomeViewModel, Belralio.ViewModel.WelcomeViewModel>();
+            RegisterFactories();
 
             // Runs after each sign-in: reloads properties, picks the first available channel,
             // starts the push connection and, on Android with relocation enabled, forwards

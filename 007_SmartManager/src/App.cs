@@ -90,12 +90,7 @@ namespace SmartManager
             setGlobalResources();
             base.Initialize();
             DependencyService.Register<Common.CoreStandard.ViewModel.AuthenticationViewModel, ViewModel.AuthenticationViewModel>();
-            DependencyService.Register<Belralio.Factory.IHubViewModelFactory, Belralio.Factory.HubViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IChannelViewModelFactory, Belralio.Factory.ChannelViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IHubListViewModelFactory, Belralio.Factory.HubListViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IProfileViewModelFactory, Belralio.Factory.ProfileViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IUserChannelViewModelFactory, Belralio.Factory.UserChannelViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IMessageViewModelFactory, Belralio.Factory.MessageViewModelFactory>();
+            Belralio.App.RegisterFactories();
             MessagingCenter.Subscribe<ApplicationBase>(this, "AuthenticationComplete", async @base =>
             {
                 // The Belralio entries of the menu (feed, chats, profile) read the channel as the Belralio app sets it.

@@ -58,11 +58,7 @@ namespace WmsStandard
             Common.CoreStandard.Helpers.Settings.CheckNetworkStatus = true;
             Common.CoreStandard.Helpers.Settings.SaveLocalOfflineUserCredentials = true;
             DependencyService.Register<Common.CoreStandard.ViewModel.WelcomeViewModel, WmsStandard.ViewModel.WelcomeViewModel>();
-            DependencyService.Register<Belralio.Factory.IHubViewModelFactory, Belralio.Factory.HubViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IChannelViewModelFactory, Belralio.Factory.ChannelViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IHubListViewModelFactory, Belralio.Factory.HubListViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IProfileViewModelFactory, Belralio.Factory.ProfileViewModelFactory>();
-            DependencyService.Register<Belralio.Factory.IUserChannelViewModelFactory, Belralio.Factory.UserChannelViewModelFactory>();
+            Belralio.App.RegisterFactories();
             AvailableTypes = new List<WmsStandard.Model.ProcessType>();
             MemorizedItemFields = new Dictionary<string, object>();
             MemorizedProcessFields = new Dictionary<string, object>();

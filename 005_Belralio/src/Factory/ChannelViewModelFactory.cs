@@ -6,7 +6,7 @@ namespace Belralio.Factory
     /// <summary>
     /// Lower-cases the key and Code on every fetch, so channel codes compare case-insensitively.
     /// </summary>
-    public class ChannelViewModelFactory : ViewModelFactoryBase<string, ChannelViewModel>, IChannelViewModelFactory
+    class ChannelViewModelFactory : ViewModelFactoryBase<string, ChannelViewModel>, IChannelViewModelFactory
     {
         public override ChannelViewModel GetViewModel(string key)
         {

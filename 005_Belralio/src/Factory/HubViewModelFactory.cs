@@ -11,7 +11,7 @@ namespace Belralio.Factory
     /// <summary>
     /// Caches one HubViewModel per hub id and marks cached hubs rehubed by the current channel.
     /// </summary>
-    public class HubViewModelFactory : ViewModelFactoryBase<string, HubViewModel>, IHubViewModelFactory
+    class HubViewModelFactory : ViewModelFactoryBase<string, HubViewModel>, IHubViewModelFactory
     {
         public HashSet<string> RehubedIds { get; } = new HashSet<string>();
 

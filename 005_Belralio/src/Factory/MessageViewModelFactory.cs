@@ -6,7 +6,7 @@ namespace Belralio.Factory
     /// <summary>
     /// Message view models cached by string id.
     /// </summary>
-    public class MessageViewModelFactory : ViewModelFactoryBase<string, MessageViewModel>, IMessageViewModelFactory
+    class MessageViewModelFactory : ViewModelFactoryBase<string, MessageViewModel>, IMessageViewModelFactory
     {
     }
 }

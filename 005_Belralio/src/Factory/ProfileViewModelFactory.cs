@@ -6,7 +6,7 @@ namespace Belralio.Factory
     /// <summary>
     /// Profile view models cached by string key.
     /// </summary>
-    public class ProfileViewModelFactory : ViewModelFactoryBase<string, ProfileViewModel>, IProfileViewModelFactory
+    class ProfileViewModelFactory : ViewModelFactoryBase<string, ProfileViewModel>, IProfileViewModelFactory
     {
     }
 }

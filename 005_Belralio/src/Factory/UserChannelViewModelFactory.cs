@@ -3,7 +3,7 @@ using Belralio.ViewModel;
 
 namespace Belralio.Factory
 {
-    public class UserChannelViewModelFactory : ViewModelFactoryBase<string, UserChannelViewModel>, IUserChannelViewModelFactory
+    class UserChannelViewModelFactory : ViewModelFactoryBase<string, UserChannelViewModel>, IUserChannelViewModelFactory
     {
         /// <summary>
         /// Keyed by channel Code; the factory delegate runs only when the code is not yet cached.
