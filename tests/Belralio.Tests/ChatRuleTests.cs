@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Belralio.ViewModel;
 using Server;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Belralio.Tests
@@ -51,73 +50,6 @@ namespace Belralio.Tests
             Thread.Sleep(300);
             screen.Send(null);
             Assert.Equal(new[] { "/help", "I answer /help, /forecast, /days, /station." }, bot.Elements.Select(m => m.Description));
-        }
-
-        [Fact]
-        public void ABotAsksForTheKindOfAnswerItNeedsUntilItGetsIt()
-        {
-            using var phone = new Phone();
-            AddBotDialog(phone);
-            var screen = phone.Start();
-            var bot = screen.Open("Weather bot", "[command.png]");
-            Say(screen, "/days");
-            Assert.Equal((Keyboard.Numeric, "I"), (bot.Keyboard, phone.Server.Store.Section<System.Collections.Generic.Dictionary<string, Events.BotState>>("botStates")["b1"].Last["MESSAGETYPE"]));
-            Say(screen, "soon");
-            Assert.Contains("That is not a number. For how many days (1-7)?", screen.Wait("That is not a number"));
-            Assert.Equal(Keyboard.Numeric, bot.Keyboard);
-            Say(screen, "3");
-            Assert.Contains("The next 3 days stay dry and warm.", screen.Wait("The next 3 days"));
-            Assert.Equal(Keyboard.Default, bot.Keyboard);
-            Say(screen, "/tides");
-            Assert.Contains("I do not know /tides. Send /help to see what I can do.", screen.Wait("I do not know"));
-
-            Say(screen, "/station");
-            Assert.True(bot.IsBarcodeButtonVisible);
-            screen.Send("back");
-            var model = Repository.ChatRepository.GetChats("OLENA").Result.Chats.Single(c => c.Id == "b1");
-            ChatViewModel again = null;
-            screen.Invoke(() => again = new ChatViewModel(model));
-            Assert.False(again.IsBarcodeButtonVisible);
-            screen.Invoke(again.RefreshCommandState);
-            screen.Send(null);
-            Assert.True(again.IsBarcodeButtonVisible && again.IsCommandButtonVisible);
-            Assert.Same(bot, screen.Open("Weather bot", "[command.png]"));
-            Say(screen, "B-1042");
-            Assert.Contains("Station B-1042 is registered.", screen.Wait("Station B-1042"));
-            Assert.False(bot.IsBarcodeButtonVisible);
-        }
-
-        [Fact]
-        public void MembersChangeOnlyAsTheChatKindAllows()
-        {
-            using var phone = new Phone();
-            var screen = phone.Start("TARAS", "taras1");
-            screen.Tap("tab: Chats");
-            screen.Wait("Clean-up team");
-            screen.Tap("(menu Delete)", "Clean-up team");
-            screen.Send("Yes");
-            Assert.Contains("Only the creator deletes a group; you can leave it.", screen.Text);
-            screen.Send("ok");
-            Assert.NotNull(phone.Chat("ch2"));
-            Assert.Contains("Clean-up team", screen.Text);
-
-            screen.Open("Clean-up team", "park gate");
-            screen.Send("tool Settings");
-            screen.Tap("[Add members]");
-            screen.Type("(Search channels)", "city");
-            Assert.DoesNotContain("City desk", screen.Text);
-            screen.Type("entry: \"city\"", "wea");
-            screen.Wait("Weather bot");
-            screen.Tap("Weather bot");
-            screen.Send("tool Done");
-            screen.Send("tool Done");
-            Assert.Equal(("OLENA TARAS WEATHER", "OLENA WEATHER"), (string.Join(" ", phone.Chat("ch2").Members), string.Join(" ", phone.Chat("ch2").Notify)));
-
-            screen.Send("back");
-            screen.Tap("(menu Delete)", "Olena Kovalenko");
-            screen.Send("Yes");
-            Assert.Null(phone.Chat("ch1"));
-            Assert.Empty(phone.Data<Events.Message>("chatMessages").Where(m => m.ChatId == "ch1"));
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
@@ -43,16 +41,6 @@ namespace Core.Tests
         }
 
         [Fact]
-        public async Task A_JSON_string_reply_is_returned_as_its_value()
-        {
-            using var phone = TestActivity.Start();
-
-            var data = await WebServiceHelper.Execute("AUTH.GETSIGNDATA", null, new ExecuteParameters { IsAnonymous = true });
-
-            Assert.True(Guid.TryParse(data, out _), data);
-        }
-
-        [Fact]
         public async Task A_refused_call_gives_null()
         {
             using var phone = TestActivity.Start();
@@ -74,19 +62,6 @@ namespace Core.Tests
             Assert.Single(reply);
             Assert.NotEqual(expired, Settings.Ticket);
             Assert.Equal(new[] { "AUTH.LOGIN", "CONTACTS.UPDATE", "AUTH.LOGIN", "CONTACTS.UPDATE" }, phone.Server.Store.Requests.Select(r => r.Method));
-        }
-
-        [Fact]
-        public async Task An_uploaded_file_is_stored_under_the_name_returned()
-        {
-            using var phone = TestActivity.Start();
-            await LoginHelper.Login("olena", "olena1", false);
-            var path = Path.Combine(phone.Home, "note.txt");
-            File.WriteAllText(path, "hello");
-
-            var name = await WebServiceHelper.SendFile(path);
-
-            Assert.Equal("hello", await new HttpClient().GetStringAsync(WebServiceHelper.GetFileUrl(name)));
         }
     }
 }

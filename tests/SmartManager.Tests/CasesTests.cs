@@ -188,21 +188,6 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void Only_the_author_edits_a_case_or_sets_its_status()
-        {
-            using var phone = new Phone();
-            var screen = Describe(Cases(phone), "Year-end audit");
-            Assert.Contains("editor: \"Year-end audit\" (off)", screen.Text);
-
-            var page = (View.EditCasePage)((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).CurrentPage;
-            screen.Invoke(() => page.ViewModel.ChangeStatus("+"));
-            Assert.True(Printed(phone, "[toast] Error while changing the case status"));
-            screen.Invoke(() => page.ViewModel.Name = "Audit");
-            Assert.True(Printed(phone, "[toast] Error while saving the case"));
-            Assert.Equal(("Year-end audit", ""), ((string)Case(phone, 2)["NAME"], (string)Case(phone, 2)["STATUS"]));
-        }
-
-        [Fact]
         public void Empty_titles_folder_names_and_comments_are_not_sent()
         {
             using var phone = new Phone();

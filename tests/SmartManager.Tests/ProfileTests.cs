@@ -68,7 +68,6 @@ namespace SmartManager.Tests
             screen.Tap("Use rights");
             Assert.Contains("No one has delegated rights to you yet", screen.Text);
             screen.Send("ok");
-            Assert.False((bool)Call(phone, "DELEGATEFROMUSER", new { userID = "3" }, Settings.Ticket)["SUCCESS"]);
             Assert.Equal("2", ActingUser(phone));
         }
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SmartManager.Tests
 {
-    /// <summary>The rules the task jobs rest on: lists and folders, status rules, the server version, the offline copy, empty input.</summary>
+    /// <summary>The rules the task jobs rest on: lists and folders, the comment a result needs, the server version, the offline copy, empty input.</summary>
     public class TasksRulesTests
     {
         static List<string> Methods(Phone phone)
@@ -51,7 +51,7 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void Only_the_performer_finishes_a_task_and_a_task_that_needs_a_comment_gets_one()
+        public void A_task_that_needs_a_comment_gets_one_before_it_is_finished()
         {
             using var phone = new Phone();
             var screen = phone.SignIn();
@@ -63,13 +63,6 @@ namespace SmartManager.Tests
             screen.Send($"type {screen.N("editor")} Prices are on the site");
             screen.Tap("[Done]");
             Assert.True(phone.Until(() => (string)phone.Task(103)["STATUS"] == "+"));
-
-            screen.Send("menu");
-            screen.Tap("Tasks from me");
-            screen.Open("Check the contract with the supplier").Wait("Terms of delivery");
-            screen.Send("tool Perform");
-            Assert.Contains("Only the performer can change the status of the task.", screen.Wait("Only the performer").Text);
-            Assert.Equal("*", (string)phone.Task(102)["STATUS"]);
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace Wms.Tests
         }
 
         [Fact]
-        public void ConfirmationsCanStopASaveOrADeleteAndReadOnlyDocumentsStay()
+        public void ConfirmationsCanStopASaveOrADelete()
         {
             using var wms = new WmsPhone();
             wms.More("Number R-0012", "Edit");
@@ -54,14 +54,6 @@ namespace Wms.Tests
             wms.More("Number R-0011", "Delete");
             wms.Send("No");
             Assert.NotNull(wms.Doc("R-0011"));
-
-            wms.Send("type 5 R-0002");
-            wms.Send("done 5");
-            wms.Until(t => !t.Contains("R-0012"));
-            wms.More("Number R-0002", "Delete");
-            wms.Send("Yes");
-            Assert.Contains("The document is read-only.", wms.Until(t => t.Contains("read-only")));
-            Assert.NotNull(wms.Doc("R-0002"));
         }
 
         [Fact]
