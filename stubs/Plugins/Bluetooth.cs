@@ -1,4 +1,5 @@
-// Stand-in for Plugin.Bluetooth: the phone has no adapter unless a test adds paired devices to PairedDevices.
+// Stand-in for Plugin.Bluetooth: the phone has an adapter while PairedDevices holds a device: the printer whose address BLUETOOTH_PRINTER
+// names (for example AC:3F:A4:00:11:22), and those a test adds.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -27,6 +28,12 @@ namespace Plugin.Bluetooth
     {
         public static List<IBluetoothDevice> PairedDevices { get; } = new List<IBluetoothDevice>();
 
+        static CrossBluetooth()
+        {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("BLUETOOTH_PRINTER")))
+                PairedDevices.Add(new PairedPrinter(Environment.GetEnvironmentVariable("BLUETOOTH_PRINTER")));
+        }
+
         public static IBluetooth Current => new Adapter();
 
         class Adapter : IBluetooth
@@ -36,5 +43,15 @@ namespace Plugin.Bluetooth
             public Task<IEnumerable<IBluetoothDevice>> GetPairedDevices() => Task.FromResult<IEnumerable<IBluetoothDevice>>(PairedDevices.ToArray());
             public void Dispose() { }
         }
+    }
+
+    /// <summary>A paired printer: it connects whenever asked; LinkOS's stand-in takes what is sent to its address.</summary>
+    public class PairedPrinter : IBluetoothDevice
+    {
+        public PairedPrinter(string address) => Address = address;
+
+        public string Address { get; }
+        public bool IsConnected { get; private set; }
+        public Task Connect() => Task.FromResult(IsConnected = true);
     }
 }

@@ -445,7 +445,7 @@ namespace Server
                 Added(c, stored, item);
             }
             (stored["CONTENT"], stored["AUTOCOMPLETECONTENT"]) = (content, names);
-            return new { SUCCESS = true, PRINTLABELS = Array.Empty<string>() };
+            return new { SUCCESS = true };
         });
 
         [Method("WMS.SAVEDOCUMENT")]
@@ -499,7 +499,7 @@ namespace Server
             }).ToList();
             foreach (var (stored, (content, names)) in changes)
                 (stored["CONTENT"], stored["AUTOCOMPLETECONTENT"]) = (content, names);
-            return new { SUCCESS = true, SUCCESSMESSAGE = $"Changed: {changes.Count}.", PRINTLABELS = Array.Empty<string>() };
+            return new { SUCCESS = true, SUCCESSMESSAGE = $"Changed: {changes.Count}." };
         });
 
         [Method("WMS.MULTEDIT.PROCESSSAVE")]

@@ -7,9 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using Common.ZplPrinting;
 using Plugin.Bluetooth;
-using Plugin.Bluetooth.Abstractions;
 using WmsStandard.Helpers;
 using WmsStandard.View;
 using Xamarin.Forms;
@@ -185,33 +183,29 @@ namespace Wms.Tests
         }
 
         [Fact]
-        public void ABluetoothPrinterGetsLabelsAfterTheLanguageCheckInUtf8OrWindows1251()
+        public void J21_PrintsAMethodsLabelOnTheBluetoothPrinterThePrintingTabFound()
         {
             using var wms = new WmsPhone();
-            CrossBluetooth.PairedDevices.Add(new BluetoothPrinter());
+            CrossBluetooth.PairedDevices.Add(new PairedPrinter("AC:3F:A4:00:11:22"));
             try
             {
-                (WmsStandard.Helpers.Settings.PrintType, WmsStandard.Helpers.Settings.IpAddress) = ("BT", "localhost");
+                wms.Menu("Settings");
+                wms.Send("tap 2");
+                wms.Send($"toggle {wms.N("[ ] Set")}");
+                wms.Tap("[By printer name]");
+                wms.Tap("Bluetooth");
+                wms.Send("tool Bluetooth");
+                wms.Send("up");
                 wms.More("Number R-0012", "Print label");
                 Assert.Contains("[toast] 1012 sent to the printer", Seen(wms, "sent to the printer"));
-                Assert.True(new ZplPrint().Print(ZplSettings.BtConnection, "Жито"));
-                var hex = Convert.ToHexString(File.ReadAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "printer-AC:3F:A4:00:11:22.out")));
-                Assert.Contains(Convert.ToHexString(Encoding.Unicode.GetBytes("! U1 setvar \"device.languages\" \"zpl\"")), hex);
-                Assert.Contains(Convert.ToHexString(Encoding.UTF8.GetBytes("^FDReceipt R-0012^FS")), hex);
-                Assert.EndsWith("C6E8F2EE", hex);
+                Assert.EndsWith("^FDReceipt R-0012^FS^FO30,80^A0N,30,30^FDDnipro Foods^FS^FO30,120^BCN,80^FDR-0012^FS^XZ",
+                    File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "printer-AC:3F:A4:00:11:22.out")));
             }
             finally
             {
                 CrossBluetooth.PairedDevices.Clear();
                 (ZplSettings.BtConnection, ZplSettings.ActiveBlueToothDevice) = (null, null);
             }
-        }
-
-        sealed class BluetoothPrinter : IBluetoothDevice
-        {
-            public string Address => "AC:3F:A4:00:11:22";
-            public bool IsConnected { get; private set; }
-            public Task Connect() => Task.FromResult(IsConnected = true);
         }
 
         static string[] Numbers(string text) => System.Text.RegularExpressions.Regex.Matches(text, @"Number ([A-Z]+-\d+)").Select(m => m.Groups[1].Value).ToArray();

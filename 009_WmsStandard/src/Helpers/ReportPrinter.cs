@@ -18,9 +18,9 @@ namespace WmsStandard.Helpers
         {
             var zplPrint = new ZplPrint();
             await Task.Delay(100);
-            // The custom print address is used only when a custom print type is on and the mode is
-            // not BT; otherwise the WMS IP address is used.
-            var ip = Common.ZplPrinting.Helpers.Settings.CustomPrintType && !Text.CompareEx(Settings.PrintType, "BT")
+            // The custom print address (for BT the Bluetooth printer's) is used when a custom print
+            // type is on; otherwise the WMS IP address is used.
+            var ip = Common.ZplPrinting.Helpers.Settings.CustomPrintType
                 ? Common.ZplPrinting.Helpers.Settings.PrintAddress
                 : Settings.IpAddress;
             if (!string.IsNullOrWhiteSpace(ip))
@@ -43,8 +43,8 @@ namespace WmsStandard.Helpers
                 }
                 else
                 {
-                    // Even the Bluetooth path needs this address to be reachable before it prints.
-                    bool isReachable = await CrossConnectivity.Current.IsReachable(ip);
+                    // A network address must be reachable; a Bluetooth address is no host to look up.
+                    bool isReachable = Text.CompareEx(Settings.PrintType, "BT") || await CrossConnectivity.Current.IsReachable(ip);
                     if (!isReachable)
                     {
                         return;
