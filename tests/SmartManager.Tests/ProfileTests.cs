@@ -14,11 +14,11 @@ namespace SmartManager.Tests
     /// <summary>Jobs 27-30 and the tablet: delegation, settings, a pushed task, the tablet's main page.</summary>
     public class ProfileTests
     {
-        static ConsoleScreen Settings_(ConsoleScreen screen)
+        static ConsoleScreen Settings_(ConsoleScreen screen, string signOut = "Sign out")
         {
             screen.Send("menu");
             screen.Tap("(tap)");
-            return screen.Wait("Sign out");
+            return screen.Wait(signOut);
         }
 
         static string ActingUser(Phone phone)
@@ -114,16 +114,17 @@ namespace SmartManager.Tests
             screen.Send($"toggle {screen.N("switch", "Offline mode")}");
             screen.Send("tool Done");
 
-            screen = Settings_(phone.StartFresh().Wait("(DocsListPage)"));
-            Assert.Contains("Choose a language: Ukrainian", screen.Text);
-            Assert.Contains("Choose a template: Compact", screen.Text);
-            Assert.Matches(@"Offline mode\n\s+\d+\. switch: on", screen.Text);
-            Assert.Contains("Signature type: Mobile ID", screen.Text);
+            screen = Settings_(phone.StartFresh().Wait("(DocsListPage)"), "Вийти");
+            Assert.Contains("== Налаштування (SettingsPage) ==", screen.Text);
+            Assert.Contains("Оберіть мову: Українська", screen.Text);
+            Assert.Contains("Оберіть шаблон: Компактний", screen.Text);
+            Assert.Matches(@"Автономний режим\n\s+\d+\. switch: on", screen.Text);
+            Assert.Contains("Тип підпису: Mobile ID", screen.Text);
             Assert.Equal("uk", Settings.Culture);
 
             int Stored() { var n = -1; screen.Invoke(() => n = Helpers.RealmHelper.GetInstance().All<Model.Folder>().Count()); return n; }
             Assert.True(Stored() > 0);
-            screen.Tap("Sign out");
+            screen.Tap("Вийти");
             screen.Send("ok");
             Assert.Equal(0, Stored());
             Assert.Contains("(LoginPage)", screen.Text);
