@@ -98,6 +98,7 @@ namespace Belralio
             });
 
             BelralioResources.Culture = new CultureInfo(Common.CoreStandard.Helpers.Settings.Culture);
+            Common.CoreStandard.Properties.Resources.Culture = BelralioResources.Culture;
 
             // Cached view models belong to the old service, so every factory is cleared when the
             // service URL changes.

@@ -111,6 +111,7 @@ namespace SmartManager
             SmartManager.Properties.Resources.Culture = culture;
             EUSignStandardCommon.Properties.Resources.Culture = culture;
             FormioEngineStandard.Properties.Resources.Culture = culture;
+            Belralio.Resources.BelralioResources.Culture = culture;
             // Payloads arrive through MessagingCenter so that push services and the SignalR
             // handler share one path into onNotificationReceived.
             MessagingCenter.Subscribe<ApplicationBase,NotificationPayload>(this, "IncomingPayloadReceived",(sender, payload) =>

@@ -65,6 +65,8 @@ namespace WmsStandard
             var ci = new CultureInfo(Common.CoreStandard.Helpers.Settings.Culture);
             WmsResources.Culture = ci;
             FormioEngineStandard.Properties.Resources.Culture = ci;
+            Common.CoreStandard.Properties.Resources.Culture = ci;
+            Belralio.Resources.BelralioResources.Culture = ci;
 
             MessagingCenter.Subscribe(this, "AuthenticationComplete",
             (ApplicationBase s) =>
