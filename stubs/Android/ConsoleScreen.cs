@@ -28,7 +28,7 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public sealed class ConsoleScreen
 	{
-		const string Help = "commands: tap N, hold N, drag N K COLUMN, type N TEXT, done N, pick N ITEM, toggle N, row N K, scroll N, pull N, tool NAME, back, up, menu, open URL, scan CODE, network on|off, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
+		const string Help = "commands: tap N, hold N, drag N K COLUMN, type N TEXT, done N, pick N ITEM, toggle N, row N K, swipe N K, scroll N, pull N, tool NAME, back, up, menu, open URL, scan CODE, network on|off, show, quit; a dialog takes ok, cancel, a button's text or a prompt's text";
 
 		readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
 		readonly TextWriter _output;
@@ -277,7 +277,8 @@ namespace Xamarin.Forms.Platform.Android
 					case "row": Row(Item(words).Rows ?? throw new Refusal("no rows there"), words.Length > 2 ? words[2] : ""); break;
 					case "tool": Tool(line.Substring(4).Trim()); break;
 					case "scroll": Scroll(Item(words).Element as ListView ?? throw new Refusal("not a list")); break;
-					case "pull": (Item(words).Element as ListView ?? throw new Refusal("not a list")).BeginRefresh(); break;
+					case "swipe": Swipe(Item(words).Element as SfListView ?? throw new Refusal("not a list that swipes"), words.Length > 2 ? words[2] : ""); break;
+					case "pull": Pull(Item(words).Element); break;
 					case "back": Back(); break;
 					case "up": (_path.OfType<NavigationPage>().LastOrDefault(n => ((INavigationPageController)n).StackDepth > 1) ?? throw new Refusal("no [<] here")).PopAsync(); break;
 					case "menu": Menu(); break;
@@ -357,6 +358,25 @@ namespace Xamarin.Forms.Platform.Android
 				default: throw new Refusal("nothing to toggle there");
 			}
 		}
+
+		/// <summary>Swipes the K-th row of the list (counted as its rows are); its swipe template's views show in the row.</summary>
+		void Swipe(SfListView list, string k)
+		{
+			var rows = ((ILayoutController)list).Children.OfType<SfListViewItem>().Where(i => !(i is SfHeaderItem)).ToList();
+			if (!list.SwipeItem(int.TryParse(k, out var n) && n >= 1 && n <= rows.Count ? rows[n - 1].ItemData : throw new Refusal("no row " + k)))
+				throw new Refusal("the row does not swipe");
+		}
+
+		/// <summary>Pulls the list down: a ListView refreshes itself, any other list the RefreshView around it, as its renderer sets IsRefreshing.</summary>
+		void Pull(Element element)
+		{
+			if (element is ListView list)
+				list.BeginRefresh();
+			else
+				((IElementController)(Refresher(element) ?? throw new Refusal("not a list to pull"))).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+		}
+
+		static RefreshView Refresher(Element e) => e == null || e is RefreshView ? (RefreshView)e : Refresher(e.Parent);
 
 		/// <summary>A long press: the element's long-press commands (MR.Gestures layouts) run.</summary>
 		void Hold(Element element)
@@ -673,6 +693,11 @@ namespace Xamarin.Forms.Platform.Android
 						if (!(item is SfHeaderItem))
 							Row(rows, depth + 1, () => list.TapItem(item.ItemData));
 						View(item.Content, depth + 2, item is SfHeaderItem ? null : rows.Last());
+						if (item.SwipeView != null)
+						{
+							Line(depth + 1, "swiped:");
+							View(item.SwipeView, depth + 2, null);
+						}
 					}
 					break;
 				case Kanban kanban:

@@ -11,7 +11,9 @@ namespace EUSignStandardCommon.Model
         public bool IsTest { get; set; }
     }
 
-    public enum Operators { ASOperator, KSOperator, VFOperator, Kyivstar, lifecell, kyivstar, vodafone }
+    /// <summary>The mobile ID operators. SmartManager's settings name them ASOperator, KSOperator, VFOperator (and Kyivstar), the sign-in page lifecell,
+    /// kyivstar, vodafone: each operator is one value (the number the server stand-in's data.json stores) under both names; Enum.GetName gives the first.</summary>
+    public enum Operators { lifecell = 4, kyivstar, vodafone, ASOperator = lifecell, KSOperator = kyivstar, VFOperator = vodafone, Kyivstar = kyivstar }
 
     public class MobileID
     {

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Syncfusion.DataSource.Extensions;
 using Xamarin.Forms;
 
@@ -40,6 +41,9 @@ namespace Syncfusion.ListView.XForms
 	{
 		public ItemType ItemType { get; internal set; }
 		public object ItemData { get; internal set; }
+
+		/// <summary>The right swipe template's view while the row is swiped, else null.</summary>
+		public View SwipeView { get; internal set; }
 	}
 
 	public class HeaderItem : ListViewItem { }
@@ -165,6 +169,24 @@ namespace Syncfusion.ListView.XForms
 				SelectionController.HandleTap(itemData);
 			else if (AllowGroupExpandCollapse)
 				ToggleGroup(group, !_collapsed.Contains(group.Key));
+		}
+
+		/// <summary>Swipes a realised record as a finger would: SwipeStarted, then, unless a handler cancels it, the right swipe template
+		/// shows on that row (on one row at a time). False when the row does not swipe.</summary>
+		public bool SwipeItem(object itemData)
+		{
+			var row = Children.OfType<ListViewItem>().FirstOrDefault(i => i.ItemType == ItemType.Record && Equals(i.ItemData, itemData));
+			var args = new SwipeStartedEventArgs { ItemData = itemData };
+			if (row == null || !AllowSwiping || RightSwipeTemplate == null)
+				return false;
+			SwipeStarted?.Invoke(this, args);
+			if (args.Cancel)
+				return false;
+			foreach (var item in Children.OfType<ListViewItem>())
+				item.SwipeView = null;
+			row.SwipeView = Realise(RightSwipeTemplate, itemData);
+			row.SwipeView.BindingContext = itemData;
+			return true;
 		}
 
 		public void CollapseGroup(GroupResult group) => ToggleGroup(group, true);

@@ -161,16 +161,15 @@ namespace SmartManager.Tests
             screen.Tap("Insurance");
             Assert.Contains("Office move", screen.Wait("(CasesPage)").Wait("Office move").Text);
 
-            var menu = (View.MenuPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Flyout;
-            var cases = menu.ViewModel.MenuItems.OfType<ViewModel.MenuCaseItemViewModel>();
-            screen.Invoke(() => menu.ViewModel.DeleteCaseFolder(cases.First(i => i.Name == "Projects")));
-            Assert.True(System.Threading.SpinWait.SpinUntil(() =>
-            {
-                var names = "";
-                screen.Invoke(() => names = string.Join(",", cases.Select(i => i.Name)));
-                return names == "Insurance";
-            }, 10000));
-            Assert.DoesNotContain(Section(phone, "smCaseFolders"), f => (string)f["NAME"] == "Projects");
+            // Job 3: the menu deletes a case folder swiped aside; other rows do not swipe; a pull shows the folders as the server has them.
+            screen.Send("menu");
+            screen.Send($"swipe {screen.N("list")} 1");
+            Assert.Contains("? the row does not swipe", phone.Output.ToString());
+            screen.Send($"swipe {screen.N("list")} {screen.RowOf("Projects")}");
+            screen.Tap("(tap)", "swiped:");
+            Assert.True(phone.Until(() => !Section(phone, "smCaseFolders").Any(f => (string)f["NAME"] == "Projects")));
+            Assert.Matches(@"Cases\n.*\n.*Insurance\n.*\n.*Analytics\n.*\n.*Projects\n", screen.Send("show"));
+            Assert.Matches(@"Analytics\n.*\n.*Insurance\n.*\n.*Feed\n", screen.Send($"pull {screen.N("list")}"));
         }
 
         [Fact]

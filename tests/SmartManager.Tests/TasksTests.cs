@@ -252,16 +252,21 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void An_attachment_is_downloaded_signed_and_its_signature_listed_and_verified()
+        public void An_attachment_is_signed_by_mobile_id_once_downloaded_and_its_signature_listed_and_verified()
         {
             using var phone = new Phone();
             var screen = phone.SignIn();
-            phone.GiveKey();
+            screen.Send("menu");
+            screen.Tap("(tap)");
+            screen.Send($"pick {screen.Wait("Sign out").N("Signature type:")} Mobile ID");
+            screen.Send($"pick {screen.N("Operator:")} KSOperator");
+            screen.Type("Phone number", "380501112233");
+            screen.Send("tool Done");
 
             screen.Open("Approve the purchase order").Wait("[Approve]");
             screen.Send("tool More");
             screen.Send("Sign attachment");
-            screen.Send("key1");
+            screen.Send("ok");
             Assert.True(phone.Until(() => phone.Output.ToString().Contains("[toast] Signature created")));
 
             screen.Tap("[file.png]");
@@ -277,6 +282,13 @@ namespace SmartManager.Tests
             screen.Tap("(award_yellow.png)");
             Assert.Contains("(award_green.png)", screen.Wait("(award_green.png)").Text);
             Assert.Contains(phone.Server.Store.Requests, r => r.Method == "VERIFYATTACHMENTSIGNATURE");
+
+            screen.Send("back");
+            screen.Send("tool More");
+            screen.Send("Sign attachment");
+            screen.Send("ok");
+            Assert.True(phone.Until(() => phone.Output.ToString().Contains("[toast] Cannot sign the attachment")));
+            Assert.Single(phone.Server.Store.Requests, r => r.Method == "SIGNATTACHMENT");
         }
 
         [Fact]

@@ -374,10 +374,9 @@ namespace SmartManager.Helpers
                 return signatureResult;
             }
 
-            // Hashes the file at fileName, which is the LocalFilePath value passed in before
-            // getFileBytes ran. If getFileBytes replaced or first set the local path, this can be
-            // a different file. The operator code is passed along with the file.
-            var getFileHashResult = EUSignStandardCommon.SignatureManager.GetFileHash(fileName, Settings.MobileIdOperator.OperatorCode, out string fileHash);
+            // Hashes the file that getFileBytes downloaded. The operator code is passed along with
+            // the file.
+            var getFileHashResult = EUSignStandardCommon.SignatureManager.GetFileHash(attachment.LocalFilePath, Settings.MobileIdOperator.OperatorCode, out string fileHash);
 
             if (!getFileHashResult.Success)
             {
