@@ -183,12 +183,27 @@ namespace EUSignStandardCommon
             }
         }
 
-        // No tunnel is opened: the gateway is reached directly, so the local port handed back is the gateway's own port.
-        public static Task<SecurityConnectResult> SecurityConnect(string keyName, KCC kcc, string title, string gatewayAddress, int gatewayPort, IProgressDialog loading = null) =>
-            Task.FromResult(Connect(string.IsNullOrEmpty(keyName) ? NoKey : null, gatewayAddress, gatewayPort));
+        // No tunnel is opened: the gateway is reached directly, so the local port handed back is the gateway's own port. The key must be a
+        // key file: a saved one is looked up by name among the stored keys; a new one, once connected, is stored under its name and becomes
+        // the key of EUSettings (with its centre), which the connection is opened with again.
+        public static Task<SecurityConnectResult> SecurityConnect(string keyName, KCC kcc, string title, string gatewayAddress, int gatewayPort, IProgressDialog loading = null)
+        {
+            var path = string.IsNullOrEmpty(keyName) ? null : Directory.GetFiles(GetStorageDirectory(), Path.GetFileName(keyName), SearchOption.AllDirectories).FirstOrDefault();
+            return Task.FromResult(Connect(path == null ? NoKey : KeyError(File.ReadAllBytes(path)), gatewayAddress, gatewayPort));
+        }
 
-        public static Task<SecurityConnectResult> SecurityConnect(KeyBase key, KCC kcc, string title, string gatewayAddress, int gatewayPort, IProgressDialog loading = null, bool newKey = false) =>
-            Task.FromResult(Connect(key is HardwareKey ? NoHardwareKey : (key as PrivateKey)?.KeyData == null ? NoKey : null, gatewayAddress, gatewayPort));
+        public static Task<SecurityConnectResult> SecurityConnect(KeyBase key, KCC kcc, string title, string gatewayAddress, int gatewayPort, IProgressDialog loading = null, bool newKey = false)
+        {
+            var data = (key as PrivateKey)?.KeyData;
+            var result = Connect(key is HardwareKey ? NoHardwareKey : data == null ? NoKey : KeyError(data), gatewayAddress, gatewayPort);
+            if (result.Success && newKey)
+            {
+                File.WriteAllBytes(Path.Combine(GetStorageDirectory(), Path.GetFileName(key.Name)), data);
+                EUSettings.PrivateKeyName = key.Name;
+                EUSettings.CertificationCenter = kcc;
+            }
+            return Task.FromResult(result);
+        }
 
         public static void SecurityDisconnect(int localPort) { }
 
@@ -196,6 +211,19 @@ namespace EUSignStandardCommon
         {
             if (error == null && (string.IsNullOrEmpty(gatewayAddress) || gatewayPort <= 0 || gatewayPort > 65535)) error = "The gateway address or port is wrong.";
             return error == null ? new SecurityConnectResult { Success = true, LocalPort = gatewayPort } : new SecurityConnectResult { Error = error };
+        }
+
+        static string KeyError(byte[] data)
+        {
+            try
+            {
+                Parse(data);
+                return null;
+            }
+            catch (KeyException e)
+            {
+                return e.Message;
+            }
         }
 
         static async Task<Key> CurrentKey(IProgressDialog loading, string storageUserId, string serverId)

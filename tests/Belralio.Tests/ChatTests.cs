@@ -95,6 +95,17 @@ namespace Belralio.Tests
         }
 
         [Fact]
+        public void J20_AnswersAMessageBeforeAnythingIsTyped()
+        {
+            using var phone = new Phone();
+            var screen = phone.Start();
+            screen.Open("Taras Melnyk", "See you at the clean-up.");
+            screen.Tap("(menu Answer)", "See you at the clean-up.");
+            screen.Send("Answer");
+            Assert.Contains("entry: \"@taras, \"", screen.Text);
+        }
+
+        [Fact]
         public void J20_ShowsAMessagePushedOverSignalR()
         {
             using var phone = new Phone();
@@ -263,6 +274,16 @@ namespace Belralio.Tests
                 Thread.Sleep(100);
             Assert.Contains("[notification 1] 2025-05-17", phone.Output.ToString());
             Assert.Contains("City clean-up: Bring gloves", phone.Output.ToString());
+        }
+
+        [Fact]
+        public void J30_ShowsTheErrorPageWhenTheServerIsGone()
+        {
+            using var phone = new Phone();
+            var screen = phone.Start();
+            Common.CoreStandard.Helpers.Settings.Url = "http://127.0.0.1:9/";
+            screen.Tap("tab: Chats");
+            Assert.Contains("== Error (ExceptionPage) ==\n1. Unable to connect to the server", screen.Wait("ExceptionPage"));
         }
 
         [Fact]

@@ -1,11 +1,8 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading.Tasks;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Interfaces;
-using Common.CoreStandard.ViewModel;
-using EUSignStandardCommon.Model;
 using Server;
 using Xamarin.Forms;
 using Xunit;
@@ -80,33 +77,33 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void A_secure_connection_through_the_gateway_becomes_the_address_in_use()
+        public void A_secure_connection_set_up_on_its_page_becomes_the_address_in_use_and_opens_there_again()
         {
             using var phone = new Phone();
             var screen = phone.Start();
             var port = new Uri(phone.Server.BaseUrl).Port;
-            var key = phone.Server.Store.Section<Certification>("certification").KeyFile(phone.Server.Store.UserByLogin("OLENA"), "key1");
-            SecureConnectionViewModel model = null;
-            bool connect()
-            {
-                Task<bool> connected = null;
-                screen.Invoke(() => connected = model.Connect());
-                return connected.Result;
-            }
-            screen.Invoke(() => model = new SecureConnectionViewModel
-            {
-                Title = "Office", GatewayPort = port.ToString(), WebServiceUrl = "http://intranet.example/ws/webservice.asmx",
-                CertificationCenter = new KCC { Names = new[] { "Test CA" } }, Key = new PrivateKey { Name = "olena.key", KeyData = System.Text.Encoding.UTF8.GetBytes(key) },
-            });
-            Assert.False(connect());
+            var key = Path.Combine(phone.Home, "olena.key");
+            File.WriteAllText(key, phone.Server.Store.Section<Certification>("certification").KeyFile(phone.Server.Store.UserByLogin("OLENA"), "key1"));
+            screen.Tap("tab: Web service address");
+            screen.Send("tool Secure gateway");
+            screen.Send($"type {screen.N("(Title)")} Office");
+            screen.Send($"type {screen.N("(Secure gateway port)")} {port}");
+            screen.Send($"type {screen.N("(Web service address)")} http://intranet.example/ws/webservice.asmx");
+            screen.Send($"pick {screen.N("Certification centre")} Test CA");
+            Picker.PickedPath = key;
+            try { screen.Tap("[Choose]"); }
+            finally { Picker.PickedPath = null; }
+            screen.Tap("[Connect]");
             Assert.Contains("[toast] Secure gateway not specified", phone.Output.ToString());
 
-            model.GatewayAddress = "127.0.0.1";
+            screen.Send($"type {screen.N("(Secure gateway)")} 127.0.0.1");
+            screen.Tap("[Connect]");
 
-            Assert.True(connect());
             Assert.Equal($"http://localhost:{port}/ws/webservice.asmx", Settings.Url);
             Assert.True(Settings.IsSecureConnection);
-            Assert.Equal(("Office", port), (Settings.WebServiceURL.Title, Settings.WebServiceURL.GatewayPort));
+            Assert.Matches(@"Office\n.*localhost:\d+/ws/webservice\.asmx\n.*✓", screen.Text);
+            screen.Open("Office");
+            Assert.Matches(@"entry: ""127\.0\.0\.1""(.|\n)*Test CA \{(.|\n)*olena\.key", screen.Text);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Common.CoreStandard.Controls
 
 		protected ContextHelpSearchbar(bool suggestionsAbove)
 		{
-			TextEntry = new Entry { HorizontalOptions = LayoutOptions.FillAndExpand };
+			TextEntry = new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Text = string.Empty };
 			TextEntry.TextChanged += onTextChanged;
 			TextEntry.Completed += (sender, args) => ViewModel?.SearchCommand?.Execute(null);
 			TextEntry.Focused += (sender, args) =>

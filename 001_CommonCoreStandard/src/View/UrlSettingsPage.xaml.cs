@@ -6,7 +6,8 @@ using Xamarin.Forms.Xaml;
 namespace Common.CoreStandard.View
 {
     /// <summary>
-    /// The saved web-service addresses; a tap edits one, the toolbar adds one when the application allows it.
+    /// The saved web-service addresses; a tap edits one (a secure connection on its page), the toolbar adds one or a
+    /// secure connection when the application allows it.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UrlSettingsPage : UrlSettingsPageXaml
@@ -26,6 +27,16 @@ namespace Common.CoreStandard.View
                     Command = new Command(async () => await Navigation.PushAsync(new UrlEditPage()))
                 });
             }
+
+            if (ApplicationBase.Current.ShowAddSecureConnection)
+            {
+                ToolbarItems.Add(new ToolbarItem
+                {
+                    Text = AppResources.SecureGateway,
+                    IconImageSource = ApplicationBase.Current.AddSecureConnectionIcon,
+                    Command = new Command(async () => await Navigation.PushAsync(new SecureConnectionPage()))
+                });
+            }
         }
 
         protected override void OnAppearing()
@@ -40,6 +51,13 @@ namespace Common.CoreStandard.View
             ((ListView)sender).SelectedItem = null;
             if (e.Item is UrlSettingsViewModel.WebServiceURLViewModel url)
             {
+                if (url.IsSecure)
+                {
+                    // The secure connection page saves the address itself.
+                    await Navigation.PushAsync(new SecureConnectionPage(url));
+                    return;
+                }
+
                 _editedUrl = url;
                 await Navigation.PushAsync(new UrlEditPage(url));
             }
