@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Print;
+using Android.Webkit;
 using Common.CoreDroid;
 using Common.CoreStandard;
 using Common.CoreStandard.Helpers;
@@ -10,7 +14,7 @@ using Common.CoreStandard.View;
 using Plugin.Bluetooth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
+using WebView = Xamarin.Forms.WebView;
 
 [assembly: Dependency(typeof(BluetoothProvider))]
 [assembly: Dependency(typeof(BluetoothScannerProvider))]
@@ -30,21 +34,29 @@ namespace Common.CoreDroid
     }
 
     /// <summary>
-    /// Stands in for the phone's scanners: the camera answers the app's "ScanBarcode" request with the code its scanner page reads, and the
-    /// built-in scanner, while it is on in the settings, sends each code it reads as "BarcodeScanedOnPage" (as its intent receiver would).
+    /// The phone's scanners: the camera answers the app's "ScanBarcode" request with the code its scanner page reads, and the integrated
+    /// scanner's broadcasts (the intent action of the settings, as the activity starts) are received.
     /// </summary>
     public static class Scanners
     {
-        public static void Start(object activity)
+        public static void Start(Activity activity)
         {
             MessagingCenter.Subscribe<ApplicationBase, Action<string>>(activity, "ScanBarcode", async (app, done) => done(await QrScanPage.Scan()));
-            if (ConsoleScreen.Current != null)
-                ConsoleScreen.Current.Scanner = code =>
-                {
-                    if (Settings.ScannerInDevice)
-                        MessagingCenter.Send(code, "BarcodeScanedOnPage");
-                    return Settings.ScannerInDevice;
-                };
+            if (!string.IsNullOrEmpty(Settings.ScanIntentAction))
+                activity.RegisterReceiver(new IntegratedScannerReceiver(), new IntentFilter(Settings.ScanIntentAction));
+        }
+    }
+
+    /// <summary>
+    /// While the integrated scanner is on in the settings, the code in the string extra of the settings goes to the scanning page as "BarcodeScanedOnPage".
+    /// </summary>
+    public class IntegratedScannerReceiver : BroadcastReceiver
+    {
+        public override void OnReceive(Context context, Intent intent)
+        {
+            var code = intent.GetStringExtra(Settings.ScanIntentStringExtra);
+            if (Settings.ScannerInDevice && code != null)
+                MessagingCenter.Send(code, "BarcodeScanedOnPage");
         }
     }
 
@@ -74,13 +86,21 @@ namespace Common.CoreDroid
     }
 
     /// <summary>
-    /// Stands in for Android's print service: the print job is a line on the screen.
+    /// Android's print service prints the file once a web view has loaded it.
     /// </summary>
-    public class WebViewPrintService : IWebViewPrintService
+    public class WebViewPrintService : WebViewClient, IWebViewPrintService
     {
         public void Print(WebView view, string filePath)
         {
-            ConsoleScreen.Current?.Print("[print] " + filePath);
+            var webView = new Android.Webkit.WebView(Android.App.Application.Context);
+            webView.SetWebViewClient(this);
+            webView.LoadUrl(new Uri(filePath).AbsoluteUri);
+        }
+
+        public override void OnPageFinished(Android.Webkit.WebView view, string url)
+        {
+            var printManager = (PrintManager)view.Context.GetSystemService(Context.PrintService);
+            printManager.Print(url, view.CreatePrintDocumentAdapter(url), null);
         }
     }
 }

@@ -12,11 +12,15 @@ namespace Common.CoreDroid
     /// </summary>
     public abstract class MainActivityBase : FormsAppCompatActivity
     {
+        /// <summary>The activity that shows the application.</summary>
+        public static MainActivityBase Current { get; private set; }
+
         public abstract ApplicationBase CreateApplication();
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Current = this;
             // The phone's runtime has the legacy code pages (a label without ZPL markers is sent as Windows-1251).
             System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Forms.Init(this, savedInstanceState);

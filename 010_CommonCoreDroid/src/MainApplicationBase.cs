@@ -1,8 +1,8 @@
 using System;
+using Android.App;
 using Android.Runtime;
 using Common.CoreStandard.Helpers;
 using Common.CoreStandard.Interfaces;
-using Xamarin.Forms.Platform.Android;
 
 namespace Common.CoreDroid
 {
@@ -29,13 +29,15 @@ namespace Common.CoreDroid
         }
 
         /// <summary>
-        /// A push arrived: it becomes a notification, which this phone shows as a line on the screen, and only when Visible.
+        /// A push arrived: it becomes a notification, shown only when Visible.
         /// </summary>
         public void OnPushReceived(NotificationPayload notificationPayload)
         {
             var parameters = GetNotificationParameters(notificationPayload);
-            if (parameters.Visible)
-                ConsoleScreen.Current?.Print("[notification] " + parameters.Title + ": " + parameters.Message);
+            if (!parameters.Visible)
+                return;
+            var notification = new Notification.Builder(this).SetContentTitle(parameters.Title).SetContentText(parameters.Message).SetSmallIcon(parameters.Icon).Build();
+            ((NotificationManager)GetSystemService(NotificationService)).Notify(notificationPayload.Id, notification);
         }
     }
 }

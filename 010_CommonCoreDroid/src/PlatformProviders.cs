@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
+using Android.Content;
 using Android.OS;
 using Common.CoreDroid;
 using Common.CoreStandard.Interfaces;
@@ -11,7 +12,6 @@ using Common.CoreStandard.Model;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Launcher = Xamarin.Essentials.Launcher;
 
 [assembly: Dependency(typeof(MacAddressProvider))]
@@ -44,13 +44,14 @@ namespace Common.CoreDroid
     }
 
     /// <summary>
-    /// Stands in for the launcher icon's badge: the count is a line on the screen.
+    /// The launcher icon's badge: the count is broadcast to the launcher.
     /// </summary>
     public class BadgeProvider : IBadgeProvider
     {
         public void UpdateCount(int count)
         {
-            ConsoleScreen.Current?.Print("[badge] " + count);
+            var context = Android.App.Application.Context;
+            context.SendBroadcast(new Intent("android.intent.action.BADGE_COUNT_UPDATE").PutExtra("badge_count", count).PutExtra("badge_count_package_name", context.PackageName));
         }
     }
 
@@ -124,7 +125,7 @@ namespace Common.CoreDroid
     {
         public void Close()
         {
-            ConsoleScreen.Current?.Quit();
+            MainActivityBase.Current.Finish();
         }
     }
 

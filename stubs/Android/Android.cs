@@ -144,9 +144,19 @@ namespace Android.Content
 	public abstract class Context
 	{
 		public const string ActivityService = "activity";
+		public const string NotificationService = "notification";
+		public const string PrintService = "print";
 
 		/// <summary>The started head, whose resources every context of the process reads.</summary>
 		internal static Assembly Package;
+
+		/// <summary>The receivers registered in the process; a launch starts with the home screen's alone, which shows the count that an
+		/// app broadcasts for its icon's badge (as launchers take it) as a line.</summary>
+		internal static List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers;
+
+		static Context() => Reset();
+
+		internal static void Reset() => Receivers = new List<(BroadcastReceiver, IntentFilter)> { (new HomeScreen(), new IntentFilter("android.intent.action.BADGE_COUNT_UPDATE")) };
 
 		Resources _resources;
 
@@ -155,19 +165,118 @@ namespace Android.Content
 
 		public string GetString(int resId) => Resources.GetString(resId);
 
-		public object GetSystemService(string name) => name == ActivityService ? new ActivityManager(this) : null;
+		public object GetSystemService(string name) => name switch
+		{
+			ActivityService => new ActivityManager(this),
+			NotificationService => new NotificationManager(),
+			PrintService => new Android.Print.PrintManager(),
+			_ => null
+		};
+
+		public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+		{
+			Receivers.Add((receiver, filter));
+			return null;
+		}
+
+		public void SendBroadcast(Intent intent) => Broadcast(intent);
+
+		/// <summary>Delivers the intent to each receiver whose filter takes its action; false when none does.</summary>
+		internal bool Broadcast(Intent intent)
+		{
+			var receivers = Receivers.Where(r => r.Filter.Action == intent.Action).ToList();
+			receivers.ForEach(r => r.Receiver.OnReceive(this, intent));
+			return receivers.Count > 0;
+		}
+
+		sealed class HomeScreen : BroadcastReceiver
+		{
+			public override void OnReceive(Context context, Intent intent) => Xamarin.Forms.Platform.Android.ConsoleScreen.Current?.Print("[badge] " + intent.GetIntExtra("badge_count", 0));
+		}
+	}
+
+	public abstract class BroadcastReceiver
+	{
+		public abstract void OnReceive(Context context, Intent intent);
+	}
+
+	public class IntentFilter
+	{
+		public IntentFilter(string action) => Action = action;
+
+		internal string Action { get; }
 	}
 
 	public class Intent
 	{
-		/// <summary>An ActionView intent for the address.</summary>
-		internal Intent(string dataString) => DataString = dataString;
+		readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
-		public string DataString { get; }
+		public Intent(string action) => Action = action;
+
+		public string Action { get; }
+
+		/// <summary>The address of an ActionView intent.</summary>
+		public string DataString { get; internal set; }
+
+		public Intent PutExtra(string name, string value) => Put(name, value);
+		public Intent PutExtra(string name, int value) => Put(name, value);
+
+		public string GetStringExtra(string name) => name != null && _extras.TryGetValue(name, out var value) ? value as string : null;
+		public int GetIntExtra(string name, int defaultValue) => _extras.TryGetValue(name, out var value) && value is int number ? number : defaultValue;
+
+		Intent Put(string name, object value)
+		{
+			_extras[name] = value;
+			return this;
+		}
 
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
+	}
+}
+
+namespace Android.Webkit
+{
+	/// <summary>A web view off the screen: a page loads at once.</summary>
+	public class WebView
+	{
+		WebViewClient _client;
+
+		public WebView(Android.Content.Context context) => Context = context;
+
+		public Android.Content.Context Context { get; }
+		public string Url { get; private set; }
+
+		public void SetWebViewClient(WebViewClient client) => _client = client;
+
+		public void LoadUrl(string url) => _client?.OnPageFinished(this, Url = url);
+
+		public Android.Print.PrintDocumentAdapter CreatePrintDocumentAdapter(string documentName) => new Android.Print.PrintDocumentAdapter(Url);
+	}
+
+	public class WebViewClient
+	{
+		public virtual void OnPageFinished(WebView view, string url) { }
+	}
+}
+
+namespace Android.Print
+{
+	public class PrintDocumentAdapter
+	{
+		internal PrintDocumentAdapter(string url) => Url = url;
+
+		internal string Url { get; }
+	}
+
+	public class PrintAttributes { }
+
+	/// <summary>The phone's print service: a job prints the address of the page it was given as a line.</summary>
+	public class PrintManager
+	{
+		public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes) =>
+			Xamarin.Forms.Platform.Android.ConsoleScreen.Current?.Print("[print] " + documentAdapter.Url);
 	}
 }
 
@@ -221,9 +330,43 @@ namespace Android.App
 		public virtual void OnCreate() { }
 	}
 
+	public class Notification
+	{
+		internal string Title, Text;
+
+		public class Builder
+		{
+			readonly Notification _notification = new Notification();
+
+			public Builder(Context context) { }
+
+			public Builder SetContentTitle(string title) => Set(() => _notification.Title = title);
+			public Builder SetContentText(string text) => Set(() => _notification.Text = text);
+			public Builder SetSmallIcon(int icon) => this;
+
+			public Notification Build() => _notification;
+
+			Builder Set(Action set)
+			{
+				set();
+				return this;
+			}
+		}
+	}
+
+	/// <summary>The phone's notification tray, kept by Plugin.LocalNotifications' stand-in: a notification shown prints its line.</summary>
+	public class NotificationManager
+	{
+		public void Notify(int id, Notification notification) =>
+			Plugin.LocalNotifications.CrossLocalNotifications.Current.Show(notification.Title, notification.Text, id, DateTime.Now);
+	}
+
 	public class Activity : Context
 	{
 		public Activity() => Window = new Window(this);
+
+		/// <summary>The only activity ends, and with it the app's run on the console screen.</summary>
+		public void Finish() => Xamarin.Forms.Platform.Android.ConsoleScreen.Current?.Quit();
 
 		public Window Window { get; }
 		public int ThemeResource { get; private set; }

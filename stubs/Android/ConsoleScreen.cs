@@ -84,6 +84,7 @@ namespace Xamarin.Forms.Platform.Android
 			if (CultureInfo.CurrentUICulture.Name == "")
 				CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 			global::Android.Content.Context.Package = head;
+			global::Android.Content.Context.Reset();
 			AndroidEnvironment.Reset();
 			var screen = new ConsoleScreen(output);
 			var types = head.GetTypes();
@@ -294,13 +295,12 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
-		/// <summary>The phone's own scanner: takes a code it reads, false while it is off.</summary>
-		public Func<string, bool> Scanner { get; set; }
-
-		/// <summary>A code held before the phone: the camera view on the screen reads it, else the phone's own scanner.</summary>
+		/// <summary>A code held before the phone: the camera view on the screen reads it, else the phone's own scanner broadcasts it as
+		/// com.scanner.ACTION_DECODE with the code in the string extra decode_data.</summary>
 		void Scan(string code)
 		{
-			if (_items.Select(i => i.Element).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault() is { } camera ? !camera.Scan(code) : Scanner?.Invoke(code) != true)
+			if (_items.Select(i => i.Element).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault() is { } camera ? !camera.Scan(code)
+				: Activity?.Broadcast(new global::Android.Content.Intent("com.scanner.ACTION_DECODE").PutExtra("decode_data", code)) != true)
 				throw new Refusal("no scanner is reading");
 		}
 
@@ -413,7 +413,7 @@ namespace Xamarin.Forms.Platform.Android
 					web.Source = url;
 			}
 			else
-				Activity?.OnNewIntent(new global::Android.Content.Intent(url));
+				Activity?.OnNewIntent(new global::Android.Content.Intent(global::Android.Content.Intent.ActionView) { DataString = url });
 		}
 
 		void Menu()

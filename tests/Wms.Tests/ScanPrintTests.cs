@@ -56,17 +56,19 @@ namespace Wms.Tests
         [Fact]
         public void J17_TheCameraAndTheBuiltInScannerFillAFormsFieldsByPrefix()
         {
+            using var wms = new WmsPhone();
+            // The integrated scanner's intent, which the activity listens for from its start; the scanner itself stays off for now.
+            (Common.CoreStandard.Helpers.Settings.ScanIntentAction, Common.CoreStandard.Helpers.Settings.ScanIntentStringExtra) = ("com.scanner.ACTION_DECODE", "decode_data");
             // As in a new process: the scanner's relay subscribes anew (the phone clears the last one's subscriptions).
             typeof(ProviderToScanningPage).GetField("_pageId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Guid.Empty);
-            using var wms = new WmsPhone();
+            wms.Start();
             wms.Menu("Shipping");
             wms.Tap("barcode_light.png");
             Assert.Contains("(camera)", wms.Text);
             wms.Send("scan SH-0001");
             Assert.Contains("== Shipment SH-0001 (ProcessEditPage)", wms.Until(t => t.Contains("(ProcessEditPage)")));
 
-            wms.Send("scan C02");
-            Assert.Contains("? no scanner is reading", wms.Phone.Output.ToString());
+            Assert.DoesNotContain("City Market", wms.Send("scan C02"));
             Common.CoreStandard.Helpers.Settings.ScannerInDevice = true;
             wms.Send("scan C02");
             Assert.Contains("[City Market]", wms.Until(t => t.Contains("City Market")));
