@@ -271,6 +271,8 @@ namespace SmartManager
         {
             Resources = new ResourceDictionary();
 
+            var theme = Helpers.Settings.ITObject.IT_Enterprise;
+
            // Argument order follows setColors; the tenth value is null so SwitchColor is left out,
            // and on iOS the main colour and badge background differ from other platforms.
            setColors(Device.RuntimePlatform == "iOS" ? "#0D85FE" : "#234A8D", "#6D8AB9", "#405267", "#6D8AB9", "#007AFF", "#DFE2E8", "#1EAA33", "#B8D4BB",  null, "#E7F3FF", "#CFE3F6", Color.Black.GetHexString(), Color.Gray.GetHexString(), "#91c04f", Device.RuntimePlatform == "iOS" ? Color.Transparent.GetHexString() : "#234A8D");

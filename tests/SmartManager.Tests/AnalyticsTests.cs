@@ -20,7 +20,7 @@ namespace SmartManager.Tests
         static SfChart Chart(ConsoleScreen screen) => (((screen.App.MainPage as FlyoutPage).Detail as NavigationPage).CurrentPage as ContentPage).Content as SfChart;
 
         [Fact]
-        public void A_chart_opens_its_detail_chart_and_then_the_tasks_behind_a_point()
+        public void A_chart_opens_its_detail_chart_then_the_tasks_behind_a_point_and_a_tapped_card_its_task()
         {
             using var phone = new Phone();
             var screen = OpenAnalytics(phone);
@@ -37,6 +37,8 @@ namespace SmartManager.Tests
             Assert.Contains("(TasksRangePage)", screen.Text);
             Assert.Contains("Update the price list", screen.Text);
             Assert.DoesNotContain("Prepare the quarterly report", screen.Text);
+            screen.Tap("Give feedback on the new procedure");
+            Assert.Contains("editor: \"Fill in the feedback form\"", screen.Wait("(EditTaskPage)").Wait("editor: \"Fill").Text);
         }
 
         [Fact]

@@ -66,9 +66,12 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void A_new_case_is_created_in_a_folder_with_its_participants_and_opens()
+        public void A_new_case_is_created_in_a_folder_with_its_participants_and_files_and_opens()
         {
             using var phone = new Phone();
+            var file = Path.Combine(phone.Home, "party-budget.txt");
+            File.WriteAllText(file, "Budget");
+            Plugin.CustomFilePicker.CrossFilePicker.PickedPath = file;
             var screen = Cases(phone);
 
             screen.Send("tool New case");
@@ -79,12 +82,14 @@ namespace SmartManager.Tests
             screen.Tap("+  Participants");
             screen.Open("Taras Melnyk");
             screen.Send("tool Choose");
-            screen.Send("tool Create");
+            screen.Tap("[attachement.png]");
+            screen.Wait("party-budget").Send("tool Create");
 
             Assert.True(phone.Until(() => Case(phone, 5)?["MEMBERS"]?.AsArray().Count == 1));
             var added = Case(phone, 5);
             Assert.Equal(("Staff party", "A party for the team", "1", 1, "2"),
                 ((string)added["NAME"], (string)added["PURPOSE"], (string)added["USERIDADD"], (int)added["FOLDERS"]["1"], (string)added["MEMBERS"][0]));
+            Assert.True(phone.Until(() => Section(phone, "smAttachments").Any(a => (string)a["KEY"] == "CASE:5" && (string)a["FILENAME"] == "party-budget.txt")));
             Assert.True(Printed(phone, "== Case (EditCasePage)"));
         }
 

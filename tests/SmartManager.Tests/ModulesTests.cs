@@ -9,15 +9,13 @@ namespace SmartManager.Tests
     {
         static ConsoleScreen Open(ConsoleScreen screen, string entry)
         {
-            while (screen.Text.Contains("-- alert:"))
-                screen.Send("OK");
-            screen.Send("menu");
+            Answered(screen).Send("menu");
             screen.Wait("(MenuPage)").Send($"row 1 {screen.RowOf(entry)}");
             return screen;
         }
 
         [Fact]
-        public void Job31_TheMenuOpensTheWarehouseProcessesAndBelralio()
+        public void Job31_TheMenuOpensTheWarehouseProcessesAndBelralioWhoseHubsChatsAndFollowersOpen()
         {
             using var phone = new Phone();
             var screen = phone.SignIn();
@@ -25,10 +23,20 @@ namespace SmartManager.Tests
             Assert.Contains("Number R-0012 / Date 12.03.2025 / Supplier Dnipro Foods", screen.Wait("R-0012").Text);
 
             Assert.Contains("== Feed (HubFeedPage) [menu] ==", Open(screen, "Feed").Text);
+            Assert.Contains("The city park reopens after repairs.", Answered(screen.Wait("City news")).Text);
+            screen.Tap("The city park reopens after repairs.");
+            Assert.Contains("(HubPage)", screen.Wait("(HubPage)").Text);
+            Answered(Open(screen, "Chats").Wait("Clean-up team")).Tap("Clean-up team");
+            Assert.Contains("We meet at the park gate at 10:00.", screen.Wait("(SignalRChatPage)").Wait("park gate").Text);
+            Answered(Open(screen, "Profile").Wait("FOLLOWERS")).Tap("FOLLOWERS");
+            Assert.Contains("Taras Melnyk", screen.Wait("(ChannelListPage)").Wait("Taras Melnyk").Text);
+        }
+
+        static ConsoleScreen Answered(ConsoleScreen screen)
+        {
             while (screen.Text.Contains("-- alert:"))
                 screen.Send("OK");
-            Assert.Contains("The city park reopens after repairs.", screen.Wait("City news").Text);
-            Assert.Contains("(ProfilePage)", Open(screen, "Profile").Wait("(ProfilePage)").Text);
+            return screen;
         }
 
         [Fact]

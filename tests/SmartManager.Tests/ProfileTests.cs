@@ -102,7 +102,7 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void Language_view_signature_and_offline_settings_stay_after_a_restart_and_signing_out_wipes_the_local_copy()
+        public void Language_view_signature_centre_and_offline_settings_stay_after_a_restart_and_signing_out_wipes_the_local_copy()
         {
             using var phone = new Phone();
             var screen = Settings_(phone.SignIn());
@@ -110,6 +110,7 @@ namespace SmartManager.Tests
             Assert.Contains("The change takes effect after the application restarts", screen.Text);
             screen.Send("No");
             screen.Send($"pick {screen.N("Choose a template")} Compact");
+            screen.Send($"pick {screen.N("Choose a certification center")} Qualified CA");
             screen.Send($"pick {screen.N("Signature type:")} Mobile ID");
             screen.Send($"toggle {screen.N("switch", "Offline mode")}");
             screen.Send("tool Done");
@@ -119,6 +120,7 @@ namespace SmartManager.Tests
             Assert.Contains("Choose a template: Compact", screen.Text);
             Assert.Matches(@"Offline mode\n\s+\d+\. switch: on", screen.Text);
             Assert.Contains("Signature type: Mobile ID", screen.Text);
+            Assert.Equal("Qualified CA", EUSignStandardCommon.Helpers.EUSettings.CertificationCenter?.Names[0]);
             Assert.Equal("uk", Settings.Culture);
 
             int Stored() { var n = -1; screen.Invoke(() => n = Helpers.RealmHelper.GetInstance().All<Model.Folder>().Count()); return n; }

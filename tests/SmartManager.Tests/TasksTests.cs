@@ -379,7 +379,7 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void A_task_with_a_form_is_performed_with_the_filled_form()
+        public void Two_tasks_with_forms_are_performed_in_one_run_each_with_its_own_filled_form()
         {
             using var phone = new Phone();
             var screen = phone.SignIn();
@@ -395,7 +395,16 @@ namespace SmartManager.Tests
             screen.Type("Opinion", "Clear and simple");
             screen.Send("tool Perform");
             Assert.True(phone.Until(() => Status(phone, 108) == "+"));
+
+            screen.Wait("(DocsListPage)").Open("Budget request: office chairs").Wait("budget-request.txt");
+            screen.Send("tool Perform");
+            screen.Wait("(FormioPage)").Type("Quantity", "2");
+            screen.Type("Price", "40");
+            screen.Send("tool Perform");
+            Assert.True(phone.Until(() => Status(phone, 107) == "+"));
+            screen.Wait("(DocsListPage)");
             Assert.Contains("Clear and simple", (string)phone.Task(108)["SUBMISSION"]);
+            Assert.Single(phone.Server.Store.Requests, r => r.Method == "SM.TASK.COMPLETE" && r.Params.Contains("108"));
         }
 
         [Fact]

@@ -14,9 +14,10 @@ namespace SmartManager.Helpers
     public class Settings : Common.CoreStandard.Helpers.Settings
     {
         /// <summary>
-        /// Shared token object used as a subscriber identity for messaging.
+        /// Shared token object used as a subscriber identity for messaging. It is the form engine's, so FormioPage ends
+        /// the "FormioApproved" subscription of the task pages once it has sent the submission.
         /// </summary>
-        public static object MessagingSubscriber = new object();
+        public static object MessagingSubscriber = FormioEngineStandard.Helpers.Settings.MessagingSubscriber;
 
         public const string ExecutorRole = "EXECUTOR";
         public const string CoExecutorRole = "COEXECUTOR";
@@ -363,6 +364,7 @@ namespace SmartManager.Helpers
         {
             FenmeNix,
             Master,
+            IT_Enterprise,
         }
     }
 }

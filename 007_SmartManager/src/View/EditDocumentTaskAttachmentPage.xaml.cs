@@ -153,6 +153,14 @@ namespace SmartManager.View
             ViewModel.ObserverClicked += (sender, args) => onObserversTapped(sender, args);
         }
 
+        public EditDocumentTaskAttachmentPage(bool isDocument)
+        {
+            InitializeComponent();
+            IsDocument = isDocument;
+        }
+
+        public bool IsDocument { get; set; }
+
         public EditDocumentTaskAttachmentPage(DocumentViewModel vm, bool isSubTask = false) : this()
         {
             ViewModel.IsDocSubTask = isSubTask;
@@ -535,6 +543,12 @@ namespace SmartManager.View
 
         public async void onRelatedDocumentClicked(object sender, EventArgs e)
         {
+            // An attachment's tile (AttachmentItemTemplate) opens that attachment, as the list's tap does.
+            if ((sender as BindableObject)?.BindingContext is AttachmentViewModel attachment && !attachment.IsRelated)
+            {
+                openAttachment(attachment);
+                return;
+            }
             // The related document opens on a new instance of this page, marked as related, using
             // the stored keys.
             await Navigation.PushAsync(new EditDocumentTaskAttachmentPage(ViewModel.RelArso, ViewModel.RelKeyValue, ViewModel.RelKidCopy, true));

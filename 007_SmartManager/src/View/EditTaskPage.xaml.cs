@@ -490,9 +490,8 @@ namespace SmartManager.View
 
             if (form != null)
             {
-                // The subscription lives until the form's cancel button removes it; the submit
-                // path shown here does not unsubscribe. Subscribing again with the same subscriber
-                // and message before that can deliver the submission more than once.
+                // The subscription ends when FormioPage has sent the submission (the subscriber is
+                // the form engine's) or when the form's cancel button removes it.
                 MessagingCenter.Subscribe<ApplicationBase, string>(Settings.MessagingSubscriber, "FormioApproved", async (messageSender, submissions) =>
                 {
                     // The message can arrive off the UI thread, so approval is marshalled to the

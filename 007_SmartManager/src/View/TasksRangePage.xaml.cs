@@ -63,6 +63,13 @@ namespace SmartManager.View
 					ViewModel.IsOffline = !isNetworkReachable;
 				});
 
+			// A card's tap (DocumentViewModel.Tapped) opens the task here too, when the card is one of this page's.
+			MessagingCenter.Subscribe<ApplicationBase, DocumentViewModel>(this, "TaskTappedAction", (sender, documentVM) =>
+			{
+				if (ViewModel.FilteredTasks.Contains(documentVM))
+					onTaskSelected(documentVM);
+			});
+
 			App application = (App)ApplicationBase.Current;
 			application.AuthenticationCompleted += async (sender, args) =>
 			{

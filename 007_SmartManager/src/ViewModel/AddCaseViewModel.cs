@@ -3,6 +3,7 @@ using Realms;
 using SmartManager.Helpers;
 using SmartManager.Model;
 using SmartManager.Model.Result;
+using SmartManager.Model.TaskKey;
 using SmartManager.Properties;
 using SmartManager.Repository;
 using System;
@@ -73,6 +74,13 @@ namespace SmartManager.ViewModel
                 // Not awaited, so AddCase returns before the members are saved, and a failure
                 // there shows up only as a toast.
                 addParticipants();
+                // The files uploaded on the page are attached with the new case's key, as the case page attaches its own.
+                foreach (var attachment in Attachments)
+                {
+                    var result = await AttachmentRepository.AddAttachment(new CaseKey(Id), attachment.FileName, attachment.TempName);
+                    if (!result.Success)
+                        ApplicationBase.Current.ShowToast(string.IsNullOrEmpty(result.ErrorMessage) ? Resources.ErrorWhileAddingAttachment : result.ErrorMessage);
+                }
             }
 
             return success;

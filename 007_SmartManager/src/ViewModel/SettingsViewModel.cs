@@ -116,8 +116,8 @@ namespace SmartManager.ViewModel
         {
             for (var j = 0; j < KeyCertificationCenters.Count; j++)
             {
-                // Throws if CurrentCenter is null or any Names array is empty.
-                if (CurrentCenter.Names[0] == KeyCertificationCenters[j].Names[0])
+                // Throws if any Names array is empty; with no centre stored nothing matches.
+                if (CurrentCenter?.Names[0] == KeyCertificationCenters[j].Names[0])
                     return j;
             }
             return 0;
