@@ -19,7 +19,7 @@ namespace Common.CoreStandard
 {
     /// <summary>
     /// Calls the server: a POST of {"method", "params", "ticket"} as JSON to Settings.Url (or CustomUrl); the reply body is
-    /// the method's JSON. A failed call gives null (false for ExecuteBool), and one that finds no server is announced with
+    /// the method's JSON. A failed call gives null (false for ExecuteBool), and one that finds no server on the network is announced with
     /// "WebServiceExceptionOccured"; a cancelled token throws OperationCanceledException.
     /// A 401 reply means the ticket has expired: the user is signed in again and the call repeated once.
     /// </summary>
@@ -141,8 +141,8 @@ namespace Common.CoreStandard
                     LogHelper.WriteToLog("WebServiceHelper", activity, e.Message);
                     if (attempt >= parameters.TryConnectCount)
                     {
-                        // A server that cannot be reached or does not answer is announced.
-                        if (e is HttpRequestException || e is OperationCanceledException)
+                        // A server that cannot be reached or does not answer while the network is up is announced.
+                        if (ApplicationBase.IsNetworkReachable && (e is HttpRequestException || e is OperationCanceledException))
                             Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(ApplicationBase.Current, "WebServiceExceptionOccured"));
                         return null;
                     }
