@@ -37,11 +37,13 @@ namespace Wms.Tests
 
         public string Text => Screen.Text;
 
+        /// <summary>Signs in as OLENA and waits for the process page (a busy machine may answer later than the screen settles).</summary>
         public void SignIn()
         {
             Send("type 4 OLENA");
             Send("type 6 olena1");
             Send("tap 8");
+            Until(t => t.Contains("(ProcessPage)"));
         }
 
         /// <summary>Carries out the command and returns the screen once it has not changed for a tenth of a second (work the app hands to
