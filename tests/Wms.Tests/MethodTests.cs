@@ -58,6 +58,7 @@ namespace Wms.Tests
             wms.Until(t => t.Contains("Lviv Bakery / Status POSTED"));
             Assert.Equal(new[] { "NEW", "POSTED", "POSTED" }, new[] { "R-0012", "R-0011", "R-0010" }.Select(n => Str(wms.Doc(n)["CONTENT"], "STATUS")));
             Assert.True(Toasted(wms, "Posted: 2."));
+            Thread.Sleep(600);
 
             wms.Tap("Number R-0012");
             Assert.Contains("-- alert: Clear the batch of 2 lines?", RunOnChecked(wms, "[Set batch] [Clear batch] [Cancel]", "Clear batch", "Quantity 12.000", "Quantity 10.000"));
