@@ -629,10 +629,10 @@ namespace Server
         static object BeforeSign(Call c)
         {
             var a = Att(c, c.Get<long>("id"));
-            // An attachment that I have signed needs no signature of mine: no file is handed out to sign again.
-            if (a == null || !Exists(c, S(a, "KEY")) || (a["SIGNATURES"] as JsonArray ?? []).Any(s => S(s, "USERID") == Me(c)))
+            if (a == null || !Exists(c, S(a, "KEY")))
                 return new { NEEDSIGN = false };
-            return new { ID = (long)I(a, "ID"), FILENAME = TempCopy(c, a), FILETYPE = System.IO.Path.GetExtension(S(a, "FILENAME")).TrimStart('.'), PDF = false, NEEDSIGN = true, GETKEYINFO = false };
+            var signed = (a["SIGNATURES"] as JsonArray ?? []).Any(s => S(s, "USERID") == Me(c));
+            return new { ID = (long)I(a, "ID"), FILENAME = TempCopy(c, a), FILETYPE = System.IO.Path.GetExtension(S(a, "FILENAME")).TrimStart('.'), PDF = false, NEEDSIGN = !signed, GETKEYINFO = false };
         }
 
         [Method("SIGNATTACHMENT")]

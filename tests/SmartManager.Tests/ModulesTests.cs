@@ -40,7 +40,7 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void Job31_OnATabletTheBelralioEntriesOpenBesideTheMenuAndOnlyThisAppsProcessTypesAreListed()
+        public void Job31_OnATabletTheBelralioEntriesAndTheirChatsOpenBesideTheMenuAndOnlyThisAppsProcessTypesAreListed()
         {
             Environment.SetEnvironmentVariable("IDIOM", "Tablet");
             try
@@ -50,7 +50,8 @@ namespace SmartManager.Tests
                 Assert.DoesNotContain("Shipping", screen.Text);
                 Assert.IsType<SmartManager.View.TabletMainPage>(((Xamarin.Forms.NavigationPage)screen.App.MainPage).CurrentPage);
                 screen.Send($"row 1 {screen.RowOf("Chats")}");
-                Assert.Contains("(ChatsPage)", screen.Wait("(ChatsPage)").Text);
+                Answered(screen.Wait("(ChatsPage)").Wait("Clean-up team")).Tap("Clean-up team");
+                Assert.Contains("(SignalRChatPage)", screen.Wait("(SignalRChatPage)").Text);
             }
             finally
             {

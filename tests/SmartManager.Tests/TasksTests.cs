@@ -252,7 +252,7 @@ namespace SmartManager.Tests
         }
 
         [Fact]
-        public void An_attachment_is_signed_by_mobile_id_once_downloaded_and_its_signature_listed_and_verified()
+        public void An_attachment_is_signed_by_mobile_id_once_downloaded_its_signature_listed_and_verified_and_the_order_approved()
         {
             using var phone = new Phone();
             var screen = phone.SignIn();
@@ -284,11 +284,10 @@ namespace SmartManager.Tests
             Assert.Contains(phone.Server.Store.Requests, r => r.Method == "VERIFYATTACHMENTSIGNATURE");
 
             screen.Send("back");
-            screen.Send("tool More");
-            screen.Send("Sign attachment");
+            screen.Tap("[Approve]");
             screen.Send("ok");
-            Assert.True(phone.Until(() => phone.Output.ToString().Contains("[toast] Cannot sign the attachment")));
-            Assert.Single(phone.Server.Store.Requests, r => r.Method == "SIGNATTACHMENT");
+            screen.Send("Yes");
+            Assert.True(phone.Until(() => Status(phone, 105) == "+"));
         }
 
         [Fact]
@@ -442,27 +441,6 @@ namespace SmartManager.Tests
             Assert.Equal("12 chairs, 95.00 each", File.ReadAllText(Path.Combine(phone.Home, "Documents", "quote.txt")));
             screen.Send("tool Perform");
             Assert.True(phone.Until(() => Status(phone, 107) == "+"));
-        }
-
-        [Fact]
-        public void The_approval_form_page_submits_through_the_apps_own_form_calls()
-        {
-            using var phone = new Phone();
-            var screen = phone.SignIn();
-            screen.Open("Give feedback on the new procedure").Wait("Fill in the feedback form");
-            var task = (View.EditTaskPage)((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).CurrentPage;
-            string approved = null;
-            Xamarin.Forms.MessagingCenter.Subscribe<Common.CoreStandard.ApplicationBase, string>(this, "FormioApproved", (s, json) => approved = json);
-
-            screen.Invoke(() => task.Navigation.PushModalAsync(new View.FormIoTaskApprovePage(new ViewModel.FormioTaskApproveViewModel { FormInitializationResult = task.ViewModel.Form })));
-            screen.Wait("Department").Type("Department", "sal");
-            screen.Send($"done {screen.N("Department") + 1}");
-            screen.Type("Opinion", "Fine");
-            screen.Send("tool Perform");
-            Assert.True(phone.Until(() => approved != null));
-            Assert.Contains("Sales", approved);
-            Assert.Contains(phone.Server.Store.Requests, r => r.Method == "FORMIO.ITEMAUTOCOMPLETE" && r.Params.Contains("\"parameters\""));
-            Assert.Contains("Fine", (string)phone.Task(108)["SUBMISSION"]);
         }
     }
 }

@@ -15,9 +15,9 @@ namespace SmartManager.View
 {
 	/// <summary>
 	/// Tablet shell: the menu on the left; on the right the list the menu opened, with the task, case, chart or board
-	/// chosen from it shown above the list.
+	/// chosen from it shown above the list. Belralio's pages opened from the menu navigate by Belralio's messages, as on the phone.
 	/// </summary>
-	public class TabletMainPage : BaseMasterDetailPage
+	public class TabletMainPage : Belralio.View.NavigationPageBase
 	{
 		Page _listPage;
 
@@ -32,6 +32,9 @@ namespace SmartManager.View
 			menu.OnAnalyticsItemTapped += (s, e) => _listPage = e.Data;
 			Master = menu;
 			Detail = new NavigationPage(new EmptyPage(AppResources.TaskDetailsNotSpecified));
+			InitNavigationPage();
+			// Settings open as this page's own handler below opens them.
+			MessagingCenter.Unsubscribe<ApplicationBase>(this, "OpenSettingsAction");
 
 			MessagingCenter.Subscribe<ApplicationBase>(this, "OpenSettingsAction", sender =>
 				Device.BeginInvokeOnMainThread(async () => await Navigation.PushModalAsync(new SettingsPage().WithinNavigationPage())));
@@ -45,9 +48,9 @@ namespace SmartManager.View
 			MessagingCenter.Subscribe<ApplicationBase>(this, "OpenBelralioProfilePage", sender => Detail = new NavigationPage(new Belralio.View.ProfilePage(menu._profileViewModel)));
 		}
 
-		public void UnsubscribeMessages()
+		public override void UnsubscribeMessages()
 		{
-			MessagingCenter.Unsubscribe<ApplicationBase>(this, "OpenSettingsAction");
+			base.UnsubscribeMessages();
 			MessagingCenter.Unsubscribe<ApplicationBase, DocumentViewModel>(this, "TaskSelectedAction");
 			MessagingCenter.Unsubscribe<ApplicationBase, ObservableCollectionFast<DocumentViewModel>>(this, "TasksKanbanViewAction");
 			MessagingCenter.Unsubscribe<ApplicationBase, CaseViewModel>(this, "CaseClickedAction");
@@ -56,6 +59,18 @@ namespace SmartManager.View
 				MessagingCenter.Unsubscribe<ApplicationBase>(this, message);
 			UnsubscribeFromMessages();
 		}
+
+		// The menu and the first page are this page's own.
+		public override void SetMasterPage()
+		{
+		}
+
+		public override void SetDetailPage()
+		{
+		}
+
+		// The back key goes back on the page shown.
+		protected override bool OnBackButtonPressed() => Detail.SendBackButtonPressed();
 
 		/// <summary>
 		/// Shows the page above the list, in place of the one shown before; a null page leaves the list alone.
