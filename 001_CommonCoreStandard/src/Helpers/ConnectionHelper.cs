@@ -64,7 +64,17 @@ namespace Common.CoreStandard.Helpers
             Settings.Url = webServiceUrl;
 
             var pingResult = new PingResult();
-            await Task.Delay(TimeSpan.FromMilliseconds(250), cancellationTokenSource.Token);
+            try
+            {
+                await Task.Delay(TimeSpan.FromMilliseconds(250), cancellationTokenSource.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                loading?.Hide();
+                Settings.Url = previousUrl;
+                Settings.UseClientCertificate = previousUseCertificate;
+                return null;
+            }
             pingResult = await WebServiceHelper.Execute<PingResult>("PING", executeParameters: executeParameters).ConfigureAwait(false);
             if (pingResult != null && pingResult.Result)
             {
@@ -234,8 +244,8 @@ namespace Common.CoreStandard.Helpers
             var hostPost = urlWithoutParameters.Split(':');
             if (hostPost.Length == 1)
             {
-                // With no explicit port, port 80 is probed, with a 5000 ms timeout.
-                var isOnline = await CrossConnectivity.Current.IsRemoteReachable(urlWithoutParameters, 80, 5000);
+                // With no explicit port, port 443 is probed for https and port 80 otherwise, with a 5000 ms timeout.
+                var isOnline = await CrossConnectivity.Current.IsRemoteReachable(urlWithoutParameters, isHttpsRequested ? 443 : 80, 5000);
 
                 if (!isOnline)
                 {
