@@ -16,7 +16,7 @@ namespace Common.CoreStandard.Repository
             result = await WebServiceHelper.Execute<UserParameters>("MP.USERPARAM", new { login = login });
             // Whatever the service returns, null included, stays cached for the process lifetime
             // with no expiry.
-            _cache.Add(login, result);
+            _cache[login] = result;
             return result;
         }
 
