@@ -74,7 +74,7 @@ namespace System.ComponentModel
         {
             List<Action> action;
             // Names with no registered callbacks are ignored.
-            if (!_actions.TryGetValue(propertyChangedEventArgs.PropertyName, out action))
+            if (propertyChangedEventArgs.PropertyName == null || !_actions.TryGetValue(propertyChangedEventArgs.PropertyName, out action))
             {
                 return;
             }
