@@ -32,12 +32,6 @@ namespace Common.CoreStandard.View
 
 			Title = $"{AppResources.SignInBy} {AppResources.ES}";
 
-			if (Device.RuntimePlatform == Device.Android)
-			{
-				// Hardware key notifications are subscribed only on Android, and this page never
-				// removes the handler.
-				SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
-			}
 			centerPicker.SelectedIndexChanged += onCenterChanged;
 			pkPicker.SelectedIndexChanged += onKeyChanged;
 
@@ -72,6 +66,12 @@ namespace Common.CoreStandard.View
 			// Subscribed on appearing and removed on disappearing, so the resume handler runs only
 			// while this page is shown and is never attached twice.
 			ApplicationBase.Current.OnResumeEvent += onResume;
+			if (Device.RuntimePlatform == Device.Android)
+			{
+				// Hardware key notifications are subscribed only on Android, and only while this
+				// page is shown.
+				SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
+			}
 
 		}
 
@@ -83,6 +83,10 @@ namespace Common.CoreStandard.View
 		{
 			base.OnDisappearing();
 			ApplicationBase.Current.OnResumeEvent -= onResume;
+			if (Device.RuntimePlatform == Device.Android)
+			{
+				SignatureManager.HardwareKeysChanged -= onHardwareKeysChanged;
+			}
 		}
 
 		async void onResume(object sender, EventArgs e)
@@ -133,6 +137,7 @@ namespace Common.CoreStandard.View
 
 				if (ViewModel.KeysFiles != null && ViewModel.KeysFiles.Any())
 				{
+					pkPicker.Items.Clear();
 					foreach (var file in ViewModel.KeysFiles)
 					{
 						pkPicker.Items.Add(file.Name);
