@@ -107,10 +107,15 @@ namespace Common.CoreStandard.ViewModel
                 return false;
             }
 
+            // Validation only checks that the port is not blank, so the number is checked here
+            // before the loading dialog is shown.
+            int gatewayPort;
+            if (!int.TryParse(GatewayPort, out gatewayPort))
+            {
+                ApplicationBase.Current.ShowToast(Resources.SecureGatewayPort, ToastPosition.Bottom);
+                return false;
+            }
             var loading = UserDialogs.Instance.Loading(Resources.EstablishingSecureConnection);
-            // Validation only checks that the port is not blank, so a non-numeric port throws a
-            // FormatException here.
-            var gatewayPort = int.Parse(GatewayPort);
             // A saved key is referenced by name, while a newly chosen key is passed as a key
             // object.
             var securityResult = UseSavedKey
