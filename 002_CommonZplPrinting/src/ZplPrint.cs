@@ -85,8 +85,15 @@ namespace Common.ZplPrinting
                 // An existing cached connection takes priority over building a new one, so a
                 // connection built for another address can be reused here.
                 IConnection connection = Settings.BtConnection ?? ConnectionBuilder.Current.Build(printAddress);
-                if (!connection.IsConnected)
-                    connection.Open();
+                try
+                {
+                    if (!connection.IsConnected)
+                        connection.Open();
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
                 Settings.BtConnection = connection;
                 Settings.ActiveBlueToothDevice = activeDevice;
             }
@@ -96,9 +103,8 @@ namespace Common.ZplPrinting
 
         public bool PrintTcp(string ipAddress, string zplLabel)
         {
-            // The cached connection is reused even when it was built for Bluetooth, so the IP
-            // address is then ignored.
-            IConnection connection = Settings.BtConnection ?? ConnectionBuilder.Current.Build("TCP:" + ipAddress);
+            // A connection is built for the given IP address.
+            IConnection connection = ConnectionBuilder.Current.Build("TCP:" + ipAddress);
             if (connection == null)
                 return false;
             if (connection.IsConnected)
@@ -112,9 +118,6 @@ namespace Common.ZplPrinting
                 try
                 {
                     tryCount++;
-                    // Cached before opening, so later calls reuse this connection even if every
-                    // attempt fails.
-                    Settings.BtConnection = connection;
                     connection.MaxTimeoutForRead = 1;
                     connection.Open();
                 }
@@ -245,16 +248,16 @@ namespace Common.ZplPrinting
             {
                 var command1 = "! U1 setvar \"media.type\" \"label\"";
                 var command2 = "! U1 setvar \"media.sense_mode\" \"gap\"";
-                connection.Write(Encoding.Unicode.GetBytes(command1));
-                connection.Write(Encoding.Unicode.GetBytes(command2));
+                connection.Write(Encoding.UTF8.GetBytes(command1));
+                connection.Write(Encoding.UTF8.GetBytes(command2));
 
                 var langCommand = "! U1 setvar \"device.languages\" \"zpl\"\r\n\r\n";
 
-                connection.Write(Encoding.Unicode.GetBytes(langCommand));
+                connection.Write(Encoding.UTF8.GetBytes(langCommand));
                 // Waits up to 500 ms for the first reply and 100 ms between further reply chunks.
-                var languageBytes = connection.SendAndWaitForResponse(Encoding.Unicode.GetBytes("! U1 getvar \"device.languages\"\r\n\r\n"), 500, 100, null);
+                var languageBytes = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 getvar \"device.languages\"\r\n\r\n"), 500, 100, null);
 
-                // The reply is decoded as UTF-8 although the commands are sent as UTF-16.
+                // The reply is decoded as UTF-8, the same encoding the commands are sent in.
                 var response = Encoding.UTF8.GetString(languageBytes, 0, languageBytes.Length);
                 if (!response.Contains("zpl"))
                 {
@@ -266,7 +269,7 @@ namespace Common.ZplPrinting
             }
 
             var zplCommand = "~SD10~TA000~JSN^XA^SZ2^PW405^LL639^PON^PR2,2^PMN^MNN^LS0^MTT^MMT,N^MPE^XZ^XA^JUS^XZ";
-            connection.Write(Encoding.Unicode.GetBytes(zplCommand));
+            connection.Write(Encoding.UTF8.GetBytes(zplCommand));
 
             return true;
         }

@@ -88,8 +88,7 @@ namespace LinkOS.Plugin
             // A printer's variables outlive a connection to it.
             Dictionary<string, string> state() => variables.TryGetValue(_path, out var found) ? found : variables[_path] = new Dictionary<string, string>();
 
-            // The callers send their commands as UTF-16; anything else is read as UTF-8.
-            static string text(byte[] data) => data.Length > 1 && data[1] == 0 ? Encoding.Unicode.GetString(data) : Encoding.UTF8.GetString(data);
+            static string text(byte[] data) => Encoding.UTF8.GetString(data);
         }
     }
 }
