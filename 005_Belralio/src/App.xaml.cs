@@ -177,7 +177,13 @@ namespace Belralio
 
 				errorPage.AddDoneButton(BelralioResources.Back, mainPage: null);
 
-				MainPage.Navigation.PushModalAsync(errorPage.WithinNavigationPage());
+				if (MainPage == null) {
+					Device.BeginInvokeOnMainThread(() => {
+						MainPage = errorPage.WithinNavigationPage();
+					});
+				}
+				else
+					MainPage.Navigation.PushModalAsync(errorPage.WithinNavigationPage());
 			}
 		}
 
