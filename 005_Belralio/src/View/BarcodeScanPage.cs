@@ -7,6 +7,7 @@ namespace Belralio.View
     public class BarcodeScanPage : ContentPage
     {
         private readonly ZXingScannerView _zxing;
+        private bool _resultHandled;
 
         /// <summary>
         /// Raised with the text of the barcode read.
@@ -28,6 +29,9 @@ namespace Belralio.View
                 // Stop analysis until we navigate away so we don't keep reading barcodes
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    if (_resultHandled)
+                        return;
+                    _resultHandled = true;
                     // Switched off before the alert is awaited so further reads of the same
                     // barcode do not stack more alerts or pops.
                     _zxing.IsAnalyzing = false;
