@@ -137,6 +137,7 @@ namespace Belralio.View
             }
 
             var i = 0;
+            CommandInfo lastRowCommand = null;
 
             var options = new List<List<string>>();
             var optionNames = new List<List<string>>();
@@ -147,16 +148,20 @@ namespace Belralio.View
             {
                 if (commandInfo.Arguments == null || commandInfo.Arguments.All(string.IsNullOrEmpty))
                 {
+                    if (lastRowCommand == null || lastRowCommand.Row != commandInfo.Row)
+                    {
+                        i = options.Count;
+                        lastRowCommand = commandInfo;
+                    }
+
                     if (  options.Count == i || options[i] == null )
                     {
                         options.Insert( i, new List<string>());
                         optionNames.Insert( i, new List<string>());
                     }
 
-                    options[i].Insert(commandInfo.Column - 1, $"{commandInfo.Info ?? ""}");
-                    optionNames[i].Insert(commandInfo.Column - 1, $"/{commandInfo.Code}");
-
-                    i++;
+                    options[i].Insert(Math.Min(commandInfo.Column - 1, options[i].Count), $"{commandInfo.Info ?? ""}");
+                    optionNames[i].Insert(Math.Min(commandInfo.Column - 1, optionNames[i].Count), $"/{commandInfo.Code}");
                 }
                 else
                 {
@@ -198,7 +203,7 @@ namespace Belralio.View
 
             if (options?.Any() != true)
             {
-                ButtonsStack.Children.Clear();
+                buttonsStack.Children.Clear();
                 return;
             }
 
@@ -343,6 +348,7 @@ namespace Belralio.View
             scrollToBottom(true);
 
             base.OnAppearing();
+            _isPageActive = true;
 
             MessagingCenter.Subscribe<ChatViewModel>(this, "ShowCommandButtons", (model) =>
             {
@@ -373,7 +379,7 @@ namespace Belralio.View
                 }
                 else if (tappedOption == BelralioResources.Answer)
                 {
-                    if (!MessageEntry.TextEntry.Text.StartsWith($"@{model.ChannelCode?.ToLower()}"))
+                    if (!(MessageEntry.TextEntry.Text ?? string.Empty).StartsWith($"@{model.ChannelCode?.ToLower()}"))
                     {
                         MessageEntry.TextEntry.Text = $"@{model.ChannelCode?.ToLower()}, {MessageEntry.TextEntry.Text}";
                         MessageEntry.TextEntry.Unfocus();
