@@ -134,12 +134,18 @@ namespace Belralio.View
 				return;
 			}
 			var commandIndex = 0;
+			CommandInfo lastRowCommand = null;
 			var optionNames = new List<List<string>>();
 			var options = new List<List<string>>();
 			foreach (var commandInfo in CommandInfos.OrderBy(command => command.Row).Where(commandInfo => commandInfo.Row != 0 && commandInfo.Column != 0))
 			{
 				if (commandInfo.Arguments == null || commandInfo.Arguments.All(string.IsNullOrEmpty))
 				{
+					if (lastRowCommand == null || lastRowCommand.Row != commandInfo.Row)
+					{
+						commandIndex = optionNames.Count;
+						lastRowCommand = commandInfo;
+					}
 					// Insert at Column - 1 throws if the row list is shorter than that index, so
 					// columns must arrive in a fillable order.
 					if (optionNames.Count == commandIndex || optionNames[commandIndex] == null)
@@ -152,7 +158,6 @@ namespace Belralio.View
 					// Labels and payloads are filled in step so that index [i][j] in both lists
 					// refers to the same button.
 					options[commandIndex].Insert(commandInfo.Column - 1, "/" + commandInfo.Code);
-					commandIndex++;
 				}
 				else
 				{
@@ -191,7 +196,7 @@ namespace Belralio.View
 			buttonsStack.Children.Clear();
 			if (options == null || !options.Any())
 			{
-				ButtonsStack.Children.Clear();
+				buttonsStack.Children.Clear();
 				return;
 			}
 			buttonScroll.HeightRequest = optionNames.Count <= 3 ? optionNames.Count * 45 : 135;
@@ -414,7 +419,7 @@ namespace Belralio.View
 					ViewModel.Elements.Remove(model);
 				}
 				else if(result == Belralio.Resources.BelralioResources.Answer &&
-						!MessageEntry.TextEntry.Text.StartsWith("@" + model.ChannelCode?.ToLower()))
+						!(MessageEntry.TextEntry.Text ?? string.Empty).StartsWith("@" + model.ChannelCode?.ToLower()))
 				{
 					MessageEntry.TextEntry.Text = "@" + model.ChannelCode?.ToLower() + ", " + MessageEntry.TextEntry.Text;
 					MessageEntry.TextEntry.Unfocus();
