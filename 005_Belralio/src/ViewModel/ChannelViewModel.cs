@@ -201,16 +201,40 @@ namespace Belralio.ViewModel
                                                }));
 
         /// <summary>
-        /// These flags are plain properties with no change notification, so they are set in
-        /// SetModel and the view only sees them on a later read.
+        /// These flags raise change notification, so the view sees them as soon as SetModel
+        /// sets them.
         /// </summary>
-        public bool HasPhone { get; set; }
+        private bool _hasPhone;
 
-        public bool HasSkype { get; set; }
+        public bool HasPhone
+        {
+            get => _hasPhone;
+            set => SetPropertyChanged(ref _hasPhone, value);
+        }
 
-        public bool HasEmail { get; set; }
+        private bool _hasSkype;
 
-        public bool HasTelephoneIcons { get; set; }
+        public bool HasSkype
+        {
+            get => _hasSkype;
+            set => SetPropertyChanged(ref _hasSkype, value);
+        }
+
+        private bool _hasEmail;
+
+        public bool HasEmail
+        {
+            get => _hasEmail;
+            set => SetPropertyChanged(ref _hasEmail, value);
+        }
+
+        private bool _hasTelephoneIcons;
+
+        public bool HasTelephoneIcons
+        {
+            get => _hasTelephoneIcons;
+            set => SetPropertyChanged(ref _hasTelephoneIcons, value);
+        }
 
         private Command _phoneMessageCommand;
 
