@@ -21,7 +21,7 @@ namespace Belralio.ViewModel
             // On a deletion broadcast the hub's share state is reset, and it leaves this feed only
             // if it belongs to the current channel. The removal goes to the main thread because
             // the collection is bound to the UI.
-            MessagingCenter.Subscribe<ApplicationBase, HubViewModel>(ApplicationBase.Current, "HubDeleted", (sender, hub) =>
+            MessagingCenter.Subscribe<ApplicationBase, HubViewModel>(this, "HubDeleted", (sender, hub) =>
             {
                 hub.IsRehubed = false;
                 // Channel codes are compared without regard to case; a null code on either side
@@ -65,12 +65,12 @@ namespace Belralio.ViewModel
 
 
         /// <summary>
-        /// The subscription keys on ApplicationBase.Current, and this runs only when the finalizer
+        /// The subscription keys on this instance, and this runs only when the finalizer
         /// runs, so the handler stays live until then.
         /// </summary>
         ~HubFeedViewModel()
         {
-            MessagingCenter.Unsubscribe<ApplicationBase, HubViewModel>(ApplicationBase.Current, "HubDeleted");
+            MessagingCenter.Unsubscribe<ApplicationBase, HubViewModel>(this, "HubDeleted");
         }
     }
 }
