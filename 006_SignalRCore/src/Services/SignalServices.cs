@@ -19,8 +19,14 @@ namespace SignalR.Core.Services
 
         public static SignalServices CreateServiceForApp(string appId)
         {
-            // One instance per app id, so each app keeps a single connection.
-            if (!ServicesCache.TryGetValue(appId, out var resultingService))
+            // One instance per app id, so each app keeps a single connection. An instance made
+            // for an earlier sign-in is retired, so only the current ticket keeps a connection.
+            if (ServicesCache.TryGetValue(appId, out var resultingService) && resultingService._ticket != Settings.Ticket)
+            {
+                resultingService.retire();
+                resultingService = null;
+            }
+            if (resultingService == null)
                 resultingService = ServicesCache[appId] = new SignalServices(appId);
             return resultingService;
         }
@@ -28,6 +34,8 @@ namespace SignalR.Core.Services
         public bool IsConnected => _connection.State == ConnectionState.Connected;
 
         private int _triesLeft = 3;
+
+        private readonly string _ticket = Settings.Ticket;
 
         private SignalServices(string appId)
         {
@@ -49,11 +57,18 @@ namespace SignalR.Core.Services
 
             MessagingCenter.Subscribe<ApplicationBase>(this, "AuthenticationComplete", sender =>
             {
-                // Sign-in restores the attempts and empties the cache, so the next lookup builds a
-                // fresh service with the new ticket.
+                // Sign-in restores the attempts; the next lookup retires this instance if the
+                // ticket has changed.
                 _triesLeft = 3;
-                ServicesCache.Clear();
             });
+        }
+
+        private void retire()
+        {
+            _triesLeft = 0;
+            MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, "NetworkReachableChanged");
+            MessagingCenter.Unsubscribe<ApplicationBase>(this, "AuthenticationComplete");
+            _connection.Stop();
         }
 
         public async Task Connect()
