@@ -2,6 +2,7 @@ namespace SmartManager.Helpers
 {
     using Syncfusion.SfChart.XForms;
     using System.ComponentModel;
+    using System.Linq;
     using Color = Xamarin.Forms.Color;
     using SmartManager.Model;
 
@@ -68,9 +69,9 @@ namespace SmartManager.Helpers
             // Create data marker
             series.DataMarker = new ChartDataMarker();
 
-            // Only the first element's colour decides whether custom colours are used; if later
-            // elements lack a colour, Color.FromHex receives null or empty input for them.
-            if (chartModel.Elements.Count > 0 && !string.IsNullOrEmpty(chartModel.Elements[0].Color))
+            // Custom colours are used only when every element has a colour; otherwise the
+            // built-in palette below applies.
+            if (chartModel.Elements.Count > 0 && chartModel.Elements.All(e => !string.IsNullOrEmpty(e.Color)))
             {
                 var colorCollection = new ChartColorCollection();
 
