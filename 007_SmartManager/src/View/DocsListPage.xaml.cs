@@ -39,6 +39,7 @@ namespace SmartManager.View
 		ToolbarItem _moveForwardButton;
 		ToolbarItem _backToWorkButton;
 		ToolbarItem _approveButton;
+		static DocsListPage _current;
 
 		public string TasksTitle;
 
@@ -51,6 +52,12 @@ namespace SmartManager.View
 			InitializeComponent ();
 
 			var app = (App)ApplicationBase.Current;
+			if (_current != null)
+			{
+				app.PropertiesLoaded -= _current.propertiesLoaded;
+				app.AuthenticationCompleted -= _current.onAuthenticationCompleted;
+			}
+			_current = this;
 			app.PropertiesLoaded += propertiesLoaded;
 
 			Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
@@ -75,17 +82,21 @@ namespace SmartManager.View
 
 			TasksTitle = ViewModel.Title;
 
+			MessagingCenter.Unsubscribe<ApplicationBase, MenuItemViewModel>(Settings.MessagingSubscriber, "FolderClickedAction");
 			MessagingCenter.Subscribe<ApplicationBase, MenuItemViewModel>(Settings.MessagingSubscriber, "FolderClickedAction", async(page, folder) =>
 			{
 				ViewModel.Title = folder.Name;
 				TasksTitle = ViewModel.Title;
 				await RefreshDocuments ();
 			});
+			MessagingCenter.Unsubscribe<ApplicationBase>(Settings.MessagingSubscriber, "RefreshDocumentsListAction");
 			MessagingCenter.Subscribe<ApplicationBase>(Settings.MessagingSubscriber, "RefreshDocumentsListAction", async(page) =>
 			{
 				await RefreshDocuments ();
-				selectFirstTask();
+				if (Device.Idiom != TargetIdiom.Phone)
+					selectFirstTask();
 			});
+			MessagingCenter.Unsubscribe<ApplicationBase>(Settings.MessagingSubscriber, "CancelDocumentsLoadAction");
 			MessagingCenter.Subscribe<ApplicationBase>(Settings.MessagingSubscriber, "CancelDocumentsLoadAction", app2 =>
 			{
 				// Toggling IsBusy on and off forces a change notification so the activity
@@ -93,6 +104,7 @@ namespace SmartManager.View
 				ViewModel.IsBusy = true;
 				ViewModel.IsBusy = false;
 			});
+			MessagingCenter.Unsubscribe<ApplicationBase, bool> (Settings.MessagingSubscriber, "NetworkReachableChanged");
 			MessagingCenter.Subscribe<ApplicationBase, bool> (Settings.MessagingSubscriber, "NetworkReachableChanged", (sender, isNetworkReachable) => {
 				ViewModel.IsOffline = !isNetworkReachable;
 			});
@@ -116,10 +128,7 @@ namespace SmartManager.View
 				onTaskCheckAction ();
 			});
 
-			app.AuthenticationCompleted += async(sender, args) => 
-			{ 
-				await RefreshDocuments ();
-			};
+			app.AuthenticationCompleted += onAuthenticationCompleted;
 
 			((ObservableCollection<DocumentViewModel>)ViewModel.Documents).CollectionChanged += Documents_CollectionChanged;
 
@@ -128,6 +137,11 @@ namespace SmartManager.View
 		private void propertiesLoaded(object sender, EventArgs e)
 		{
 			setFilter();
+		}
+
+		private async void onAuthenticationCompleted(object sender, EventArgs args)
+		{
+			await RefreshDocuments ();
 		}
 
 		private void setFilter()
@@ -533,6 +547,8 @@ namespace SmartManager.View
 					var loading = UserDialogs.Instance.Loading(Properties.Resources.DocumentApproving);
 					await editTaskViewModel.LoadDetails();
 					var comment = await getComment(editTaskViewModel, loading);
+					if (comment == null)
+						continue;
 					var moveResult = await editTaskViewModel.ApproveDocument(loading, comment);
 					loading.Hide();
 					await showErrorLog(moveResult, document);
@@ -666,6 +682,8 @@ namespace SmartManager.View
 					var loading = UserDialogs.Instance.Loading(Properties.Resources.TaskExecuting);
 					await editTaskViewModel.LoadDetails();
 					var comment = await getComment(editTaskViewModel, loading);
+					if (comment == null)
+						continue;
 					var moveResult = await editTaskViewModel.ApproveDocument(loading, comment);
 					loading.Hide();
 					await showErrorLog(moveResult, document);
@@ -729,9 +747,11 @@ namespace SmartManager.View
 				var requisites = string.IsNullOrEmpty(editTaskViewModel.Requisites) ? editTaskViewModel.ResolutionText : editTaskViewModel.Requisites;
 				var reasonPage = new ReasonPage(Properties.Resources.Result + ". " + requisites, Properties.Resources.SpecifyResult);
 				reasonPage.AddCancelButton(null, null, (sen, e) => { reasonPageIsOpen = false; });
+				var commentAdded = false;
 				reasonPage.OnReasonAdded += (o, e) =>
 				{
 					comment = e.Reason.Convert();
+					commentAdded = true;
 					reasonPageIsOpen = false;
 				};
 				reasonPage.OnDisappearingEvent = () =>
@@ -751,6 +771,8 @@ namespace SmartManager.View
 				{
 					await Task.Delay (500);
 				}
+				if (!commentAdded)
+					return null;
 
 				loading?.Show();
 			}
