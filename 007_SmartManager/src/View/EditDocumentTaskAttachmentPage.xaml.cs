@@ -204,9 +204,20 @@ namespace SmartManager.View
             ViewModel.FillSavedDetails(arso, keyValue, kidCopy);
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // While the page is shown, details reload after every later sign-in as well.
+            var app = (App)ApplicationBase.Current;
+            app.AuthenticationCompleted -= onAuthenticationCompleted;
+            app.AuthenticationCompleted += onAuthenticationCompleted;
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            ((App)ApplicationBase.Current).AuthenticationCompleted -= onAuthenticationCompleted;
 
             // Pending changes are saved whenever the page leaves the screen, including when
             // another page is pushed on top.
@@ -233,21 +244,15 @@ namespace SmartManager.View
 
             refreshDoneBtn(ViewModel.Status);
 
-            // The authentication subscription is added on the main thread each time the page
-            // loads, so details reload after every later sign-in as well.
-            Device.BeginInvokeOnMainThread(() =>
-            {
-                var app = (App)ApplicationBase.Current;
-                app.AuthenticationCompleted += (sender, args) =>
-                {
-                    loadDetails();
-                };
-            });
-
             // Details are loaded at once only if sign-in and properties are already in place;
             // otherwise the authentication event does it.
             if (Settings.IsAutenticated && Settings.IsPropertiesLoaded)
                 loadDetails();
+        }
+
+        private void onAuthenticationCompleted(object sender, EventArgs args)
+        {
+            loadDetails();
         }
 
         void refreshDoneBtn(string status)
