@@ -125,6 +125,15 @@ namespace SmartManager.View
             Xamarin.Forms.MessagingCenter.Subscribe<ApplicationBase>(SmartManager.Helpers.Settings.MessagingSubscriber, "UnfocusCommentAction", (sender) => {
                 commentEditor.Unfocus();
             });
+
+            ((App)App.Current).AuthenticationCompleted -= onAuthenticationCompleted;
+            ((App)App.Current).AuthenticationCompleted += onAuthenticationCompleted;
+        }
+
+        void onAuthenticationCompleted(object sender, EventArgs args)
+        {
+            loadDetails();
+            loadAttacmentsTypes();
         }
 
         protected override void OnDisappearing()
@@ -139,6 +148,8 @@ namespace SmartManager.View
             // This pairs with the subscription in OnAppearing, so each appearance holds exactly
             // one "UnfocusCommentAction" handler.
             Xamarin.Forms.MessagingCenter.Unsubscribe<ApplicationBase>(SmartManager.Helpers.Settings.MessagingSubscriber, "UnfocusCommentAction");
+
+            ((App)App.Current).AuthenticationCompleted -= onAuthenticationCompleted;
         }
 
         protected override void OnLoaded()
@@ -164,10 +175,8 @@ namespace SmartManager.View
             }
 
             var ciApp = (App)App.Current;
-            ciApp.AuthenticationCompleted += (sender, args) => {
-                loadDetails();
-                loadAttacmentsTypes();
-            };
+            ciApp.AuthenticationCompleted -= onAuthenticationCompleted;
+            ciApp.AuthenticationCompleted += onAuthenticationCompleted;
 
             // Details load here only when authentication and properties are both ready. Otherwise
             // the AuthenticationCompleted handler above triggers the load.
@@ -501,7 +510,9 @@ namespace SmartManager.View
                 // The subscription is made before the form is pushed so the "FormioApproved"
                 // message is not missed. Approval runs on the main thread with the submission
                 // string. The cancel button below removes the subscription.
+                Xamarin.Forms.MessagingCenter.Unsubscribe<ApplicationBase, string>(SmartManager.Helpers.Settings.MessagingSubscriber, "FormioApproved");
                 Xamarin.Forms.MessagingCenter.Subscribe<ApplicationBase, string>(SmartManager.Helpers.Settings.MessagingSubscriber, "FormioApproved", async (messageSender, submissions) => {
+                    Xamarin.Forms.MessagingCenter.Unsubscribe<ApplicationBase, string>(SmartManager.Helpers.Settings.MessagingSubscriber, "FormioApproved");
                     Device.BeginInvokeOnMainThread(() => {
                         approveTask(submissions);
                     });
