@@ -349,7 +349,9 @@ namespace SmartManager.View
 
 			// Handlers are attached before each call to this method, so they run only after
 			// properties, process types and the rest have been requested.
-			InitDataLoaded?.Invoke(null, EventArgs.Empty);
+			var initDataLoaded = InitDataLoaded;
+			InitDataLoaded = null;
+			initDataLoaded?.Invoke(null, EventArgs.Empty);
 		}
 		private void updateAccount()
 		{
@@ -421,6 +423,7 @@ namespace SmartManager.View
 				if (Device.Idiom == TargetIdiom.Phone && Device.RuntimePlatform == Device.Android)
 				{
 					_mainPage = (MainNavigationPage)Application.Current.MainPage;
+					_mainPage.IsPresentedChanged -= MainPage_IsPresentedChanged;
 					_mainPage.IsPresentedChanged += MainPage_IsPresentedChanged;
 
 					if (_mainPage?.Detail?.Navigation?.NavigationStack?.Last() is DocsListPage page)
