@@ -106,13 +106,6 @@ namespace SmartManager.View
 					break;
 			}
 
-			if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
-			{ 
-				// Hardware key change notifications are subscribed only on Android. Each
-				// notification re-reads the connected keys with a loading dialog.
-				SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
-			}
-
 			loadLanguageOptions();
 			// Throws KeyNotFoundException if Settings.Culture is not a key in LanguageDictionary.
 			// IndexOf returns -1 when the name is not among the options, which leaves the picker
@@ -268,11 +261,26 @@ namespace SmartManager.View
 			}
 		}
 
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+
+			// Removing first keeps the handler from being attached twice.
+			CenterPicker.SelectedIndexChanged -= CentrSelectedIndexChanged;
+			CenterPicker.SelectedIndexChanged += CentrSelectedIndexChanged;
+			if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
+			{
+				// Hardware key change notifications are subscribed only on Android, and only while
+				// this page is shown. Each notification re-reads the connected keys with a loading dialog.
+				SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
+			}
+		}
+
 		protected override void OnDisappearing()
 		{
-			// The handler is attached only in the constructor. Once the page has disappeared and
-			// then reappears, centre changes are no longer saved.
+			// The handler is attached again in OnAppearing when the page reappears.
 			CenterPicker.SelectedIndexChanged -= CentrSelectedIndexChanged;
+			SignatureManager.HardwareKeysChanged -= onHardwareKeysChanged;
 
 			base.OnDisappearing();
 		}
