@@ -84,12 +84,13 @@ namespace SmartManager.ViewModel
         }
 
         /// <summary>
-        /// Creates one task per performer. The result that is returned, and DateAdd, reflect only
-        /// the last performer, so an earlier failure is lost.
+        /// Creates one task per performer. The result is false if any add fails; DateAdd reflects
+        /// the last successful add.
         /// </summary>
         public async Task<bool> AddTask(IEnumerable<ResolutionPerformerViewModel> performers = null)
         {
             var addTaskResult = new TaskResult();
+            var anyFailed = false;
             ISourceKey taskKey;
             // Key priority: a parent document first, then a saved case, then the task's own Id.
             if (!string.IsNullOrEmpty(ParentArso))
@@ -117,9 +118,13 @@ namespace SmartManager.ViewModel
                 {
                     DateAdd = DateTime.Now;
                 }
+                else
+                {
+                    anyFailed = true;
+                }
 
             }
-            return addTaskResult.Success;
+            return addTaskResult.Success && !anyFailed;
         }
         
         /// <summary>
@@ -343,13 +348,13 @@ namespace SmartManager.ViewModel
                     // trigger an edit.
                     if (DatePlan.ToString("dd.MM.yyyy") != resolution.DatePlan
                         || ResolutionText != resolution.Descript)
-                        current = current && await EditResolution(resolution.Id, DatePlan, resolution.PerformerId, ResolutionText);
+                        current = await EditResolution(resolution.Id, DatePlan, resolution.PerformerId, ResolutionText) && current;
                     performers.Remove(performer);
                 }
             }
             if (performers.Count > 0)
             {
-                current = current && await AddTask(performers);
+                current = await AddTask(performers) && current;
             }
 
             return current;
