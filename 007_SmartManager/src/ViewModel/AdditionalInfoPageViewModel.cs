@@ -96,17 +96,22 @@ namespace SmartManager.ViewModel
         {
             AttachmentLoadingRunning = true;
 
-            string fileName = await AttachmentRepository.GetAdditionalInfoFile(Arso, KeyValue, KidCopy);
-            // An empty name means there is no file, so LocalFilePath keeps its old value.
-            if (!string.IsNullOrEmpty(fileName))
+            try
             {
-                var tempFolderPath = await DependencyService.Get<Common.CoreStandard.Helpers.IFileSystemHelper>().GetTempFolderPath();
-                LocalFilePath = await FileDownloader.DownloadFile(tempFolderPath, fileName, fileName.GetFileUrl());
+                string fileName = await AttachmentRepository.GetAdditionalInfoFile(Arso, KeyValue, KidCopy);
+                // An empty name means there is no file, so LocalFilePath keeps its old value.
+                if (!string.IsNullOrEmpty(fileName))
+                {
+                    var tempFolderPath = await DependencyService.Get<Common.CoreStandard.Helpers.IFileSystemHelper>().GetTempFolderPath();
+                    LocalFilePath = await FileDownloader.DownloadFile(tempFolderPath, fileName, fileName.GetFileUrl());
+                }
             }
-
-            // Not reached if the request or the download throws, in which case the loading flag
-            // stays set.
-            AttachmentLoadingRunning = false;
+            finally
+            {
+                // Runs even if the request or the download throws, so the loading flag is always
+                // cleared.
+                AttachmentLoadingRunning = false;
+            }
         }
     }
 }
