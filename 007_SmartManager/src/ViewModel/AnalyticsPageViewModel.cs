@@ -110,6 +110,8 @@ namespace SmartManager.ViewModel
                 // and cannot overwrite the newer one.
                 _refreshAnalyticsCancelSource?.Cancel();
                 _refreshAnalyticsRefreshing?.Dispose();
+                _refreshAnalyticsBusy?.Dispose();
+                _refreshAnalyticsBusy = null;
 
                 _refreshAnalyticsCancelSource = new CancellationTokenSource();
                 _refreshAnalyticsRefreshing = new Refreshing(this);
@@ -149,6 +151,8 @@ namespace SmartManager.ViewModel
             // cancel each other; only the indicator differs (Busy instead of Refreshing).
             _refreshAnalyticsCancelSource?.Cancel();
             _refreshAnalyticsBusy?.Dispose();
+            _refreshAnalyticsRefreshing?.Dispose();
+            _refreshAnalyticsRefreshing = null;
 
             _refreshAnalyticsCancelSource = new CancellationTokenSource();
             _refreshAnalyticsBusy = new Busy(this);
