@@ -134,6 +134,8 @@ namespace SmartManager.ViewModel
         public async Task RefreshCases()
         {
             this._refreshCasesCancelSource?.Cancel();
+            this._refreshCasesRefreshing?.Dispose();
+            this._refreshCasesRefreshing = null;
             this._refreshCasesBusy?.Dispose();
 
             this._refreshCasesCancelSource = new CancellationTokenSource();
