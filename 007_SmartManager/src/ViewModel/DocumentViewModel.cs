@@ -499,10 +499,10 @@ namespace SmartManager.ViewModel
         }
 
         /// <summary>
-        /// Only the done count is tested, so a task with subtasks but none done shows no subtask
-        /// badge.
+        /// The prescribed count is tested, so a task with subtasks shows the badge even when none
+        /// are done.
         /// </summary>
-        public bool HasSubTasks => DoneSubTasksCount > 0;
+        public bool HasSubTasks => PrescriptionSubTasksCount > 0;
         /// <summary>
         /// Prescribed count first, done count second, e.g. 5 prescribed and 2 done gives "5 / 2".
         /// </summary>
