@@ -70,6 +70,9 @@ namespace SmartManager.ViewModel
 			set 
 			{
 				SetPropertyChanged(ref _searchText, value);
+				// Clearing the text ends a context search.
+				if (string.IsNullOrEmpty(value))
+					_isContextSearch = false;
 				// Plain text filtering counts as a search only when context search is not active.
 				IsSearch = !string.IsNullOrEmpty(value) && !IsContextSearch;
 			} 
@@ -81,6 +84,7 @@ namespace SmartManager.ViewModel
 			get => _isContextSearch; 
 			set 
 			{
+				_isContextSearch = value;
 				IsSearch = !string.IsNullOrEmpty(SearchText) && !value;
 			} 
 		}
@@ -143,6 +147,16 @@ namespace SmartManager.ViewModel
 				_refreshingFlag = null;
 			}
 			catch (OperationCanceledException) { }
+			catch (Exception)
+			{
+				if (!ct.IsCancellationRequested)
+				{
+					_refreshDocsCancelSource?.Dispose();
+					_refreshDocsCancelSource = null;
+					_refreshingFlag?.Dispose();
+					_refreshingFlag = null;
+				}
+			}
 		}
 
 		public async Task ContextSearch()
@@ -270,6 +284,7 @@ namespace SmartManager.ViewModel
 						Code = Filter.Folder,
 						Name = Resources.AllInbox
 					};
+					dbFolder = _realm.Add(dbFolder);
 				}
 				var tasks = dbFolder.GetTasks();
 				tasks.Clear();
