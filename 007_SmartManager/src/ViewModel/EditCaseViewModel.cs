@@ -322,11 +322,17 @@ namespace SmartManager.ViewModel
 		private async Task refreshDetails(bool userRefreshed)
 		{
 			_refreshTasksCancelSource?.Cancel();
-			var refreshingFlag = userRefreshed ? (IDisposable)new Refreshing(this) : new Busy(this);
-			refreshingFlag?.Dispose();
+			_refreshTasksRefreshing?.Dispose();
+			_refreshTasksBusy?.Dispose();
+			_refreshTasksRefreshing = null;
+			_refreshTasksBusy = null;
 
 			_refreshTasksCancelSource = new CancellationTokenSource();
-			refreshingFlag = userRefreshed ? (IDisposable)new Refreshing(this) : new Busy(this);
+			if (userRefreshed)
+				_refreshTasksRefreshing = new Refreshing(this);
+			else
+				_refreshTasksBusy = new Busy(this);
+			var refreshingFlag = userRefreshed ? (IDisposable)_refreshTasksRefreshing : _refreshTasksBusy;
 			var token = _refreshTasksCancelSource.Token;
 
 			try
@@ -343,6 +349,8 @@ namespace SmartManager.ViewModel
 				_refreshTasksCancelSource?.Dispose();
 				_refreshTasksCancelSource = null;
 				refreshingFlag?.Dispose();
+				_refreshTasksRefreshing = null;
+				_refreshTasksBusy = null;
 			}
 			catch (OperationCanceledException) { }
 		}
