@@ -911,20 +911,21 @@ namespace SmartManager.ViewModel
             {
                 foreach (var p in participants)
                 {
-                    // Entries with no user id are skipped. An id that is not in AllUsers still
-                    // adds a null entry to the list.
+                    // Entries with no user id, or with an id that is not in AllUsers, are skipped.
                     if (!string.IsNullOrEmpty(p?.UserId))
                     {
                         if (p.Role == "COEXECUTOR")
                         {
                             var user = AllUsers.FirstOrDefault(u => u.Id == p.UserId);
-                            CoExecutors.Add(user);
+                            if (user != null)
+                                CoExecutors.Add(user);
                         }
 
                         if (p.Role == "OBSERVER")
                         {
                             var user = AllUsers.FirstOrDefault(u => u.Id == p.UserId);
-                            Observers.Add(user);
+                            if (user != null)
+                                Observers.Add(user);
                         }
                     }
                 }
@@ -1233,9 +1234,9 @@ namespace SmartManager.ViewModel
             var url = Extensions.GetFileUrl(attachmentModel.TempName);
             var localFilePath = await FileDownloader.DownloadFile(folder, attachmentModel.TempName, url);
 
-            // The original file is also recorded as the PDF path. openAttachmentPdf will then
-            // return this file without looking for a separate PDF copy.
-            attachmentModel.LocalFilePath = attachmentModel.LocalPdfFilePath = localFilePath;
+            // Only the original file path is recorded. openAttachmentPdf still looks for a
+            // separate PDF copy.
+            attachmentModel.LocalFilePath = localFilePath;
 
             return attachmentModel.LocalFilePath;
         }
@@ -1401,9 +1402,12 @@ namespace SmartManager.ViewModel
                     // and DLP types are rebuilt from the server copy. Offline, GetDocumentDetails
                     // returns null.
                     var details = await GetDocumentDetails();
-                    fillAttachments(details);
-                    fillExternalParams(details);
-                    fillDlpSignDocTypes(details);
+                    if (details != null)
+                    {
+                        fillAttachments(details);
+                        fillExternalParams(details);
+                        fillDlpSignDocTypes(details);
+                    }
                 }
 
                 AttachmentAdded?.Invoke(null, EventArgs.Empty);
