@@ -47,6 +47,8 @@ namespace SmartManager.ViewModel
             AddedPhoto = vm.AddedPhoto;
             Case = vm.Case;
             Performer = vm.Performer;
+            PerformerName = vm.PerformerName;
+            PerformerPhoto = vm.PerformerPhoto;
             CoExecutors = vm.CoExecutors;
             HasCoExecutors = vm.HasCoExecutors;
             Observers = vm.Observers;
