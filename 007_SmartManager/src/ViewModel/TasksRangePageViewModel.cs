@@ -82,7 +82,7 @@ namespace SmartManager.ViewModel
             // Result follows the order of the id list; ids with no stored task are skipped.
             foreach (var id in _tasksRange)
             {
-                var t = _realm.All<TaskInfo>().FirstOrDefault(t => t.Id == id);
+                var t = _realm.All<TaskInfo>().FirstOrDefault(x => x.Id == id);
                 if (t != null)
                 {
                     res.Add(t);
@@ -216,6 +216,17 @@ namespace SmartManager.ViewModel
             catch (OperationCanceledException e1)
             {
 
+            }
+            catch (Exception)
+            {
+                // A failed load releases its indicator unless a newer refresh has taken over.
+                if (_refreshDocsCancelSource != null && _refreshDocsCancelSource.Token == token)
+                {
+                    _refreshDocsCancelSource.Dispose();
+                    _refreshDocsCancelSource = null;
+                    _refreshingFlag?.Dispose();
+                    _refreshingFlag = null;
+                }
             }
         }
 
