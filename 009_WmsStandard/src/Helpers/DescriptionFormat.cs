@@ -6,7 +6,6 @@ namespace WmsStandard.Helpers
     public enum DescriptionFormat
     {
         Sequential,
-        Grid,
-        Text = Sequential
+        Grid
     }
 }

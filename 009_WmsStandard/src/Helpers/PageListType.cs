@@ -6,7 +6,6 @@ namespace WmsStandard.Helpers
     public enum PageListType
     {
         Processes,
-        Items,
-        Process = Processes
+        Items
     }
 }

@@ -90,7 +90,7 @@ namespace WmsStandard.Helpers
                 // singleTap is built here but never attached to any view below.
                 var singleTap = new TapGestureRecognizer();
                 // Process lists open a process on tap, and every other list type opens an item.
-                singleTap.SetBinding(TapGestureRecognizer.CommandProperty, pageType == PageListType.Process ? "OpenProcess" : "OpenItem");
+                singleTap.SetBinding(TapGestureRecognizer.CommandProperty, pageType == PageListType.Processes ? "OpenProcess" : "OpenItem");
                 var twoTapsTap = new TapGestureRecognizer
                 {
                     NumberOfTapsRequired = 2
@@ -102,13 +102,13 @@ namespace WmsStandard.Helpers
                 //UWP Gestures work in the other way:(
                 if (_uwp)
                 {
-                    leftGreyStrip.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Process ? "OpenProcess" : "OpenItem");
+                    leftGreyStrip.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Processes ? "OpenProcess" : "OpenItem");
                 }
                 else
                 {
                     // Off UWP, a double tap on the strip runs LongPressedCommand in addition to
                     // the tap opening the row.
-                    leftGreyStrip.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Process ? "OpenProcess" : "OpenItem");
+                    leftGreyStrip.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Processes ? "OpenProcess" : "OpenItem");
                     leftGreyStrip.GestureRecognizers.Add(twoTapsTap);
                 }
 
@@ -118,21 +118,21 @@ namespace WmsStandard.Helpers
                 //UWP Gestures work in the other way:(
                 if (_uwp)
                 {
-                    centerMainInfo.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Process ? "OpenProcess" : "OpenItem");
+                    centerMainInfo.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Processes ? "OpenProcess" : "OpenItem");
                 }
                 else
                 {
                     // The same twoTapsTap instance is added to both the strip and the description
                     // area.
                     centerMainInfo.GestureRecognizers.Add(twoTapsTap);
-                    centerMainInfo.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Process ? "OpenProcess" : "OpenItem");
+                    centerMainInfo.SetBinding(StackLayout.TappedCommandProperty, pageType == PageListType.Processes ? "OpenProcess" : "OpenItem");
                 }
 
                 #endregion
 
-                // Text format shows one HTML description, and any other format lays the fields out
+                // Sequential format shows one HTML description, and any other format lays the fields out
                 // in a grid of cells.
-                if (descriptionFormat == DescriptionFormat.Text)
+                if (descriptionFormat == DescriptionFormat.Sequential)
                 {
                     var description = new ExtendedHtmlView
                     {
