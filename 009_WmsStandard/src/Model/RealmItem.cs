@@ -59,7 +59,7 @@ namespace WmsStandard.Model
                 // The snapshot is written first, then a handler keeps it updated on later content
                 // changes. value.Content must not be null, or the subscription throws.
                 serialize(value);
-                value.Content.ElementChanged += (sender, args) => serialize(Process);
+                value.Content.ElementChanged += (sender, args) => serialize(value);
             }
 
         }
@@ -81,7 +81,7 @@ namespace WmsStandard.Model
             set
             {
                 serialize(value);
-                value.Content.ElementChanged += (sender, args) => serialize(Item);
+                value.Content.ElementChanged += (sender, args) => serialize(value);
             }
         }
 
