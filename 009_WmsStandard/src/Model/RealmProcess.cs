@@ -45,7 +45,7 @@ namespace WmsStandard.Model
                 // Stores the snapshot first, then follows content changes. value.Content must not
                 // be null.
                 serialize(value);
-                value.Content.ElementChanged += (sender, args) => serialize(Process);
+                value.Content.ElementChanged += (sender, args) => serialize(value);
             }
 
         }
