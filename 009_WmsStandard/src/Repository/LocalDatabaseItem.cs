@@ -34,7 +34,7 @@ namespace WmsStandard.Repository
             set
             {
                 serialize(value);
-                value.Content.ElementChanged += (sender, args) => { serialize(Process); };
+                value.Content.ElementChanged += (sender, args) => { serialize(value); };
             }
         }
 
@@ -52,7 +52,7 @@ namespace WmsStandard.Repository
             set
             {
                 serialize(value);
-                value.Content.ElementChanged += (sender, args) => { serialize(Item); };
+                value.Content.ElementChanged += (sender, args) => { serialize(value); };
             }
         }
         
@@ -69,8 +69,8 @@ namespace WmsStandard.Repository
             }
             set
             {
-                serialize(value);
-                value.Content.ElementChanged += (sender, args) => { serialize(Item); };
+                SerializedParentItem = JsonConvert.SerializeObject(value);
+                value.Content.ElementChanged += (sender, args) => { SerializedParentItem = JsonConvert.SerializeObject(value); };
             }
         }
 
@@ -93,7 +93,7 @@ namespace WmsStandard.Repository
         public string SerializedItem { get; private set; }
 
         [Column("SerializedParentItem")]
-        public string SerializedParentItem { get; } = null;
+        public string SerializedParentItem { get; private set; } = null;
 
         /// <summary>
         /// Dispatches on the runtime type: a Process fills SerializedProcess, an Item fills
