@@ -34,7 +34,7 @@ namespace WmsStandard.Repository
             set
             {
                 serialize(value);
-                value.Content.ElementChanged += (sender, args) => { serialize(Process); };
+                value.Content.ElementChanged += (sender, args) => { serialize(value); };
             }
         }
 
