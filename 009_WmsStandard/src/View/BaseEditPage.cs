@@ -71,7 +71,7 @@ namespace WmsStandard.View
                     return true;
                 }
 
-                currentItem.AutoCompleteContent.TryGetValue(currentFieldName, out var oldValue);
+                var hadOldValue = currentItem.AutoCompleteContent.TryGetValue(currentFieldName, out var oldValue);
                 // The new code and name are written before validation because CheckFieldValid
                 // reads the current item state.
                 currentItem.Content[currentFieldName] = autoCompleteValue.Code;
@@ -84,11 +84,15 @@ namespace WmsStandard.View
 
                 autoCompleteButton.Text = oldText;
                 currentItem.Content[currentFieldName] = oldContent;
-                // An old display name is restored only if one existed; otherwise the new name
-                // stays in AutoCompleteContent.
-                if (oldValue != null)
+                // The old display name is restored if one existed; otherwise the new name is
+                // removed from AutoCompleteContent.
+                if (hadOldValue)
                 {
                     currentItem.AutoCompleteContent[currentFieldName] = oldValue;
+                }
+                else
+                {
+                    currentItem.AutoCompleteContent.Remove(currentFieldName);
                 }
 
                 return false;
