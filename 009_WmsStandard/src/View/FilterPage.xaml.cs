@@ -125,6 +125,7 @@ namespace WmsStandard.View
 					continue;
 				}
 				
+				rowCount = j;
 				var temp = j;
 				if (!string.IsNullOrEmpty(filterField.DisplayName) && tempType != DataType.Switch)
 				{
@@ -143,8 +144,8 @@ namespace WmsStandard.View
 					ItemsGrid.Children.Add(fieldDisplayNameLabel, 0, temp);
 					Grid.SetColumnSpan(fieldDisplayNameLabel, 4);
 
-					// rowCount is re-based on j only when a header is added. Without a header, the
-					// picker goes on whatever row rowCount already points to.
+					// With a header, rowCount moves to the row below it. Without a header, the
+					// picker goes on row j.
 					rowCount = j + 1;
 				}
 
@@ -251,9 +252,10 @@ namespace WmsStandard.View
 								ItemsGrid.Children[index + 1].IsVisible = true;
 								ItemsGrid.Children[index + 2].IsVisible = true;
 								ItemsGrid.Children[index + 3].IsVisible = true;
-								ItemsGrid.Children[index + 4].IsVisible = true;
-								// For a text field there are only three controls after the picker,
-								// so index+4 is the next field's first child.
+								// Only a numeric field has a clear button at index+4; other fields
+								// have only three controls after the picker.
+								if (dataType == DataType.NumericEntry)
+									ItemsGrid.Children[index + 4].IsVisible = true;
 								var firstFilter = ItemsGrid.Children[index + 1];
 								Grid.SetColumnSpan(firstFilter, 1);
 							}
@@ -850,7 +852,8 @@ namespace WmsStandard.View
 					var date = dateValue.NullableDate;
 					if (date != null)
 					{
-						var temp = grid.Children.FirstOrDefault(c => (c is CustomTimePicker) && ((CustomTimePicker) c).Name.Contains(fieldName)) as CustomTimePicker;
+						var index = grid.Children.IndexOf(dateValue);
+						var temp = index + 1 < grid.Children.Count ? grid.Children[index + 1] as CustomTimePicker : null;
 						var time = temp?.NullableTime;
 						if (time != null)
 						{
