@@ -87,7 +87,7 @@ namespace WmsStandard.View
         public void UnubscribeParentToRereadEvents(ItemsPage itemsPage)
         {
             var subscribriptionKey = string.Format(@"SendMessageRereadParentItem{0}", HierarchyPageType);
-            MessagingCenter.Unsubscribe<ItemViewModel>(itemsPage, subscribriptionKey);
+            MessagingCenter.Unsubscribe<ItemViewModel>(this, subscribriptionKey);
         }
 
         private static List<KeyValuePair<string, ProcessItemProperties>> getChildrenItemTypes(ProcessViewModel processViewModel, ItemViewModel parentItem)
