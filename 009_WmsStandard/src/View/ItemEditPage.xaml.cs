@@ -330,13 +330,13 @@ namespace WmsStandard.View
 
 		/// <summary>
 		/// Fields flagged Remember store their last value in App.MemorizedItemFields under the
-		/// upper-cased code.
+		/// upper-cased alias, or code when it has none.
 		/// </summary>
 		private void tryRememberField(string fieldName, object value)
 		{
-			var fieldToRemind = ViewModel.ContentFields?.Values.Select(f => f).FirstOrDefault(f => f.Remember && Text.CompareEx(f.Code.ToUpper(), fieldName));
+			var fieldToRemind = ViewModel.ContentFields?.Values.Select(f => f).FirstOrDefault(f => f.Remember && Text.CompareEx((string.IsNullOrEmpty(f.FieldsAlias) ? f.Code : f.FieldsAlias).ToUpper(), fieldName));
 			if (fieldToRemind != null)
-				App.MemorizedItemFields[fieldToRemind.Code.ToUpper()] = value;
+				App.MemorizedItemFields[fieldName.ToUpper()] = value;
 		}
 
 		private async void setFields(ItemViewModel itemViewModel)
@@ -1057,7 +1057,7 @@ namespace WmsStandard.View
 						{
 							// While another field's check is pending, toggling the checkbox does
 							// not start a new check.
-							if(string.IsNullOrEmpty(_fieldCode))
+							if(string.IsNullOrEmpty(_fieldCode) || _fieldCode == customSfCheckBox.Name)
 								await CheckFieldValid(customSfCheckBox);
 						};
 
@@ -1437,7 +1437,7 @@ namespace WmsStandard.View
 								var defaultValue = Convert.ToString(autoCompleteButton.DefaultValue);
 								if (!string.IsNullOrEmpty(defaultValue))
 								{
-									content[autoCompleteButton.FieldName] = currentValue;
+									content[autoCompleteButton.FieldName] = defaultValue;
 									continue;
 								}
 
