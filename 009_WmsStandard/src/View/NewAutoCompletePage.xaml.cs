@@ -99,21 +99,33 @@ namespace WmsStandard.View
             InitializeComponent();
         }
 
-        private void onFilterTextChanged(object sender, TextChangedEventArgs e)
+        private int _searchVersion;
+
+        private async void onFilterTextChanged(object sender, TextChangedEventArgs e)
         {
-            resetAutoCompleteValue();
+            try
+            {
+                await resetAutoCompleteValue();
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.Toast(ex.Message);
+            }
         }
 
         /// <summary>
-        /// Runs on every keystroke and is not awaited, so a slower earlier response can overwrite
-        /// the list built for newer text. Item and Process are both queried if both are set, and
-        /// the Process result replaces the Item result.
+        /// Runs on every keystroke. A response that arrives after newer text was typed is dropped.
+        /// Item and Process are both queried if both are set, and the Process result replaces the
+        /// Item result.
         /// </summary>
         private async Task resetAutoCompleteValue()
         {
+            var version = ++_searchVersion;
             if (ViewModel.Item != null)
             {
                 var result = await ContextHelpRepository.CallItemMethod(ViewModel.Item, ViewModel.FieldName, ViewModel.SearchText);
+                if (version != _searchVersion)
+                    return;
                 // An empty or null result clears the list and returns before the refocus step at
                 // the end, so neither the not-found toast below nor the refocus ever runs on this
                 // path.
@@ -155,6 +167,8 @@ namespace WmsStandard.View
             if (ViewModel.Process != null)
             {
                 var result = await ContextHelpRepository.CallProcessMethod(ViewModel.Process, ViewModel.FieldName, ViewModel.SearchText);
+                if (version != _searchVersion)
+                    return;
                 if (result.Values == null || result.Values.Count == 0)
                 {
                     ViewModel.AutoCompleteValue = new List<NewAutoCompletePageParams>();
