@@ -908,9 +908,8 @@ namespace WmsStandard.View
                                 if (!string.IsNullOrEmpty(defaultValue))
                                 {
                                     // A required but empty autocomplete with a default still
-                                    // passes, but is sent empty; the default itself is not
-                                    // written.
-                                    content[fieldName] = emptyValue;
+                                    // passes, and is sent with the default.
+                                    content[fieldName] = defaultValue;
                                     continue;
                                 }
 
@@ -1861,11 +1860,11 @@ namespace WmsStandard.View
                     if (contentField.NeedCheckValue)
                     {
                         // Checks run only when no other field holds the validation lock. Changes
-                        // made by the server while a check is running therefore do not start new
-                        // checks.
+                        // made by the server to other fields while a check is running therefore do
+                        // not start new checks.
                         customSFCheckBox.StateChanged += async (sender, ags) =>
                         {
-                            if (string.IsNullOrEmpty(_fieldCode))
+                            if (string.IsNullOrEmpty(_fieldCode) || _fieldCode == customSFCheckBox.Name)
                             {
                                 await CheckFieldValid(customSFCheckBox);
                             }
@@ -2018,18 +2017,18 @@ namespace WmsStandard.View
         }
 
         /// <summary>
-        /// Stores the value under the field's upper-cased Code, but only for fields marked
-        /// Remember. New documents read it back from App.MemorizedProcessFields, keyed by
-        /// fieldName.
+        /// Stores the value under the field's upper-cased alias, or Code when it has none, but
+        /// only for fields marked Remember. New documents read it back from
+        /// App.MemorizedProcessFields, keyed by fieldName.
         /// </summary>
         private void tryRememberField(string fieldName, object value)
         {
             var targetContentField = ViewModel.ContentFields.Values.FirstOrDefault(f =>
-                f.Remember && f.Code.ToUpper().CompareEx(fieldName));
+                f.Remember && (string.IsNullOrEmpty(f.FieldsAlias) ? f.Code : f.FieldsAlias).ToUpper().CompareEx(fieldName));
 
             if (targetContentField != null)
             {
-                App.MemorizedProcessFields[targetContentField.Code.ToUpper()] = value;
+                App.MemorizedProcessFields[fieldName.ToUpper()] = value;
             }
         }
     }
