@@ -789,7 +789,11 @@ namespace WmsStandard.View
                         message = confirmationResult.SuccessMessage;
 
                     var confirmed = await DisplayAlert(message, null, WmsResources.Yes, WmsResources.No);
-                    if (!confirmed) { return; }
+                    if (!confirmed)
+                    {
+                        Navigation.UnLockNavigation(150);
+                        return;
+                    }
                 }
             }
 
