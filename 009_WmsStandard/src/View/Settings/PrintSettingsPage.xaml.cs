@@ -89,8 +89,8 @@ namespace WmsStandard.View.SettingsPages
                             var kvp = (KeyValuePair<string, string>)printType;
                             var printtypekey = kvp.Key;
                             PrintTypeButton.Text = kvp.Value;
-                            // The placeholder must be set before SelectNewPrintType, because that
-                            // call saves whatever PrintAddress.Text holds at that point.
+                            // The placeholder only shows a sample; SelectNewPrintType saves the
+                            // address the user entered.
                             setAddressPlaceHolder(printtypekey);
 
                             if (ViewModel.SetPreferencesManually && printtypekey.CompareEx("BT"))
@@ -107,19 +107,19 @@ namespace WmsStandard.View.SettingsPages
         }
 
         /// <summary>
-        /// This overwrites the entry text with a sample address for the type; unknown types leave
-        /// the text as it is.
+        /// This sets the entry placeholder to a sample address for the type; unknown types leave
+        /// the placeholder as it is.
         /// </summary>
         private void setAddressPlaceHolder(string printType)
         {
             if (printType == "BT")
-                PrintAddress.Text = "BT:01:23:45:67:89";
+                PrintAddress.Placeholder = "BT:01:23:45:67:89";
             else if (printType == "SR")
-                PrintAddress.Text = "192.168.0.1:0123";
+                PrintAddress.Placeholder = "192.168.0.1:0123";
             else if (printType == "WF")
-                PrintAddress.Text = "192.168.0.1";
+                PrintAddress.Placeholder = "192.168.0.1";
             else if (printType == "LP")
-                PrintAddress.Text = WmsStandard.Resources.WmsResources.LocalPrinter;
+                PrintAddress.Placeholder = WmsStandard.Resources.WmsResources.LocalPrinter;
         }
 
         private void deleteBluetoothButton()
@@ -133,8 +133,8 @@ namespace WmsStandard.View.SettingsPages
             {
                 var enumerable = ToolbarItems.Where(toolbarItem => toolbarItem.Text.CompareEx(WmsStandard.Resources.WmsResources.Bluetooth));
                 var first = enumerable.FirstOrDefault();
-                // Only the first matching item is removed, so repeated calls to
-                // createBluetoothButton would leave extra buttons behind.
+                // Only the first matching item is removed; createBluetoothButton never adds
+                // a second one.
                 ToolbarItems.Remove(first);
             }
         }
@@ -142,6 +142,8 @@ namespace WmsStandard.View.SettingsPages
         private void createBluetoothButton()
         {
             if (Device.RuntimePlatform != "Android")
+                return;
+            if (ToolbarItems.Any(toolbarItem => toolbarItem.Text.CompareEx(WmsStandard.Resources.WmsResources.Bluetooth)))
                 return;
 
             var bluetoothButton = new ToolbarItem
