@@ -343,7 +343,7 @@ namespace WmsStandard.View
                 {
                     var newViewModel = new ProcessesViewModel(type.Name, type.Id)
                     {   ProcessProperties = type.ProcessProperties,
-                        ShowMultiChoiceButtons = type.ProcessProperties.AccessParams.DefaultMultiChoiceEnableState,
+                        ShowMultiChoiceButtons = type.ProcessProperties.AccessParams?.DefaultMultiChoiceEnableState ?? false,
                         ProcessItemProperties = type.ProcessItemProperties,
                         OpenType = type.OpenType,
                         CellarRuleList = type.CellarRuleList
