@@ -158,6 +158,16 @@ namespace SmartManager.View
 			{
 				commentEditor.Unfocus();
 			});
+
+			// While the page is shown, details reload after every later sign-in as well.
+			var currApp = (App)ApplicationBase.Current;
+			currApp.AuthenticationCompleted -= onAuthenticationCompleted;
+			currApp.AuthenticationCompleted += onAuthenticationCompleted;
+		}
+
+		void onAuthenticationCompleted(object sender, EventArgs args)
+		{
+			loadDetails();
 		}
 
 		protected override void OnDisappearing()
@@ -172,6 +182,7 @@ namespace SmartManager.View
 			}
 
 			MessagingCenter.Unsubscribe<ApplicationBase>(Settings.MessagingSubscriber, "UnfocusCommentAction");
+			((App)ApplicationBase.Current).AuthenticationCompleted -= onAuthenticationCompleted;
 		}
 
 		protected override void OnLoaded()
@@ -201,15 +212,6 @@ namespace SmartManager.View
 					ToolbarItems.Insert(1, addSubtaskBtn);
 				}
 			}
-
-			var currApp = (App)ApplicationBase.Current;
-
-			// A new handler is added on every OnLoaded call and never removed, so details reload
-			// once for each call when authentication completes.
-			currApp.AuthenticationCompleted += (sender, args) =>
-			{
-				loadDetails();
-			};
 
 			// Loads at once only when the user is signed in and properties are loaded; otherwise
 			// loading waits for the AuthenticationCompleted event.
@@ -492,6 +494,7 @@ namespace SmartManager.View
             {
                 // The subscription ends when FormioPage has sent the submission (the subscriber is
                 // the form engine's) or when the form's cancel button removes it.
+                MessagingCenter.Unsubscribe<ApplicationBase, string>(Settings.MessagingSubscriber, "FormioApproved");
                 MessagingCenter.Subscribe<ApplicationBase, string>(Settings.MessagingSubscriber, "FormioApproved", async (messageSender, submissions) =>
                 {
                     // The message can arrive off the UI thread, so approval is marshalled to the
@@ -676,8 +679,8 @@ namespace SmartManager.View
 		{
 			ReasonPage page = new ReasonPage(Properties.Resources.IndicateTheReasonForTheReturn, Properties.Resources.IndicateTheReasonForTheReturn);
 
-			// OnLoaded runs again after a successful return, which adds one more
-			// AuthenticationCompleted handler and may reload details, and then the page is popped.
+			// OnLoaded runs again after a successful return and may reload details, and then the
+			// page is popped.
 			page.OnReasonAdded += async (o, args) =>
 			{
 				var result = await ViewModel.ReturnToExecutor(args.Reason);
