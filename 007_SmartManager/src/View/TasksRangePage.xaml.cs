@@ -70,13 +70,28 @@ namespace SmartManager.View
 					onTaskSelected(documentVM);
 			});
 
-			App application = (App)ApplicationBase.Current;
-			application.AuthenticationCompleted += async (sender, args) =>
-			{
-				await RefreshTasks();
-			};
-
 			ViewModel.Tasks.CollectionChanged += Documents_CollectionChanged;
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+
+			// While the page is shown, tasks reload after every later sign-in.
+			App application = (App)ApplicationBase.Current;
+			application.AuthenticationCompleted -= onAuthenticationCompleted;
+			application.AuthenticationCompleted += onAuthenticationCompleted;
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			((App)ApplicationBase.Current).AuthenticationCompleted -= onAuthenticationCompleted;
+		}
+
+		private async void onAuthenticationCompleted(object sender, EventArgs args)
+		{
+			await RefreshTasks();
 		}
 
 		protected override void OnLoaded()
