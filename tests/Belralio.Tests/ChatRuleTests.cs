@@ -53,6 +53,49 @@ namespace Belralio.Tests
         }
 
         [Fact]
+        public void BotCommandsOfOneRowShareALineOfTheCommandKeyboard()
+        {
+            using var phone = new Phone();
+            AddBotDialog(phone);
+            var days = phone.Data<Events.Bot>("bots").Single().Commands.Single(c => c.Code == "days");
+            (days.Row, days.Column) = (1, 2);
+            var screen = phone.Start();
+            screen.Open("Weather bot", "[command.png]");
+            screen.Tap("[command.png]");
+            screen.Wait("[Days ahead]");
+            var rows = ((Xamarin.Forms.StackLayout)screen.Page().FindByName("CommandButtonsStack")).Children.Cast<Xamarin.Forms.Grid>();
+            Assert.Equal(new[] { "What I can do | Days ahead", "Forecast", "Forecast Kyiv", "Forecast Lviv" },
+                rows.Select(row => string.Join(" | ", row.Children.Select(b => ((Xamarin.Forms.Button)b).Text))));
+            screen.Tap("[Days ahead]");
+            Assert.Contains("For how many days (1-7)?", screen.Wait("For how many days"));
+        }
+
+        [Fact]
+        public void APushArrivesOnceAfterSigningOutAndInAgain()
+        {
+            using var phone = new Phone();
+            var screen = phone.Start();
+            Subscribed(phone);
+            Thread.Sleep(2000); // the app sets up a sign-in at most once in two seconds
+            screen.Send("menu");
+            screen.Tap("Exit");
+            screen.Send("Sign out");
+            screen.Send($"type {screen.N("Login") + 1} OLENA");
+            screen.Send($"type {screen.N("Password") + 1} olena1");
+            screen.Tap("[Sign in]");
+            for (var i = 0; i < 50 && !phone.Server.Hub.Subscribers("1").Any(c => c.Ticket == Common.CoreStandard.Helpers.Settings.Ticket); i++)
+                Thread.Sleep(100);
+            var received = 0;
+            Xamarin.Forms.MessagingCenter.Subscribe<Common.CoreStandard.ApplicationBase, Common.CoreStandard.Interfaces.NotificationPayload>(this, "IncomingPayloadReceived",
+                (_, payload) => received += payload.Message?.Contains("The van is here.") == true ? 1 : 0);
+            phone.Call("TARAS", "MESSANGER.MESSAGE.SR.ADD", new { CONTENT = "The van is here.", CHANNELCODE = "TARAS", CHATID = "ch1" });
+            for (var i = 0; i < 50 && received == 0; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(300);
+            Assert.Equal(1, received);
+        }
+
+        [Fact]
         public void TodaysMessagesShowTheTimeAndOlderOnesTheDateToo()
         {
             using var phone = new Phone();

@@ -97,6 +97,11 @@ namespace SmartManager.Tests
             Assert.Contains("[toast] Secure gateway not specified", phone.Output.ToString());
 
             screen.Send($"type {screen.N("(Secure gateway)")} 127.0.0.1");
+            screen.Send($"type {screen.N($"\"{port}\"")} 80a");
+            screen.Tap("[Connect]");
+            Assert.Contains("[toast] Secure gateway port\n", phone.Output.ToString());
+            Assert.DoesNotMatch(@"\[(crash|loading)\]", phone.Output.ToString());
+            screen.Send($"type {screen.N("\"80a\"")} {port}");
             screen.Tap("[Connect]");
 
             Assert.Equal($"http://localhost:{port}/ws/webservice.asmx", Settings.Url);

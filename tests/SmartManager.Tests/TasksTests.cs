@@ -168,6 +168,15 @@ namespace SmartManager.Tests
             screen.Send("back");
             Assert.True(phone.Until(() => (string)phone.Task(102)["PERFORMERID"] == "3"));
             Assert.Equal(("Check the new contract", "Delivery by January"), ((string)phone.Task(102)["NAME"], (string)phone.Task(102)["DESCRIPT"]));
+
+            lock (phone.Server.Store)
+                phone.Task(102)["PARTICIPANTS"].AsArray().Add(new JsonObject { ["USERID"] = "99", ["ROLE"] = "COEXECUTOR" });
+            screen.Send("menu");
+            screen.Tap("Tasks from me");
+            screen.Open("Check the new contract").Wait("Delivery by January");
+            screen.Send($"type {screen.N("Delivery by January")} Delivery by February");
+            screen.Send("back");
+            Assert.True(phone.Until(() => (string)phone.Task(102)["DESCRIPT"] == "Delivery by February"));
         }
 
         [Fact]
@@ -226,6 +235,15 @@ namespace SmartManager.Tests
             Assert.Contains("== 2 (DocsListPage)", screen.Text);
             screen.Send("tool Perform");
             Assert.True(phone.Until(() => Status(phone, 111) == "+" && Status(phone, 101) == "+"));
+
+            screen.Send($"hold {screen.Wait("Update the price list").InRow("Update the price list", "(tap)")}");
+            screen.Send("tool Perform");
+            screen.Wait("(ReasonPage)");
+            var lists = phone.Server.Store.Requests.Count(r => r.Method == "SM.GETTASKS");
+            screen.Send("tool Cancel");
+            Assert.True(phone.Until(() => phone.Server.Store.Requests.Count(r => r.Method == "SM.GETTASKS") > lists));
+            Assert.DoesNotContain(phone.Server.Store.Requests, r => r.Method == "SM.TASK.COMPLETE" && (int)JsonNode.Parse(r.Params)["taskID"] == 103);
+            Assert.Equal("*", Status(phone, 103));
         }
     
         [Fact]
@@ -325,6 +343,12 @@ namespace SmartManager.Tests
             screen.Send($"type {screen.N("search:")} supplies");
             screen.Tap("[Search all documents]");
             Assert.Contains("Order office supplies", screen.Wait("Order office supplies").Text);
+            screen.Send($"type {screen.N("search:")} the contract");
+            Assert.Contains("Check the contract with the supplier", screen.Wait("Check the contract").Text);
+            Assert.DoesNotContain("Order office supplies", screen.Text);
+            screen.Send($"type {screen.N("search:")}");
+            Assert.Contains("Answer the tax office", screen.Wait("Answer the tax office").Text);
+            Assert.DoesNotContain("Check the contract", screen.Text);
 
             screen.Send("menu");
             screen.Tap("Done");

@@ -75,6 +75,12 @@ namespace Wms.Tests
             wms.Send("No");
             Assert.Equal(0, wms.Calls("WMS.CALLPROCESSMETHOD"));
             Thread.Sleep(600);
+            // No to the selection menu's question leaves the rows openable.
+            Assert.Contains("-- alert: Post 1 receipts?", RunOnChecked(wms, "[Post] [Cancel]", "Post", "Number R-0012"));
+            wms.Send("No");
+            wms.Send("tool Multiple choice");
+            Assert.Contains("(ItemsPage)", wms.Tap("Number R-0012"));
+            wms.Send("up");
 
             wms.Send("type 5 R-0001");
             wms.Send("done 5");

@@ -92,6 +92,11 @@ namespace Wms.Tests
             wms.Send("tap 2");
             Assert.Contains("[By printer name]", wms.Send($"toggle {wms.N("[ ] Set")}"));
             Assert.True(Settings.CustomPrintType);
+            // Picking a print type keeps the typed address; its sample is only the placeholder.
+            wms.Send($"type {wms.N("entry")} 10.0.0.7:9100");
+            wms.Tap("[By printer name]");
+            Assert.Contains("entry: \"10.0.0.7:9100\"\n", wms.Tap("Wi-Fi"));
+            Assert.Equal(("WF", "10.0.0.7:9100"), (Settings.PrintType, Settings.PrintAddress));
             wms.Send("tap 3");
             wms.Send($"toggle {wms.N("integrated")}");
             wms.Tap("[Intent action]");

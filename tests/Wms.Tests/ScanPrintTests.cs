@@ -132,6 +132,21 @@ namespace Wms.Tests
                 Assert.EndsWith("^FDReceipt R-0012^FS^FO30,80^A0N,30,30^FDDnipro Foods^FS^FO30,120^BCN,80^FDR-0012^FS^XZ", Encoding.UTF8.GetString(sent));
                 wms.Until(_ => wms.Phone.Output.ToString().Contains("sent to the printer"));
                 Assert.Contains("[toast] 1012 sent to the printer", wms.Phone.Output.ToString());
+
+                // A Bluetooth printer's cached connection does not take the network printer's label.
+                ZplSettings.BtConnection = LinkOS.Plugin.ConnectionBuilder.Current.Build("AC:3F:A4:00:11:22");
+                var again = Task.Run(async () =>
+                {
+                    using var bytes = new MemoryStream();
+                    while (bytes.Length == 0)
+                    {
+                        using var client = await printer.AcceptTcpClientAsync();
+                        await client.GetStream().CopyToAsync(bytes);
+                    }
+                    return bytes.ToArray();
+                });
+                wms.More("Number R-0012", "Print label");
+                Assert.EndsWith("^FDR-0012^FS^XZ", Encoding.UTF8.GetString(await again.WaitAsync(TimeSpan.FromSeconds(10))));
             }
             finally
             {
