@@ -334,7 +334,7 @@ namespace WmsStandard.View
 		/// </summary>
 		private void tryRememberField(string fieldName, object value)
 		{
-			var fieldToRemind = ViewModel.ContentFields?.Values.Select(f => f).FirstOrDefault(f => f.Remember && Text.CompareEx((string.IsNullOrEmpty(f.FieldsAlias) ? f.Code : f.FieldsAlias).ToUpper(), fieldName));
+			var fieldToRemind = ViewModel.ContentFields?.Values.FirstOrDefault(f => f.Remember && Text.CompareEx((string.IsNullOrEmpty(f.FieldsAlias) ? f.Code : f.FieldsAlias).ToUpper(), fieldName));
 			if (fieldToRemind != null)
 				App.MemorizedItemFields[fieldName.ToUpper()] = value;
 		}

@@ -328,10 +328,10 @@ namespace WmsStandard.View
                 }
                 else
                 {
-                    var lastType = availableTypes.Select(p => p).Where(p => p.Id.CompareEx(lastProcessType) && p.Name.CompareEx(lastProcessName)).FirstOrDefault();
+                    var lastType = availableTypes.Where(p => p.Id.CompareEx(lastProcessType) && p.Name.CompareEx(lastProcessName)).FirstOrDefault();
                     // Falls back to the first available type; with an empty list this adds null,
                     // which is handled below.
-                    types.Add(lastType ?? availableTypes.Select(p => p).FirstOrDefault());
+                    types.Add(lastType ?? availableTypes.FirstOrDefault());
                 }
             }
 
