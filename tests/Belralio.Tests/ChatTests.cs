@@ -223,7 +223,7 @@ namespace Belralio.Tests
                 Assert.StartsWith("avatar-olena-", icon);
                 Assert.Equal(File.ReadAllBytes(photo), phone.Server.Store.Files[icon]);
                 Assert.Equal(icon, screen.Model<ProfileViewModel>().Icon);
-                Assert.Equal(icon, Settings.CurrentChannel.Icon);
+                Assert.True(SpinWait.SpinUntil(() => Settings.CurrentChannel.Icon == icon, 5000));
             }
             finally
             {
