@@ -174,12 +174,8 @@ namespace SmartManager.View
                 }
             }
 
-            var ciApp = (App)App.Current;
-            ciApp.AuthenticationCompleted -= onAuthenticationCompleted;
-            ciApp.AuthenticationCompleted += onAuthenticationCompleted;
-
             // Details load here only when authentication and properties are both ready. Otherwise
-            // the AuthenticationCompleted handler above triggers the load.
+            // the AuthenticationCompleted handler added in OnAppearing triggers the load.
             if (Common.CoreStandard.Helpers.Settings.IsAutenticated && Common.CoreStandard.Helpers.Settings.IsPropertiesLoaded)
             {
                 Device.BeginInvokeOnMainThread(async () => {
