@@ -222,8 +222,8 @@ namespace Belralio.Tests
                 screen.Send(null);
                 Assert.StartsWith("avatar-olena-", icon);
                 Assert.Equal(File.ReadAllBytes(photo), phone.Server.Store.Files[icon]);
-                Assert.Equal(icon, screen.Model<ProfileViewModel>().Icon);
-                Assert.True(SpinWait.SpinUntil(() => Settings.CurrentChannel.Icon == icon, 5000));
+                var profile = screen.Model<ProfileViewModel>();
+                Assert.True(SpinWait.SpinUntil(() => profile.Icon == icon && Settings.CurrentChannel.Icon == icon, 5000));
             }
             finally
             {
