@@ -63,17 +63,17 @@ namespace SmartManager.Tests
         /// <summary>The number of the first element with the text in the row that shows the name.</summary>
         public static int InRow(this ConsoleScreen screen, string name, string text) => screen.N(text, $"row {screen.RowOf(name)}:");
 
-        /// <summary>Taps the row of the list that shows the text.</summary>
+        /// <summary>Taps the row of the list that shows the text, once the list is no longer updating (as a user waits).</summary>
         public static ConsoleScreen Open(this ConsoleScreen screen, string text)
         {
-            screen.Send($"row {screen.N("list")} {screen.RowOf(text)}");
+            screen.Wait("(busy)", false).Send($"row {screen.N("list")} {screen.RowOf(text)}");
             return screen;
         }
 
-        /// <summary>Waits until the screen shows the text (up to ten seconds).</summary>
-        public static ConsoleScreen Wait(this ConsoleScreen screen, string text)
+        /// <summary>Waits until the screen shows the text, or no longer shows it (up to ten seconds).</summary>
+        public static ConsoleScreen Wait(this ConsoleScreen screen, string text, bool shown = true)
         {
-            for (var i = 0; i < 100 && !screen.Send(null).Contains(text) && !screen.Send("show").Contains(text); i++)
+            for (var i = 0; i < 100 && screen.Send(null).Contains(text) != shown && screen.Send("show").Contains(text) != shown; i++)
                 System.Threading.Thread.Sleep(100);
             return screen;
         }

@@ -327,7 +327,7 @@ namespace SmartManager.Tests
             screen.Tap("Tasks from me");
             screen.Open("Issue the power of attorney").Wait("For the new driver");
             screen.Send("tool Подпись");
-            Assert.Contains("Signed by Olena Kovalenko", screen.Text);
+            Assert.Contains("Signed by Olena Kovalenko", screen.Wait("Signed by").Text);
         }
     
         [Fact]
