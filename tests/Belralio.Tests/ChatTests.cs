@@ -267,9 +267,9 @@ namespace Belralio.Tests
         {
             using var phone = new Phone();
             phone.Start();
-            for (var i = 0; i < 50 && !phone.Server.Store.Requests.Any(r => r.Method == "REMINDERS.RETRIEVEALL"); i++)
+            for (var i = 0; i < 50 && !phone.Requests().Any(r => r.Method == "REMINDERS.RETRIEVEALL"); i++)
                 Thread.Sleep(100);
-            Assert.Contains(phone.Server.Store.Requests, r => r.Method == "REMINDERS.RETRIEVEALL");
+            Assert.Contains(phone.Requests(), r => r.Method == "REMINDERS.RETRIEVEALL");
             for (var i = 0; i < 50 && !phone.Output.ToString().Contains("[notification 1]"); i++)
                 Thread.Sleep(100);
             Assert.Contains("[notification 1] 2025-05-17", phone.Output.ToString());

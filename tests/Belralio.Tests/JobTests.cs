@@ -315,7 +315,8 @@ namespace Belralio.Tests
             var screen = phone.SignIn();
             screen.Tap("tab: Profile");
             var views = phone.Server.Store.Section<System.Collections.Generic.List<System.Text.Json.Nodes.JsonObject>>("pageViews");
-            Assert.Contains(views, v => (string)v["PAGE"] == "ProfilePage" && (string)v["CHANNELCODE"] == "OLENA" && (string)v["APPID"] == "BELRALIO");
+            // The page view is sent without waiting for its answer.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (phone.Server.Store) return views.Any(v => (string)v["PAGE"] == "ProfilePage" && (string)v["CHANNELCODE"] == "OLENA" && (string)v["APPID"] == "BELRALIO"); }, 5000));
         }
 
         [Fact]
@@ -327,7 +328,7 @@ namespace Belralio.Tests
             screen.Tap("Exit");
             screen.Send("Sign out");
             Assert.Contains("== Sign in (LoginPage)", screen.Text);
-            Assert.Empty(phone.Server.Store.Sessions);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => phone.Server.Store.Sessions.IsEmpty, 5000));
         }
     }
 }

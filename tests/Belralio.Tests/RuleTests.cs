@@ -25,7 +25,7 @@ namespace Belralio.Tests
             }
             Assert.Equal(new[] { "h11", "h9", "h8", "h7", "h6", "h4", "h3", "h2", "h1" }, feed.Elements.Select(h => h.HubId));
             Assert.False(feed.HasMoreData);
-            Assert.Equal(5, phone.Server.Store.Requests.Count(r => r.Method == "EVENTS.HOME.GET.PREVIOUS"));
+            Assert.Equal(5, phone.Requests().Count(r => r.Method == "EVENTS.HOME.GET.PREVIOUS"));
             feed.RefreshElements().Wait();
             screen.Send(null);
             Assert.Equal(9, feed.Elements.Count);
@@ -49,7 +49,7 @@ namespace Belralio.Tests
             screen.Send(null);
             Assert.Equal(2, list.Elements.Count);
             Assert.False(list.HasMoreData);
-            Assert.Equal(new[] { "0", "2" }, phone.Server.Store.Requests.Where(r => r.Method == "EVENTS.CHANNELS.RETRIEVE").Select(r => System.Text.Json.Nodes.JsonNode.Parse(r.Params)["Count"].ToString()));
+            Assert.Equal(new[] { "0", "2" }, phone.Requests().Where(r => r.Method == "EVENTS.CHANNELS.RETRIEVE").Select(r => System.Text.Json.Nodes.JsonNode.Parse(r.Params)["Count"].ToString()));
         }
 
         [Fact]
@@ -127,7 +127,7 @@ namespace Belralio.Tests
             phone.Server.Store.Section<Events.Options>("events").TrackPages = false;
             var screen = phone.SignIn();
             screen.Tap("tab: Profile");
-            Assert.DoesNotContain(phone.Server.Store.Requests, r => r.Method == "EVENTS.TRACKPAGE");
+            Assert.DoesNotContain(phone.Requests(), r => r.Method == "EVENTS.TRACKPAGE");
         }
     }
 }

@@ -48,6 +48,13 @@ public sealed class Phone : IDisposable
         return Screen;
     }
 
+    /// <summary>The calls the server has had so far, read under its lock, as the app may still be calling.</summary>
+    public List<Request> Requests()
+    {
+        lock (Server.Store)
+            return new List<Request>(Server.Store.Requests);
+    }
+
     /// <summary>Signs out, so that nothing of this session reaches the next phone, and stops the app and the server.</summary>
     public void Dispose()
     {

@@ -51,7 +51,9 @@ namespace SmartManager.Tests
             screen = phone.StartFresh().Wait("(DocsListPage)");
             Assert.True(phone.Until(() => phone.Server.Store.SessionOf(Settings.Ticket)?.User.Id == "2"));
             screen.Send("menu");
-            Assert.Matches(@"Taras Melnyk\n  row 1:\n.*All inbox\n  row 2:\n.*Active\n.*\. 2\n", screen.Wait("TM").Text);
+            // Taras's folder counts come from a request that the start does not wait for.
+            const string counts = @"Taras Melnyk\n  row 1:\n.*All inbox\n  row 2:\n.*Active\n.*\. 2\n";
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Text.RegularExpressions.Regex.IsMatch(screen.Send(null), counts), 10000), screen.Wait("TM").Text);
 
             screen.Tap("(tap)");
             screen.Wait("Sign out").Tap("Use rights");

@@ -29,12 +29,6 @@ namespace SmartManager.Tests
             ((IDictionary)typeof(SignalServices).GetField("ServicesCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             return phone.SignIn();
         }
-
-        public static List<Request> Requests(this Phone phone)
-        {
-            lock (phone.Server.Store)
-                return phone.Server.Store.Requests.ToList();
-        }
     }
 
     /// <summary>The core's sign-in jobs (C1-C3) from SmartManager's sign-in page.</summary>

@@ -24,7 +24,9 @@ namespace SmartManager.Tests
             Assert.DoesNotContain("Check the contract with the supplier", screen.Text);
 
             screen.Send("menu");
-            Assert.Matches(@"Active\n\s+\d+\. 6\n.*\n\s+\d+\. Reports\n\s+\d+\. 1\n.*\n\s+\d+\. For approval\n\s+\d+\. 2\n", screen.Text);
+            // The counts come from a folder request that the sign-in starts and does not wait for.
+            const string counts = @"Active\n\s+\d+\. 6\n.*\n\s+\d+\. Reports\n\s+\d+\. 1\n.*\n\s+\d+\. For approval\n\s+\d+\. 2\n";
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Text.RegularExpressions.Regex.IsMatch(screen.Send(null), counts), 10000), screen.Text);
             screen.Tap("Reports");
             screen.Wait("Prepare the quarterly report");
             Assert.DoesNotContain("Answer the tax office", screen.Text);

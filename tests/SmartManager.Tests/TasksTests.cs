@@ -20,7 +20,7 @@ namespace SmartManager.Tests
                 Xamarin.Essentials.Preferences.Set("DEFAULTURLKEY", demo.Server.BaseUrl);
                 demo.StartFresh().Tap("[Demo project]");
                 Assert.Contains("(DocsListPage)", demo.Screen.Wait("(DocsListPage)").Text);
-                Assert.Contains("demo1", demo.Server.Store.Requests.Last(r => r.Method == "AUTH.LOGIN").Params);
+                Assert.Contains("demo1", demo.Requests().Last(r => r.Method == "AUTH.LOGIN").Params);
             }
             using var phone = new Phone();
             Xamarin.Essentials.Preferences.Set("URLSKEY", null);
@@ -199,6 +199,8 @@ namespace SmartManager.Tests
         {
             using var phone = new Phone();
             var screen = phone.SignIn().Wait("Answer the tax office");
+            // The unread count comes from a folder request that the sign-in does not wait for.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => Tools.DocumentFilter.GetInstance().AllUnreadedCount > 0, 10000));
 
             screen.Send($"tap {screen.InRow("Answer the tax office", "(sm_star_border.png)")}");
             Assert.DoesNotContain("(EditDocumentTaskAttachmentPage)", screen.Text);
@@ -239,10 +241,10 @@ namespace SmartManager.Tests
             screen.Send($"hold {screen.Wait("Update the price list").InRow("Update the price list", "(tap)")}");
             screen.Send("tool Perform");
             screen.Wait("(ReasonPage)");
-            var lists = phone.Server.Store.Requests.Count(r => r.Method == "SM.GETTASKS");
+            var lists = phone.Requests().Count(r => r.Method == "SM.GETTASKS");
             screen.Send("tool Cancel");
             Assert.True(phone.Until(() => phone.Server.Store.Requests.Count(r => r.Method == "SM.GETTASKS") > lists));
-            Assert.DoesNotContain(phone.Server.Store.Requests, r => r.Method == "SM.TASK.COMPLETE" && (int)JsonNode.Parse(r.Params)["taskID"] == 103);
+            Assert.DoesNotContain(phone.Requests(), r => r.Method == "SM.TASK.COMPLETE" && (int)JsonNode.Parse(r.Params)["taskID"] == 103);
             Assert.Equal("*", Status(phone, 103));
         }
     
@@ -299,7 +301,7 @@ namespace SmartManager.Tests
             Assert.Contains("Olena Kovalenko", screen.Text);
             screen.Tap("(award_yellow.png)");
             Assert.Contains("(award_green.png)", screen.Wait("(award_green.png)").Text);
-            Assert.Contains(phone.Server.Store.Requests, r => r.Method == "VERIFYATTACHMENTSIGNATURE");
+            Assert.Contains(phone.Requests(), r => r.Method == "VERIFYATTACHMENTSIGNATURE");
 
             screen.Send("back");
             screen.Tap("[Approve]");
@@ -369,7 +371,7 @@ namespace SmartManager.Tests
             screen.Wait("Office move").Tap("Office move");
             screen.Wait("Year-end audit").Open("Year-end audit");
             Assert.True(phone.Until(() => (int?)phone.Task(101)["CASEID"] == 2));
-            Assert.Equal(new[] { "true", "false", "true" }, phone.Server.Store.Requests.Where(r => r.Method == "SM.CASE.BINDTASK").Select(r => JsonNode.Parse(r.Params)["bind"].ToJsonString()));
+            Assert.Equal(new[] { "true", "false", "true" }, phone.Requests().Where(r => r.Method == "SM.CASE.BINDTASK").Select(r => JsonNode.Parse(r.Params)["bind"].ToJsonString()));
         }
 
         [Fact]
@@ -439,7 +441,7 @@ namespace SmartManager.Tests
             Assert.True(phone.Until(() => Status(phone, 107) == "+"));
             screen.Wait("(DocsListPage)");
             Assert.Contains("Clear and simple", (string)phone.Task(108)["SUBMISSION"]);
-            Assert.Single(phone.Server.Store.Requests, r => r.Method == "SM.TASK.COMPLETE" && r.Params.Contains("108"));
+            Assert.Single(phone.Requests(), r => r.Method == "SM.TASK.COMPLETE" && r.Params.Contains("108"));
         }
 
         [Fact]

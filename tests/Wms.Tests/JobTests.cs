@@ -31,7 +31,7 @@ namespace Wms.Tests
             wms.Menu("Sign out");
             wms.Send("Sign out");
             Assert.Contains("(LoginPage)", wms.Text);
-            Assert.False(wms.Phone.Server.Store.Sessions.ContainsKey(ticket));
+            Assert.True(SpinWait.SpinUntil(() => !wms.Phone.Server.Store.Sessions.ContainsKey(ticket), 5000));
         }
 
         [Fact]
@@ -150,7 +150,7 @@ namespace Wms.Tests
             wms.Send("tool Add position");
             wms.Send($"type {wms.N("(Serial number)")} SN-0003");
             wms.Send("tool Add position");
-            Assert.Contains("Serial number SN-0003", wms.Text);
+            Assert.Contains("Serial number SN-0003", wms.Until(t => t.Contains("Serial number SN-0003")));
             var serial = wms.Store(d => d.Positions.Single(p => Server.Wms.Str(p["CONTENT"], "SERIALNO") == "SN-0003"));
             Assert.Equal(("1012", "5012", "SERIAL"), (Server.Wms.Str(serial, "DOCUMENTID"), Server.Wms.Str(serial, "ParentItemId"), Server.Wms.Str(serial, "TYPE")));
         }
@@ -167,7 +167,7 @@ namespace Wms.Tests
             Assert.Contains("[Karpaty Water]", wms.Text);
             wms.Send("tool Add document");
 
-            Assert.Contains("Number R-0013 / Date " + DateTime.Today.ToString("dd.MM.yyyy") + " / Supplier Karpaty Water / Status NEW / Total 0.00", wms.Text);
+            Assert.Contains("Number R-0013 / Date " + DateTime.Today.ToString("dd.MM.yyyy") + " / Supplier Karpaty Water / Status NEW / Total 0.00", wms.Until(t => t.Contains("Number R-0013")));
             var content = wms.Doc("R-0013")["CONTENT"];
             Assert.Equal(("S02", "NEW"), (Server.Wms.Str(content, "SUPPLIER"), Server.Wms.Str(content, "STATUS")));
         }
@@ -215,12 +215,12 @@ namespace Wms.Tests
             Assert.Contains("entry: \"78\"", wms.Text);
             wms.Send($"type {wms.N("Quantity") + 1} 2");
             wms.Send("tool Add position");
-            Assert.Contains("Product Sunflower oil 1 l / Quantity 2.000 / Price 78.00 / Sum 156.00\n", wms.Text);
+            Assert.Contains("Product Sunflower oil 1 l / Quantity 2.000 / Price 78.00 / Sum 156.00\n", wms.Until(t => t.Contains("Sum 156.00\n")));
 
             wms.More("Quantity 2.000", "Edit");
             wms.Send($"type {wms.N("Quantity") + 1} 3");
             wms.Send("tool Save");
-            Assert.Contains("Product Sunflower oil 1 l / Quantity 3.000 / Price 78.00 / Sum 234.00", wms.Text);
+            Assert.Contains("Product Sunflower oil 1 l / Quantity 3.000 / Price 78.00 / Sum 234.00", wms.Until(t => t.Contains("Sum 234.00")));
 
             wms.More("Quantity 11.000", "Delete");
             wms.Send("Yes");
@@ -243,7 +243,7 @@ namespace Wms.Tests
             wms.Send("type 2 B9");
             wms.Send("tool Save");
 
-            Assert.Equal(2, Regex.Matches(wms.Text, "Batch B9").Count);
+            Assert.Equal(2, Regex.Matches(wms.Until(t => Regex.Matches(t, "Batch B9").Count == 2), "Batch B9").Count);
             Assert.Equal(new[] { "5010", "5012" }, wms.Store(d => d.Positions.Where(p => Server.Wms.Str(p["CONTENT"], "BATCH") == "B9").Select(p => Server.Wms.Str(p, "ID")).Order()));
         }
 

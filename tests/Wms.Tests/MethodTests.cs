@@ -79,6 +79,7 @@ namespace Wms.Tests
             Assert.Contains("-- alert: Post 1 receipts?", RunOnChecked(wms, "[Post] [Cancel]", "Post", "Number R-0012"));
             wms.Send("No");
             wms.Send("tool Multiple choice");
+            Thread.Sleep(600);
             Assert.Contains("(ItemsPage)", wms.Tap("Number R-0012"));
             wms.Send("up");
 

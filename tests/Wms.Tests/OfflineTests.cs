@@ -39,7 +39,7 @@ namespace Wms.Tests
         }
 
         static string Scanned(WmsPhone wms, string method) =>
-            string.Join(" ", wms.Phone.Server.Store.Requests.Where(r => r.Method == method).Select(r => JsonNode.Parse(r.Params)["ScannedQrCode"]));
+            string.Join(" ", wms.Phone.Requests().Where(r => r.Method == method).Select(r => JsonNode.Parse(r.Params)["ScannedQrCode"]));
 
         [Fact]
         public void J23_DocumentsScannedOfflineReachTheServerOnSync()
