@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Common.CoreStandard.Helpers;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -53,7 +54,7 @@ namespace SmartManager.Tests
             screen.Send("menu");
             // Taras's folder counts come from a request that the start does not wait for.
             const string counts = @"Taras Melnyk\n  row 1:\n.*All inbox\n  row 2:\n.*Active\n.*\. 2\n";
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Text.RegularExpressions.Regex.IsMatch(screen.Send(null), counts), 10000), screen.Wait("TM").Text);
+            Assert.Matches(counts, screen.Wait(t => Regex.IsMatch(t, counts)).Text);
 
             screen.Tap("(tap)");
             screen.Wait("Sign out").Tap("Use rights");

@@ -71,9 +71,12 @@ namespace SmartManager.Tests
         }
 
         /// <summary>Waits until the screen shows the text, or no longer shows it (up to ten seconds).</summary>
-        public static ConsoleScreen Wait(this ConsoleScreen screen, string text, bool shown = true)
+        public static ConsoleScreen Wait(this ConsoleScreen screen, string text, bool shown = true) => screen.Wait(t => t.Contains(text) == shown);
+
+        /// <summary>Waits until the screen's text meets the condition (up to ten seconds).</summary>
+        public static ConsoleScreen Wait(this ConsoleScreen screen, Func<string, bool> done)
         {
-            for (var i = 0; i < 100 && screen.Send(null).Contains(text) != shown && screen.Send("show").Contains(text) != shown; i++)
+            for (var i = 0; i < 100 && !done(screen.Send(null)) && !done(screen.Send("show")); i++)
                 System.Threading.Thread.Sleep(100);
             return screen;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -26,7 +27,7 @@ namespace SmartManager.Tests
             screen.Send("menu");
             // The counts come from a folder request that the sign-in starts and does not wait for.
             const string counts = @"Active\n\s+\d+\. 6\n.*\n\s+\d+\. Reports\n\s+\d+\. 1\n.*\n\s+\d+\. For approval\n\s+\d+\. 2\n";
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Text.RegularExpressions.Regex.IsMatch(screen.Send(null), counts), 10000), screen.Text);
+            Assert.Matches(counts, screen.Wait(t => Regex.IsMatch(t, counts)).Text);
             screen.Tap("Reports");
             screen.Wait("Prepare the quarterly report");
             Assert.DoesNotContain("Answer the tax office", screen.Text);
