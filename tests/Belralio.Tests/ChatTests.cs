@@ -141,6 +141,11 @@ namespace Belralio.Tests
             screen.Send("Delete");
             Assert.DoesNotContain(phone.Data<Events.Message>("chatMessages"), m => m.Content == "Odesa");
             Assert.Equal(new[] { "/forecast", "Which city?", "Tomorrow in Odesa: 18°C, light rain in the evening." }, screen.Model<ChatViewModel>().Elements.Select(m => m.Description));
+            screen.Send("back");
+            Common.CoreStandard.Helpers.Settings.Url = "http://127.0.0.1:9/";
+            screen.Tap("Weather bot");
+            Assert.Contains("Unable to connect to the server", screen.Wait("ExceptionPage"));
+            Assert.DoesNotContain("[crash]", phone.Output.ToString());
         }
 
         [Fact]
@@ -150,13 +155,16 @@ namespace Belralio.Tests
             var screen = phone.Start();
             screen.Open("Clean-up team", "park gate");
             screen.Send("tool Settings");
+            screen.Tap("Taras Melnyk");
+            screen.Send("Yes");
+            screen.Send("tool Done");
+            Assert.Contains("[toast] Add at least one member", phone.Output.ToString());
+            Assert.Equal(new[] { "OLENA", "TARAS" }, phone.Chat("ch2").Members);
             screen.Tap("[Add members]");
             screen.Type("(Search channels)", "wea");
             screen.Wait("Weather bot");
             screen.Tap("Weather bot");
             screen.Send("tool Done");
-            screen.Tap("Taras Melnyk");
-            screen.Send("Yes");
             screen.Type("entry: \"Clean-up team\"", "Clean-up crew");
             screen.Send("tool Done");
             Assert.Contains("== Clean-up crew (SignalRChatPage)", screen.Text);
@@ -298,8 +306,19 @@ namespace Belralio.Tests
             Assert.Contains("== Taras Melnyk (SignalRChatPage)", screen.Wait("SignalRChatPage"));
             screen.Send("open belralio://sendmessage?content=On%20my%20way&chatId=ch1");
             Assert.Contains("entry: \"On my way\"", screen.Wait("On my way"));
+            screen.Invoke(() => screen.Page().Navigation.PushAsync(new View.ChatPage(screen.Model<ChatViewModel>())));
+            screen.Send("open belralio://sendmessage?content=Count%20me%20in&chatId=ch1");
+            Assert.Contains("-- alert: Message\n  Count me in\n  [Send] [Cancel]", screen.Wait("[Send] [Cancel]"));
+            screen.Send("Cancel");
+            Assert.DoesNotContain(phone.Data<Events.Message>("chatMessages"), m => m.Content == "Count me in");
+            screen.Send("back");
+            screen.Send("open belralio://channel?code=SPORTS");
+            Assert.Contains("== Channel (ChannelPage)", screen.Wait("ChannelPage"));
             screen.Send("open belralio://notification?ACTION=HubIncome&HUBID=h2");
             Assert.Contains("Road works on Shevchenko street", screen.Wait("Road works"));
+            Common.CoreStandard.Helpers.Settings.Url = "http://127.0.0.1:9/";
+            screen.Send("open belralio://notification?ACTION=MessageIncome&CHATID=ch1");
+            Assert.Contains("Unable to connect to the server", screen.Wait("ExceptionPage"));
         }
     }
 }

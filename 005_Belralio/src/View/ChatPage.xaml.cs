@@ -404,7 +404,7 @@ namespace Belralio.View
                     Device.BeginInvokeOnMainThread(() => fillOptions(options));
                 });
 
-            MessagingCenter.Subscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl",
+            MessagingCenter.Subscribe<ApplicationBase, Uri>(this, "IncomingUrl",
                 async (sender, uri) =>
                 {
                     Dictionary<string, string> parameters = HttpUtility.ParseQueryString(uri.Query);
@@ -416,7 +416,8 @@ namespace Belralio.View
                         && chatId == ViewModel.ChatId)
                     {
                         await Task.Delay(TimeSpan.FromSeconds(0.5));
-                        ViewModel.SendMessage(content);
+                        if (await DisplayAlert(BelralioResources.Message, content, BelralioResources.Send, BelralioResources.Cancel))
+                            ViewModel.SendMessage(content);
                     }
                 });
         }
@@ -475,7 +476,7 @@ namespace Belralio.View
             MessagingCenter.Unsubscribe<ChatViewModel>(this, "MessageSent");
             MessagingCenter.Unsubscribe<ChatViewModel>(this, "ScrollChatToBottom");
             MessagingCenter.Unsubscribe<ChatViewModel, List<List<string>>>(this, "ButtonsRecieved");
-            MessagingCenter.Unsubscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl");
+            MessagingCenter.Unsubscribe<ApplicationBase, Uri>(this, "IncomingUrl");
         }
 
         protected override void OnIncomingPayload(NotificationPayload notification)

@@ -45,9 +45,9 @@ namespace Belralio.View
 
         private async void done()
         {
-            // An empty list stops here with a toast, so neither the repository calls nor the
-            // ChatCreated message happen.
-            if (!_selectedChannels.Any())
+            // A list of fewer than two members stops here with a toast, so neither the repository
+            // calls nor the ChatCreated message happen.
+            if (_selectedChannels.Count < 2)
             {
                 UserDialogs.Instance.Toast(BelralioResources.LessThanTwoMembers);
                 return;
@@ -60,8 +60,7 @@ namespace Belralio.View
                 await ChatRepository.ChangeMembers(Settings.CurrentChannelCode, ViewModel.ChatId, _selectedChannels.Select(member => member.Code.Replace("@", "")).ToList());
             }
 
-            // The theme is only saved for two or more members and a non-empty theme; with one
-            // member the page still closes.
+            // The theme is only saved for two or more members and a non-empty theme.
             if (_selectedChannels.Count >= 2 && !string.IsNullOrEmpty(ViewModel.Theme))
             {
                 await ChatRepository.ChangeTheme(ViewModel.ChatId, ViewModel.Theme);

@@ -552,7 +552,7 @@ namespace Belralio.View
 		/// </summary>
 		private async void openChat(object chatId)
 		{
-			Chat chat = (await ChatRepository.GetChats(Settings.CurrentChannelCode)).Chats.FirstOrDefault((c) => c.Id == chatId.ToString());
+			Chat chat = (await ChatRepository.GetChats(Settings.CurrentChannelCode))?.Chats?.FirstOrDefault((c) => c.Id == chatId.ToString());
 			if(chat != null)
 				MessagingCenter.Send(new ChatViewModel(chat), "OpenChatAction");
 		}

@@ -18,10 +18,10 @@ namespace Belralio.ViewModel.ContextHelp
         private CommandInfoRequestResult _suggestions;
 
         /// <summary>
-        /// Throws until a fetch has stored a result in _suggestions, so read it only after
+        /// Null until a fetch has stored a result in _suggestions, so read it only after
         /// suggestions have been loaded.
         /// </summary>
-        public List<CommandInfo> CommandInfos => _suggestions.Commands;
+        public List<CommandInfo> CommandInfos => _suggestions?.Commands;
 
         public CommandHelpViewModel(string botChannelCode)
         {
@@ -48,9 +48,10 @@ namespace Belralio.ViewModel.ContextHelp
             if (string.IsNullOrWhiteSpace(lastPartOfMessage) || !lastPartOfMessage.StartsWith("/") || lastPartOfMessage.StartsWith("//"))
                 return null;
 
-            // The command list is fetched once and then reused for later keystrokes; after a
-            // failed or empty fetch the stored result stays empty and no suggestions are returned.
-            if (_suggestions == null)
+            // The command list is fetched once and then reused for later keystrokes; a fetch that
+            // gives no list is made again on the next keystroke, and an empty list gives no
+            // suggestions.
+            if (_suggestions?.Commands == null)
             {
                 _suggestions = await ChatRepository.RetrieveCommands(Settings.CurrentChannelCode, _botChannelCode);
                 if (_suggestions?.Commands == null || !_suggestions.Commands.Any())

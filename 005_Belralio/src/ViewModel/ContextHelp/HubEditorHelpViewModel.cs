@@ -14,10 +14,10 @@ namespace Belralio.ViewModel.ContextHelp
     {
         public override string GetValue(object item)
         {
-            // Only channel tags produce a value; a selected HashTag item gives an empty string.
+            // A channel tag gives its code and a hashtag its value.
             if (!(item is ChannelTag channelTag))
             {
-                return string.Empty;
+                return (item as HashTag)?.Value ?? string.Empty;
             }
 
             return channelTag.Code;
