@@ -264,6 +264,18 @@ namespace SmartManager.Tests
             Assert.Contains(phone.Server.Store.Section<System.Collections.Generic.List<JsonObject>>("smTasks"),
                 t => (string)t["ARSO"] == "PO" && (string)t["PERFORMERID"] == "3" && (bool)t["ISGENERATE"]);
 
+            // Reopened, the approved document shows its status on the approve buttons of both tabs.
+            screen.Send("menu");
+            screen.Tap("Done");
+            screen.Open("Approve the purchase order").Wait("[Approve]");
+            var page = (View.EditDocumentTaskAttachmentPage)((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)screen.App.MainPage).Detail).CurrentPage;
+            bool bold(string button) => ((Xamarin.Forms.Button)page.FindByName(button)).FontAttributes == Xamarin.Forms.FontAttributes.Bold;
+            screen.Wait(_ => bold("approvePhoneButton") && bold("approveAttachmentPhoneButton"));
+            Assert.True(bold("approvePhoneButton") && bold("approveAttachmentPhoneButton"));
+            screen.Send("back");
+            screen.Send("menu");
+            screen.Tap("Active");
+
             screen.Open("Sign the resolution on the memo").Wait("[Decline]");
             screen.Tap("[Decline]");
             screen.Send($"type {screen.N("editor")} Too early");

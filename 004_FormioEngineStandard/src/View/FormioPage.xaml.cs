@@ -83,10 +83,10 @@ namespace FormioEngineStandard.View
 
         private async void onPerformTapped(object sender, EventArgs e)
         {
-            await hybridWebView.EvaluateJavaScriptAsync($"trySubmit()");
-
             try
             {
+                await hybridWebView.EvaluateJavaScriptAsync($"trySubmit()");
+
                 var js = await hybridWebView.EvaluateJavaScriptAsync($"canSubmitT()");
 
                 if (!Common.CoreStandard.Tools.Text.CompareEx(js, "+"))

@@ -850,7 +850,7 @@ namespace SmartManager.View
         }
 
 
-        private void selectButton(object sender)
+        private void selectButton(object sender, object alsoSelected = null)
         {
             // MainColor must be defined in the application resources, because the direct cast
             // throws if the key is missing or holds a non-Color value.
@@ -893,13 +893,14 @@ namespace SmartManager.View
             }
 
 
-            // Every button of the current idiom is reset above, so a null or non-Button sender
-            // leaves nothing highlighted and a Button sender ends up as the only highlighted one.
-            if (!(sender is Button buttonSelected)) return;
-
-            buttonSelected.BackgroundColor = mainColor;
-            buttonSelected.TextColor = Color.White;
-            buttonSelected.FontAttributes = FontAttributes.Bold;
+            // Every button of the current idiom is reset above, so null or non-Button arguments
+            // leave nothing highlighted and the Button ones end up as the only highlighted ones.
+            foreach (var buttonSelected in new[] { sender, alsoSelected }.OfType<Button>())
+            {
+                buttonSelected.BackgroundColor = mainColor;
+                buttonSelected.TextColor = Color.White;
+                buttonSelected.FontAttributes = FontAttributes.Bold;
+            }
         }
 
         private void fillStatusButtons(string status)
@@ -909,12 +910,12 @@ namespace SmartManager.View
             switch (status)
             {
                 case "-":
-                    selectButton(Device.Idiom == TargetIdiom.Phone ? rejectPhoneButton : rejectButton);
-                    selectButton(Device.Idiom == TargetIdiom.Phone ? rejectAttachmentPhoneButton : rejectAttachmentButton);
+                    selectButton(Device.Idiom == TargetIdiom.Phone ? rejectPhoneButton : rejectButton,
+                        Device.Idiom == TargetIdiom.Phone ? rejectAttachmentPhoneButton : rejectAttachmentButton);
                     break;
                 case "+":
-                    selectButton(Device.Idiom == TargetIdiom.Phone ? approvePhoneButton : approveButton);
-                    selectButton(Device.Idiom == TargetIdiom.Phone ? approveAttachmentPhoneButton : approveAttachmentButton);
+                    selectButton(Device.Idiom == TargetIdiom.Phone ? approvePhoneButton : approveButton,
+                        Device.Idiom == TargetIdiom.Phone ? approveAttachmentPhoneButton : approveAttachmentButton);
                     break;
                 default:
                     selectButton(null);

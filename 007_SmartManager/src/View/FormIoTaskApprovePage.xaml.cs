@@ -362,11 +362,12 @@ namespace SmartManager.View
         /// </summary>
         private async void onPerformTapped(object sender, EventArgs e)
         {
-           string result = await hybridWebView.EvaluateJavaScriptAsync("trySubmit()");
            string canSubmit;
 
            try
            {
+               string result = await hybridWebView.EvaluateJavaScriptAsync("trySubmit()");
+
                // The script reports "+" when required fields are filled; any other value shows a
                // toast. Script errors are swallowed so a tap never crashes the page.
                canSubmit = await hybridWebView.EvaluateJavaScriptAsync("canSubmitT()");
