@@ -178,6 +178,7 @@ namespace Wms.Tests
             using var wms = new WmsPhone();
             wms.More("Number R-0012", "Edit");
             Assert.Contains("== Receipt R-0012 (ProcessEditPage) [<] [menu] ==", wms.Text);
+            var editPage = wms.Weak<ProcessEditPage>();
             Assert.Contains("editor: \"4134.9\" (off)", wms.Text);
             wms.Send($"type {wms.N("(Note)")} Gate 2");
             wms.Send($"toggle {wms.N("Urgent")}");
@@ -189,6 +190,7 @@ namespace Wms.Tests
             var content = wms.Doc("R-0012")["CONTENT"];
             Assert.Equal(("Gate 2", "true"), (Server.Wms.Str(content, "NOTE"), Server.Wms.Str(content, "URGENT")));
             Assert.Equal("#C62828", wms.Page<ProcessPage>().ViewModel.ProcessCollection[0].StripHexColor);
+            Assert.True(wms.Collected(editPage), "the closed edit page is still held");
         }
 
         [Fact]
@@ -218,9 +220,11 @@ namespace Wms.Tests
             Assert.Contains("Product Sunflower oil 1 l / Quantity 2.000 / Price 78.00 / Sum 156.00\n", wms.Until(t => t.Contains("Sum 156.00\n")));
 
             wms.More("Quantity 2.000", "Edit");
+            var editPage = wms.Weak<ItemEditPage>();
             wms.Send($"type {wms.N("Quantity") + 1} 3");
             wms.Send("tool Save");
             Assert.Contains("Product Sunflower oil 1 l / Quantity 3.000 / Price 78.00 / Sum 234.00", wms.Until(t => t.Contains("Sum 234.00")));
+            Assert.True(wms.Collected(editPage), "the closed edit page is still held");
 
             wms.More("Quantity 11.000", "Delete");
             wms.Send("Yes");

@@ -79,6 +79,8 @@ namespace Wms.Tests
             rows = wms.Page<ItemsPage>().ViewModel.ItemCollection.Cast<ICellarItem>().ToList();
             rules[1].Field = "QTY";
             Assert.Equal(("Mean", "79"), CellarAggregator.GetCellarText(rules, rows).ElementAt(1));
+            rows.Insert(0, new ItemViewModel { Content = new() { ["QTY"] = null } });
+            Assert.Equal(("Mean", "52"), CellarAggregator.GetCellarText(rules, rows).ElementAt(1));
         }
     }
 }

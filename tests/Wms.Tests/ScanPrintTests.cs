@@ -74,6 +74,12 @@ namespace Wms.Tests
             wms.Send("scan 999");
             Assert.Contains("[toast] No value for the code 999", wms.Phone.Output.ToString());
             Assert.DoesNotContain("City Market", wms.Text);
+            // The form takes scans again once it is back from the customers' list (navigation stays locked half a second after a push).
+            wms.Tap("[play_r.png]");
+            System.Threading.Thread.Sleep(600);
+            wms.Send("up");
+            wms.Send("scan C02");
+            Assert.Contains("[City Market]", wms.Until(t => t.Contains("City Market")));
         }
 
         [Fact]

@@ -113,6 +113,16 @@ namespace Wms.Tests
             return page;
         }
 
+        /// <summary>The page shown, held weakly (made here, so no frame of the test keeps it).</summary>
+        public WeakReference Weak<T>() where T : Page => new(Page<T>());
+
+        /// <summary>Whether the page is gone once the collector has run (the app may still be ending its work with it).</summary>
+        public bool Collected(WeakReference page)
+        {
+            Until(_ => { GC.Collect(); GC.WaitForPendingFinalizers(); return !page.IsAlive; });
+            return !page.IsAlive;
+        }
+
         public TResult Store<TResult>(Func<Data, TResult> read)
         {
             lock (Phone.Server.Store)

@@ -33,10 +33,7 @@ namespace WmsStandard.Model
 
         public string SerializedItem { get; private set; }
 
-        public string SerializedParentItem
-        {
-            get => null;
-        }
+        public string SerializedParentItem { get; private set; }
 
         /// <summary>
         /// Each get deserializes a new object, so changes to the returned instance are not stored
@@ -98,8 +95,8 @@ namespace WmsStandard.Model
             }
             set
             {
-                serialize(value);
-                value.Content.ElementChanged += (sender, args) => serialize(Item);
+                SerializedParentItem = JsonConvert.SerializeObject(value);
+                value.Content.ElementChanged += (sender, args) => SerializedParentItem = JsonConvert.SerializeObject(value);
             }
         }
 

@@ -31,10 +31,10 @@ namespace WmsStandard.Tools
                   default:
                       // The field key is trimmed and upper-cased, as the content keys are.
                       var fieldName = rule.Field.Trim().ToUpper();
-                      // The type of the first item's value decides how the whole column is
-                      // aggregated; later items are converted to that type.
+                      // The type of the first value that is set decides how the whole column is
+                      // aggregated; later items are converted to that type, an empty one to its default.
                       var firstValue = processCollection.First().Content[fieldName];
-                      var valueType = firstValue.GetType();
+                      var valueType = (firstValue ?? processCollection.Select(process => process?.Content?[fieldName]).FirstOrDefault(value => value != null))?.GetType();
 
                       if (valueType == typeof(int) || valueType == typeof(long))
                       {

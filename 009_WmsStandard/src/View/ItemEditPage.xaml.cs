@@ -49,6 +49,7 @@ namespace WmsStandard.View
 		private readonly string _emptyPrefix = "Empty";
 		private bool _connectionStatus;
 		private string _fieldCode;
+		private Action<string> _scannedCodeHandler;
 		private readonly ItemRealmRepository _itemRealmRepository = ItemRealmRepository.Instance;
 
 		public ItemEditPage(ItemViewModel itemViewModel, Action afterSave, List<Item> items = null, string methodCode = "")
@@ -184,10 +185,11 @@ namespace WmsStandard.View
 			ToolbarItems.Add(editCode);
 
 			// Unsubscribing first keeps one handler per page id if the constructor's subscription
-			// runs again.
+			// runs again. The handler is dropped while the page is hidden and added again as it
+			// appears, so a closed page is not kept by the application.
 			MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
 			MessagingCenter.Subscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id,
-				scannedCode =>
+				_scannedCodeHandler = scannedCode =>
 				{
 					var prefixes = Settings.BarcodePrefixes;
 					BarcodePrefix matchingPrefix = null;
@@ -277,6 +279,10 @@ namespace WmsStandard.View
 			ApplicationBase.Current.On<Android>().UseWindowSoftInputModeAdjust(
 				WindowSoftInputModeAdjust.Resize);
 			base.OnAppearing();
+
+			MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
+			if (_scannedCodeHandler != null)
+				MessagingCenter.Subscribe(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler);
 
 			if (Common.CoreStandard.Helpers.Settings.ScanWithWiredScanner)
 			{
@@ -1134,6 +1140,7 @@ namespace WmsStandard.View
 					if (itemResultStatusItem == null)
 					{
 						await UserDialogs.Instance.AlertAsync(WmsResources.CheckValidLogic, null, WmsResources.Ok);
+						_fieldCode = null;
 						return true;
 					}
 
@@ -1141,6 +1148,7 @@ namespace WmsStandard.View
 					if (rsContent == null || !rsContent.Any())
 					{
 						await UserDialogs.Instance.AlertAsync(WmsResources.CheckValidLogic, null, WmsResources.Ok);
+						_fieldCode = null;
 						return true;
 					}
 
@@ -1684,6 +1692,7 @@ namespace WmsStandard.View
 			// Restores the default pan mode set aside in OnAppearing.
 			ApplicationBase.Current.On<Android>().UseWindowSoftInputModeAdjust(
 				WindowSoftInputModeAdjust.Pan);
+			MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
 			base.OnDisappearing();
 		}
 	}

@@ -47,6 +47,7 @@ namespace WmsStandard.View
         private readonly Dictionary<string, Queue<ContentField>> _queuesByPrefixes = new Dictionary<string, Queue<ContentField>>();
         private readonly string _emptyPrefix = "Empty";
         private string _fieldCode;
+        private Action<string> _scannedCodeHandler;
         private readonly DocumentRealmRepository _documentsRealmRepository = DocumentRealmRepository.Instance;
 
         public ProcessEditPage(
@@ -215,7 +216,9 @@ namespace WmsStandard.View
             // that the code starts with picks the queue, and codes that match no prefix use the
             // "Empty" queue. Prefix order in Settings therefore decides which queue wins when one
             // prefix starts with another.
-            MessagingCenter.Subscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, scannedCode =>
+            // The handler is dropped while the page is hidden and added again as it appears, so a
+            // closed page is not kept by the application.
+            MessagingCenter.Subscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler = scannedCode =>
             {
                 var barcodePrefixes = Settings.BarcodePrefixes;
 
@@ -401,9 +404,9 @@ namespace WmsStandard.View
                     if (newProcess == null)
                     {
                         // A success without a process or content is reported to the user but still
-                        // counts as valid. _fieldCode stays set in this case, so saving stays
-                        // blocked until this field is checked again with a full answer.
+                        // counts as valid, so the lock is released as after a full answer.
                         await UserDialogs.Instance.AlertAsync(WmsResources.CheckValidLogic, null, WmsResources.Ok);
+                        _fieldCode = null;
                         return true;
                     }
 
@@ -412,6 +415,7 @@ namespace WmsStandard.View
                     if (dictionary == null || !dictionary.Any())
                     {
                         await UserDialogs.Instance.AlertAsync(WmsResources.CheckValidLogic, null, WmsResources.Ok);
+                        _fieldCode = null;
                         return true;
                     }
 
@@ -1908,6 +1912,9 @@ namespace WmsStandard.View
                 Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Resize);
             base.OnAppearing();
 
+            MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
+            MessagingCenter.Subscribe(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler);
+
             if (Common.CoreStandard.Helpers.Settings.ScanWithWiredScanner)
             {
                 var wiredScanner = DependencyService.Get<IWiredScannerProvider>();
@@ -2005,6 +2012,7 @@ namespace WmsStandard.View
             Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.UseWindowSoftInputModeAdjust(
                 Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>(),
                 Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Pan);
+            MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
 
             base.OnDisappearing();
         }

@@ -43,10 +43,9 @@ namespace WmsStandard.View.SettingsPages
                 }
 
                 var scannerName = Settings.ScannerName;
-                if (!string.IsNullOrEmpty(scannerName))
+                // Without a provider the saved scanner cannot be checked, so it is kept as it is.
+                if (!string.IsNullOrEmpty(scannerName) && _bluetoothProvider != null)
                 {
-                    // Assumes the lookup above found a provider; if all retries returned null this
-                    // call throws.
                     var list = _bluetoothProvider.GetConnectedDevicesList();
                     if (list != null && list.Contains(scannerName))
                     {
@@ -60,8 +59,8 @@ namespace WmsStandard.View.SettingsPages
                     }
                 }
 
-                // Reached with an empty label both when no scanner was saved and when the saved
-                // one was cleared above.
+                // Reached with an empty label when no scanner was saved or none could be checked,
+                // and when the saved one was cleared above.
                 if (string.IsNullOrEmpty(BluethoothScannerNameButton.Text))
                 {
                     BluethoothScannerNameButton.Text = WmsResources.AvailableDevices;
@@ -120,7 +119,7 @@ namespace WmsStandard.View.SettingsPages
 
         private void BluetoothScannerButton_Clicked(object sender, EventArgs e)
         {
-            var connectedDevicesList = _bluetoothProvider.GetConnectedDevicesList();
+            var connectedDevicesList = _bluetoothProvider?.GetConnectedDevicesList();
             if (connectedDevicesList == null || !connectedDevicesList.Any())
             {
                 UserDialogs.Instance.Alert(WmsResources.BluetoothIsNotEnabled);
