@@ -153,6 +153,12 @@ namespace Belralio.Tests
             Assert.Contains("@sports", screen.Text);
             Assert.Contains("Matches, training and results", screen.Text);
             Assert.Contains("Our team won 3:1 on Saturday!", screen.Text);
+            screen.Send("open belralio://channel?code=TARAS");
+            Common.CoreStandard.Helpers.Settings.Url = "http://127.0.0.1:9/";
+            screen.Wait("@taras");
+            screen.Send("tool Send");
+            Assert.Contains("Unable to connect to the server", screen.Wait("ExceptionPage"));
+            Assert.DoesNotContain("[crash]", phone.Output.ToString());
         }
 
         [Fact]

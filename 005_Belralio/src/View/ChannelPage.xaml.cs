@@ -97,6 +97,9 @@ namespace Belralio.View
             Chat necessaryChat = null;
 
             var chats = await ChatRepository.GetChats(Settings.CurrentChannelCode);
+            // A failed lookup has shown its error already, so nothing opens.
+            if (chats == null)
+                return;
             // A direct chat is an existing chat with exactly two members, each being either the
             // signed-in channel or this page's channel; group chats that include both never match.
             var singleChat = chats.Chats.FirstOrDefault(chat => chat.Members.Members.Count == 2 && 
@@ -112,7 +115,7 @@ namespace Belralio.View
                 // No matching chat exists, so one is created with an empty name and this channel
                 // as the only listed member; on failure nothing opens.
                 var chatResult = await ChatRepository.CreateChat(Settings.CurrentChannelCode, string.Empty, new List<string>() { ViewModel.Code }, true);
-                if (chatResult.Success)
+                if (chatResult?.Success == true)
                 {
                     necessaryChat = chatResult.Chat;
                 }

@@ -33,7 +33,10 @@ namespace WmsStandard.Model
 
         public string SerializedItem { get; private set; }
 
-        public string SerializedParentItem { get; private set; }
+        public string SerializedParentItem
+        {
+            get => null;
+        }
 
         /// <summary>
         /// Each get deserializes a new object, so changes to the returned instance are not stored
@@ -95,8 +98,8 @@ namespace WmsStandard.Model
             }
             set
             {
-                SerializedParentItem = JsonConvert.SerializeObject(value);
-                value.Content.ElementChanged += (sender, args) => SerializedParentItem = JsonConvert.SerializeObject(value);
+                serialize(value);
+                value.Content.ElementChanged += (sender, args) => serialize(Item);
             }
         }
 

@@ -282,7 +282,7 @@ namespace WmsStandard.View
 
 			MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
 			if (_scannedCodeHandler != null)
-				MessagingCenter.Subscribe(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler);
+				MessagingCenter.Subscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler);
 
 			if (Common.CoreStandard.Helpers.Settings.ScanWithWiredScanner)
 			{

@@ -1913,7 +1913,7 @@ namespace WmsStandard.View
             base.OnAppearing();
 
             MessagingCenter.Unsubscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id);
-            MessagingCenter.Subscribe(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler);
+            MessagingCenter.Subscribe<string>(ApplicationBase.Current, "BarcodeScanedOnPage" + Id, _scannedCodeHandler);
 
             if (Common.CoreStandard.Helpers.Settings.ScanWithWiredScanner)
             {
