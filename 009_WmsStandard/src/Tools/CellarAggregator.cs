@@ -34,7 +34,7 @@ namespace WmsStandard.Tools
                       // The type of the first value that is set decides how the whole column is
                       // aggregated; later items are converted to that type, an empty one to its default.
                       var firstValue = processCollection.First().Content[fieldName];
-                      var valueType = (firstValue ?? processCollection.Select(process => process?.Content?[fieldName]).FirstOrDefault(value => value != null))?.GetType();
+                      var valueType = processCollection.Select(process => process?.Content?[fieldName]).FirstOrDefault(value => value != null)?.GetType();
 
                       if (valueType == typeof(int) || valueType == typeof(long))
                       {
